@@ -1,0 +1,62 @@
+namespace ZombieApocalypse
+{
+    /// <summary>
+    /// One-off gameplay hints; Count must stay last because it equals the number of hints.
+    /// </summary>
+    public enum Hint
+    {
+        None,
+        TargetOutOfRange, // given when you click on an unreachable target
+        DodgeZombies,
+        NeedBandages,
+        TakesTimeToHeal,
+        CantCarryEverything,
+        StoreUnwantedPistols,
+        RoleInterruptedToEat,
+        RoleInterruptedToDrink,
+        RoleInterruptedToSleep,
+        AimWhenExploring,
+        Encumbered,
+        CommandModeIsDisabled,
+        GoToCommandMode,
+        EquipToolbox,
+        ShootThroughFence,
+        MoveFastInCommandMode,
+        HoldLTToAim,
+        WaitForCrosshairToGoRed,
+        EquipPistolToShootSign,
+        BulletResistantVest,
+        ActionDisabled,
+        TooTiredToFight,
+        ShootFast,
+        DontExplore,
+        DontExplore1,
+        EquipPistolToShootZombie,
+        AimAndPunch,
+        AimAndShoot,
+        FatigueHigh,
+        SearchForAmmo,
+        GiveAliceWater,
+        AliceStillThirsty,
+        ShootSignLowAccuracy,
+        ShootSignHighAccuracy,
+        ViewHouseInventoryFindFood,
+        ViewYourInventoryEatFood,
+        SelectDIYQuest,
+        SelectInsulinQuest,
+        KateBarlowGender,
+        WrongPersonality,
+        DemoTimout,
+        DoubleClickToRun_CommandMode,
+        DoubleClickToRun_EnteringBuilding,
+        Legshot,
+        Headshot,
+        SwitchTargets,
+        Paused,
+        FastForwarded,
+        PauseDisabled,
+        FastForwardDisabled,
+        RoleCancelled,
+        Count
+    }
+}

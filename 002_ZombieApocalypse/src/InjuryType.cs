@@ -1,0 +1,15 @@
+namespace ZombieApocalypse
+{
+    /// <summary>
+    /// Bullet is zero, so a default value reads as a bullet injury.
+    /// </summary>
+    public enum InjuryType
+    {
+        Bullet,
+        ZombieBite,
+        Explosion,
+        Fire,
+        Melee,
+        BulletAbsorbedByVest
+    }
+}
