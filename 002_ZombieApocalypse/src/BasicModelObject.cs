@@ -1,8 +1,5 @@
 using System;
 using System.Text;
-using ZombieApocalypse.CoreLib;
-using ZombieApocalypse.CoreLib.DataStructures;
-using ZombieApocalypse.CoreLib.DataStructures.Trees;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

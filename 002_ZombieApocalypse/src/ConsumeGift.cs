@@ -1,4 +1,3 @@
-using ZeroLag.FastCollections;
 using Microsoft.Xna.Framework;
 
 namespace ZombieApocalypse

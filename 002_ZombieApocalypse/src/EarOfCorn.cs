@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using CoreLib.Entities;
-using CoreLib.Weather;
 
 namespace ZombieApocalypse
 {

@@ -289,7 +289,7 @@ namespace ZombieApocalypse
 				m_SteamAPIWarningMessageHook = new SteamAPIWarningMessageHook_t(SteamAPIDebugTextHook);
 				SteamClient.SetWarningMessageHook(m_SteamAPIWarningMessageHook);
 			} else {
-				MessageBox.Show("To make use of Steam features make sure the Steam Client is running, and Survivalist is running under the same user context as the Steam Client, including admin privileges.", "Could not initialize Steamworks!");
+				System.Windows.Forms.MessageBox.Show("To make use of Steam features make sure the Steam Client is running, and Survivalist is running under the same user context as the Steam Client, including admin privileges.", "Could not initialize Steamworks!");
 			}
 
 			this.GraphicsDeviceManager = new GraphicsDeviceManager(this);
@@ -524,7 +524,7 @@ namespace ZombieApocalypse
 			} catch (Exception e) {
 				this.GraphicsDeviceManager.IsFullScreen = false;
 				this.GraphicsDeviceManager.ApplyChanges();
-				MessageBox.Show("Last Asset Opened: " + PakContentManager.LastAssetName + "\n\n" + e.ToString(), "Epic Fail! - Please report this to bugreports@studio.example!");
+				System.Windows.Forms.MessageBox.Show("Last Asset Opened: " + PakContentManager.LastAssetName + "\n\n" + e.ToString(), "Epic Fail! - Please report this to bugreports@studio.example!");
 				System.Diagnostics.Process.GetCurrentProcess().Kill();
 			}
 		}
@@ -945,12 +945,12 @@ namespace ZombieApocalypse
 
 		public static void ShowNonBlockingErrorMessage(string msg, string title)
 		{
-			MessageBox.Show(msg, title);
+			System.Windows.Forms.MessageBox.Show(msg, title);
 		}
 
 		public static void ShowBlockingErrorMessage(string msg, string title)
 		{
-			MessageBox.Show(msg, title);
+			System.Windows.Forms.MessageBox.Show(msg, title);
 		}
 
 		protected override void EndRun()

@@ -801,12 +801,12 @@ namespace ZombieApocalypse
                 Rectangle screenRect = GameImpl.Instance.GetScreenRect();
                 // The client bounds are in desktop coordinates and the screen rect is an offset
                 // inside the client area, so adding the two gives the clip in desktop space.
-                Cursor.Clip = new System.Drawing.Rectangle(windowRect.X+screenRect.X, windowRect.Y+screenRect.Y, screenRect.Width, screenRect.Height);
+                System.Windows.Forms.Cursor.Clip = new System.Drawing.Rectangle(windowRect.X+screenRect.X, windowRect.Y+screenRect.Y, screenRect.Width, screenRect.Height);
             }
             else
             {
                 // An empty rectangle removes the clip entirely.
-                Cursor.Clip = System.Drawing.Rectangle.Empty;
+                System.Windows.Forms.Cursor.Clip = System.Drawing.Rectangle.Empty;
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using ZombieApocalypse.Networking;
 using Color = Microsoft.Xna.Framework.Color;
 using GraphicsDevice = Microsoft.Xna.Framework.Graphics.GraphicsDevice;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;

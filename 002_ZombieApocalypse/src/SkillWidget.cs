@@ -3,12 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using ZombieApocalypse;
-using IgorAI;
-using IgorZone;
-using IgorMission;
-using IgorAnim;
 using GameAudioImpl = Microsoft.Xna.Framework.Audio;
-using GameImpl = ZombieApocalypse.Game;
 using GameStorageImpl = System.IO.IsolatedStorage;
 
 namespace ZombieApocalypse

@@ -1,4 +1,4 @@
-using ZombieApocalypse.CoreLib;
+using CoreLib;
 using Microsoft.Xna.Framework;
 using System;
 

@@ -2,8 +2,6 @@ namespace ZombieApocalypse
 {
     using System;
     using System.Linq;
-    using Awardments;
-    using Cheats;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Audio;
     using Microsoft.Xna.Framework.Content;

@@ -1,4 +1,3 @@
-using SurvivalTools.Items;
 
 
 
