@@ -32,6 +32,9 @@ namespace CoreLib
 		Alcoholic,
 		Chocoholic,
 		SexAddict,
-		Homophobic
+		Homophobic,
+		LikesLiterature,
+		Romantic,
+		Conformist
 	}
 }

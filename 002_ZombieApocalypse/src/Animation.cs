@@ -99,6 +99,18 @@ namespace ZombieApocalypse
         Pose_AssaultRifle,
         Pose_SniperRifle,
         Repair,
+        Die,
+        Thing,
+        Swing,
+        Swing_Abort,
+        StandCheerCombo,
+        Vault,
+        Climb,
+        ClimbStruggle,
+        ClimbDown,
+        JumpDown,
+        ZombieLunge,
+        ZombieBite,
 
         Count,
     }

@@ -43,7 +43,7 @@ public abstract class BasicModelObject : MultiTileObject
     /// </summary>
     public void MarkForDeletion()
     {
-        if (_deleted == DeletionState.NoDelete)
+        if (_deleted == DeletionState.None)
         {
             _deleted = DeletionState.WantDelete;
             Session.Instance.BuildingManager.AddToObjectsThatNeedUpdating(this);

@@ -20,7 +20,7 @@ namespace ZombieApocalypse
         public GameObjectType Type;
         public string Name;
         public Texture2D Icon;
-        public int[] Resources = new int[(int)ResourceType.NumResourceTypes];
+        public int[] Resources = new int[(int)ResourceType.Count];
         public int Level;
         public delegate TileObject CreateBuilding();
         public CreateBuilding CreateFunc;
@@ -222,7 +222,7 @@ namespace ZombieApocalypse
     public class UnderConstructionInfo
     {
         public Character Builder;
-        public int[] ResourcesUsed = new int[(int)ResourceType.NumResourceTypes];
+        public int[] ResourcesUsed = new int[(int)ResourceType.Count];
 
         private static int UNIQUEID_GulchBarn = CoreLib.StringUtil.JenkinsHash("UNIQUEID_GulchBarn");
         private static int UNIQUEID_GulchTower = CoreLib.StringUtil.JenkinsHash("UNIQUEID_GulchTower");
@@ -261,7 +261,7 @@ namespace ZombieApocalypse
 
         public void Reflect(Reflector reflector, TileObject owner)
         {
-            for (int i = 0; i < (int)ResourceType.NumResourceTypes; i++)
+            for (int i = 0; i < (int)ResourceType.Count; i++)
                 reflector.Add(ref ResourcesUsed[i]);
             reflector.Add<Character>(ref Builder);
 

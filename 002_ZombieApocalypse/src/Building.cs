@@ -16,10 +16,10 @@ namespace ZombieApocalypse
 {
 	public abstract class Building : Prop
 	{
-		public static int UNIQUEID_FelipesMansion				= "UNIQUEID_FelipesMansion".JenkinsHash();
-		public static int UNIQUEID_ElectricalStore				= "UNIQUEID_ElectricalStore".JenkinsHash();
-		public static int UNIQUEID_GardeningStore				= "UNIQUEID_GardeningStore".JenkinsHash();
-		public static int UNIQUEID_BuckeyeClueHouse				= "UNIQUEID_BuckeyeClueHouse".JenkinsHash();
+		public static int UNIQUEID_FelipesMansion				= StringUtil.JenkinsHash("UNIQUEID_FelipesMansion");
+		public static int UNIQUEID_ElectricalStore				= StringUtil.JenkinsHash("UNIQUEID_ElectricalStore");
+		public static int UNIQUEID_GardeningStore				= StringUtil.JenkinsHash("UNIQUEID_GardeningStore");
+		public static int UNIQUEID_BuckeyeClueHouse				= StringUtil.JenkinsHash("UNIQUEID_BuckeyeClueHouse");
 		
 		/// <summary>
 		/// Every model is null until LoadBuildingContent runs. Buildings must not be drawn before
@@ -321,7 +321,7 @@ namespace ZombieApocalypse
 			// when ranked below Merc, and so are the six named characters whatever their rank.
 			// Characters from other communities skip this check here and are handled by the
 			// occupant and community checks that follow.
-			if (InnerCircle && character.Community == Community && (character.GetRank() < Rank.Merc || character.GetUniqueID() == Character.UNIQUEID_EmArcine || character.GetUniqueID() == Character.UNIQUEID_ElfegoArcine || character.GetUniqueID() == Character.UNIQUEID_RobertFink || character.GetUniqueID() == Character.UNIQUEID_SethCermeno || character.GetUniqueID() == Character.UNIQUEID_VincenteAlvarez || character.GetUniqueID() == Character.UNIQUEID_NedJackson))
+			if (InnerCircle && character.Community == Community && (character.GetRank() < Rank.InnerCircle || character.GetUniqueID() == Character.UNIQUEID_EmArcine || character.GetUniqueID() == Character.UNIQUEID_ElfegoArcine || character.GetUniqueID() == Character.UNIQUEID_RobertFink || character.GetUniqueID() == Character.UNIQUEID_SethCermeno || character.GetUniqueID() == Character.UNIQUEID_VincenteAlvarez || character.GetUniqueID() == Character.UNIQUEID_NedJackson))
 				return false;
 			int occupantCount = 0;
 			for (int i = 0; i < Inhabitants.Length; ++i)
@@ -657,7 +657,7 @@ namespace ZombieApocalypse
 			InhabitantSlotDef.CreateInternal()
 		};
 
-		private static int TextBarracksLabel = "BUILDING_Barracks".JenkinsHash();
+		private static int TextBarracksLabel = StringUtil.JenkinsHash("BUILDING_Barracks");
 	}
 
 	public class Barn : Building
@@ -765,7 +765,7 @@ namespace ZombieApocalypse
 			InhabitantSlotDef.CreateInternal()
 		};
 
-		private static int TextBarnLabel = "BUILDING_Barn".JenkinsHash();
+		private static int TextBarnLabel = StringUtil.JenkinsHash("BUILDING_Barn");
 	}
 
 	public class Bunker : Building
@@ -881,7 +881,7 @@ namespace ZombieApocalypse
 		/// </summary>
 		protected override void OnDemolitionFinished()
 		{
-			if (_deleted == DeleteState.NotDeleted)
+			if (_deleted == DeletionState.None)
 			{
 				BunkerRubble rubble = BunkerRubble.Spawn(Tile, Orientation);
 				// Always takes index 0, because each Remove shifts the remaining items down.
@@ -903,7 +903,7 @@ namespace ZombieApocalypse
 			InhabitantSlotDef.CreateInternal()
 		};
 
-		public static int BUILDING_Bunker = "BUILDING_Bunker".JenkinsHash();
+		public static int BUILDING_Bunker = StringUtil.JenkinsHash("BUILDING_Bunker");
 	}
 
 	public class Church : Building
@@ -1011,6 +1011,6 @@ namespace ZombieApocalypse
 			InhabitantSlotDef.CreateInternal()
 		};
 
-		private static int TextChurchLabel = "BUILDING_Church".JenkinsHash();
+		private static int TextChurchLabel = StringUtil.JenkinsHash("BUILDING_Church");
 	}
 }

@@ -270,7 +270,7 @@ namespace ZombieApocalypse {
                         if (page.CanShowEquipmentInfo(out craftingAvailable)) {
                             // This mutates the shared widget; BtnPromptInfoAndCrafting keeps
                             // Menu_Info.
-                            BtnPromptInfo.SetInputFunction(Input.Instance.IsUsingPad ? InputFunction.Menu_CraftingInfo : InputFunction.Menu_Info);
+                            BtnPromptInfo.SetInputFunction(Input.Instance.IsUsingPad ? InputFunction.Menu_Info : InputFunction.Menu_Info);
                             BtnPromptBar.AddBtnPrompt(craftingAvailable ? BtnPromptInfoAndCrafting : BtnPromptInfo );
                         }
                         
@@ -397,7 +397,7 @@ namespace ZombieApocalypse {
                         // rewritten every frame to follow the camera mode. Kick keeps its own Kick
                         // binding.
                         if (cursor.GetMainAction() != CursorAction.Kick) {
-                            mainActionPrompt.SetInputFunction(Session.Instance.GameCamera.FlyCam ? InputFunction.CommandMode_MouseSelect : InputFunction.MainAction);
+                            mainActionPrompt.SetInputFunction(Session.Instance.GameCamera.FlyCam ? InputFunction.CommandMode_MainAction : InputFunction.MainAction);
                         }
                         BtnPromptBar.AddBtnPrompt(mainActionPrompt, cursor.IsMainActionDisabled());
                     }
@@ -406,7 +406,7 @@ namespace ZombieApocalypse {
                         // Reload keeps its own Reload binding; every other alternate action
                         // follows the camera mode.
                         if (cursor.GetAlternateAction() != CursorAction.Reload) {
-                            alternateActionPrompt.SetInputFunction(Session.Instance.GameCamera.FlyCam ? InputFunction.CommandMode_ContextMenu : InputFunction.AlternateAction);
+                            alternateActionPrompt.SetInputFunction(Session.Instance.GameCamera.FlyCam ? InputFunction.CommandMode_AlternateAction : InputFunction.AlternateAction);
                         }
 
                         BtnPromptBar.AddBtnPrompt(alternateActionPrompt, cursor.IsAlternateActionDisabled());

@@ -83,12 +83,12 @@ namespace ZombieApocalypse {
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == "UNIQUEID_ChrisKane".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_ChrisKane")) {
 					Appearance.FaceMorphs[5] = new FaceMorph(FaceMorphType.MouthSmile, 0.5f);
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == "UNIQUEID_WyattIngalls".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_WyattIngalls")) {
 					anim = Animation.Pose_ArmsFolded;
 				}
 				else if (_uniqueID == UNIQUEID_FelipeEspinosa) {
@@ -97,23 +97,23 @@ namespace ZombieApocalypse {
 					anim = Animation.Pose_SniperRifle;
 					_equipedItem = new SniperRifle();
 				}
-				else if (_uniqueID == "UNIQUEID_MikeDoolin".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_MikeDoolin")) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 1f);
 					Appearance.FaceMorphs[5] = new FaceMorph(FaceMorphType.MouthSneer, 0.5f);
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == "UNIQUEID_RachaelScull".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_RachaelScull")) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 0.5f);
 					anim = Animation.Pose_AssaultRifle;
 					_equipedItem = new AssaultRifle();
 				}
-				else if (_uniqueID == "UNIQUEID_BudAnderson".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_BudAnderson")) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 1f);
 					anim = Animation.WalkForward;
 					// Starts the walk animation part-way in rather than at its first frame.
 					animTimeOffset = 11;
 				}
-				else if (_uniqueID == "UNIQUEID_IdaMarchbanks".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_IdaMarchbanks")) {
 					anim = Animation.Pose_SniperRifle;
 					_equipedItem = new SniperRifle();
 				}
@@ -121,7 +121,7 @@ namespace ZombieApocalypse {
 					anim = Animation.Pose_Shotgun;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == "UNIQUEID_TobyReed".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_TobyReed")) {
 					anim = Animation.Pose_Pistol;
 					_equipedItem = new Pistol();
 				}
@@ -132,79 +132,79 @@ namespace ZombieApocalypse {
 					variation = AnimationVariation.Pistol;
 					_equipedItem = new Pistol();
 				}
-				else if (_uniqueID == "UNIQUEID_JaneLeroy".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_JaneLeroy")) {
 					anim = Animation.Pose_Shotgun;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == "UNIQUEID_DorcasLongabaugh".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_DorcasLongabaugh")) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 1f);
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == "UNIQUEID_JosephineJackson".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_JosephineJackson")) {
 					anim = Animation.Pose_Pistol;
 					_equipedItem = new Pistol();
 				}
-				else if (_uniqueID == "UNIQUEID_FelipeHutchinson".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_FelipeHutchinson")) {
 					anim = Animation.Pose_Shotgun;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == "UNIQUEID_CamilaAird".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_CamilaAird")) {
 					anim = Animation.Pose_AssaultRifle;
 					_equipedItem = new AssaultRifle();
 				}
-				else if (_uniqueID == "UNIQUEID_JohnnyCasey".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_JohnnyCasey")) {
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == "UNIQUEID_AmeliaMurphy".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_AmeliaMurphy")) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 1f);
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == "UNIQUEID_JackVermillion".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_JackVermillion")) {
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == "UNIQUEID_MaudGilbert".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_MaudGilbert")) {
 					anim = Animation.Pose_SniperRifle;
 					_equipedItem = new SniperRifle();
 				}
-				else if (_uniqueID == "UNIQUEID_SarahSlaughter".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_SarahSlaughter")) {
 					Appearance.FaceMorphs[5] = new FaceMorph(FaceMorphType.MouthSmile, 0.75f);
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == "UNIQUEID_ClayParker".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_ClayParker")) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, Character.MinBlinkTime);
 					Appearance.FaceMorphs[5] = new FaceMorph(FaceMorphType.MouthSmile, Character.MinBlinkTime);
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == "UNIQUEID_CharlieCashman".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_CharlieCashman")) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 0.5f);
 					anim = Animation.Pose_AssaultRifle;
 					_equipedItem = new AssaultRifle();
 				}
-				else if (_uniqueID == "UNIQUEID_EmArcine".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_EmArcine")) {
 					_equipedItem = new RPG();
 					anim = Animation.Aim;
 					variation = AnimationVariation.RPG;
 				}
-				else if (_uniqueID == "UNIQUEID_KateBarlow".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_KateBarlow")) {
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == "UNIQUEID_CorneliusChacon".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_CorneliusChacon")) {
 					_equipedItem = new AssaultRifle();
 					anim = Animation.Pose_AssaultRifle;
 				}
-				else if (_uniqueID == "UNIQUEID_ElfegoArcine".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_ElfegoArcine")) {
 					anim = Animation.Pose_Shotgun;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == "UNIQUEID_TomCatt".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_TomCatt")) {
 					anim = Animation.Aim;
 					variation = AnimationVariation.Pistol;
 					_equipedItem = new Pistol();
 				}
-				else if (_uniqueID == "UNIQUEID_ButchBillington".JenkinsHash()) {
+				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_ButchBillington")) {
 					anim = Animation.Pose_Pistol;
 					_equipedItem = new Pistol();
 				}
@@ -496,9 +496,9 @@ namespace ZombieApocalypse {
 		public void SetRandomName() {
 			// Gender value 0 picks from the male name list, and any other value picks from the
 			// female list.
-			FirstNameHash = ((int)Appearance.Gender == 0 ? MaleNames : FemaleNames)
-				[MathUtil.Rand.Next(((int)Appearance.Gender == 0 ? MaleNames : FemaleNames).Length)].JenkinsHash();
-			SurnameHash = Surnames[MathUtil.Rand.Next(Surnames.Length)].JenkinsHash();
+			FirstNameHash = StringUtil.JenkinsHash(((int)Appearance.Gender == 0 ? MaleNames : FemaleNames)
+				[MathUtil.Rand.Next(((int)Appearance.Gender == 0 ? MaleNames : FemaleNames).Length)]);
+			SurnameHash = StringUtil.JenkinsHash(Surnames[MathUtil.Rand.Next(Surnames.Length)]);
 		}
 
 		#region raycasts
@@ -546,9 +546,9 @@ namespace ZombieApocalypse {
 					Session.Instance.CommunityManager.PlayerCommunity) { return true; }
 				// NPC prevented from killing boxing partner (focus is player)
 				bool boxingFriendlyNPCvsPlayerPunch =
-					source == SparringPartner && !HasQueuedSpeechOfType(SpeechSituation.Pain1) &&
-					!HasQueuedSpeechOfType(SpeechSituation.Pain2) &&
-					!HasQueuedSpeechOfType(SpeechSituation.Fall) &&
+					source == SparringPartner && !HasQueuedSpeechOfType(SpeechSituation.FisticuffsYouRanAway) &&
+					!HasQueuedSpeechOfType(SpeechSituation.FisticuffsYouWin) &&
+					!HasQueuedSpeechOfType(SpeechSituation.FisticuffsIWin) &&
 					!StoryManager.Instance.HasQueuedBoxingMatchEvents(this);
 				// Any non-enemy source counts as friendly fire when this character is not the
 				// intended target, unless the boxing exemption applies. While a boxing sparring

@@ -111,106 +111,106 @@ namespace ZombieApocalypse
         public void SetRandomPersonality()
         {
             Personality = 0;
-            // Claustrophobic or photophobic, or neither.
+            // Compassionate or detatched, or neither.
             switch (MathUtil.Rand.Next(4))
             {
             case 0:
-                SetPersonality(PersonalityType.CLAUSTROPHOBIC, true);
+                SetPersonality(PersonalityType.Compassionate, true);
                 break;
             case 1:
-                SetPersonality(PersonalityType.PHOTOPHOBIC, true);
+                SetPersonality(PersonalityType.Detatched, true);
                 break;
             }
 
-            // Vain or tidy, or neither.
+            // Idealistic or cynical, or neither.
             switch (MathUtil.Rand.Next(4))
             {
             case 0:
-                SetPersonality(PersonalityType.VAIN, true);
+                SetPersonality(PersonalityType.Idealistic, true);
                 break;
             case 1:
-                SetPersonality(PersonalityType.TIDY, true);
+                SetPersonality(PersonalityType.Cynical, true);
                 break;
             }
 
-            // Sympathetic or ruthless, or neither.
+            // Intelligent or thick, or neither.
             switch (MathUtil.Rand.Next(4))
             {
             case 0:
-                SetPersonality(PersonalityType.SYMPATHETIC, true);
+                SetPersonality(PersonalityType.Intelligent, true);
                 break;
             case 1:
-                SetPersonality(PersonalityType.RUTHLESS, true);
+                SetPersonality(PersonalityType.Thick, true);
                 break;
             }
 
-            // Honourable or dishonourable, or neither.
+            // Friendly or withdrawn, or neither.
             switch (MathUtil.Rand.Next(4))
             {
             case 0:
-                SetPersonality(PersonalityType.HONOURABLE, true);
+                SetPersonality(PersonalityType.Friendly, true);
                 break;
             case 1:
-                SetPersonality(PersonalityType.DISHONOURABLE, true);
+                SetPersonality(PersonalityType.Withdrawn, true);
                 break;
             }
 
-            // Altruistic or greedy, or neither.
+            // Loyal or fickle, or neither.
             switch (MathUtil.Rand.Next(4))
             {
             case 0:
-                SetPersonality(PersonalityType.ALTRUISTIC, true);
+                SetPersonality(PersonalityType.Loyal, true);
                 break;
             case 1:
-                SetPersonality(PersonalityType.GREEDY, true);
+                SetPersonality(PersonalityType.Fickle, true);
                 break;
             }
 
-            // Dutiful or wildcard, or neither.
+            // Bully or dominant, or neither.
             switch (MathUtil.Rand.Next(4))
             {
             case 0:
-                SetPersonality(PersonalityType.DUTIFUL, true);
+                SetPersonality(PersonalityType.Bully, true);
                 break;
             case 1:
-                SetPersonality(PersonalityType.WILDCARD, true);
+                SetPersonality(PersonalityType.Dominant, true);
                 break;
             }
 
-            // Slothful or industrious, or neither.
+            // Submissive or bold, or neither.
             switch (MathUtil.Rand.Next(4))
             {
             case 0:
-                SetPersonality(PersonalityType.SLOTHFUL, true);
+                SetPersonality(PersonalityType.Submissive, true);
                 break;
             case 1:
-                SetPersonality(PersonalityType.INDUSTRIOUS, true);
+                SetPersonality(PersonalityType.Bold, true);
                 break;
             }
 
             // The traits from here on are rolled independently, each with its own chance, so any
             // mix of them can occur. Three of these rolls use the instance's MinBlinkTime as their
-            // chance, and narcissistic below does the same.
-            SetPersonality(PersonalityType.PYROMANIC, MathUtil.RandomChoice(MinBlinkTime));
-            SetPersonality(PersonalityType.HAS_THINKING_DISEASE, MathUtil.RandomChoice(MinBlinkTime));
-            SetPersonality(PersonalityType.PARANOID, MathUtil.RandomChoice(MinBlinkTime));
+            // chance, and chocoholic below does the same.
+            SetPersonality(PersonalityType.Nervous, MathUtil.RandomChoice(MinBlinkTime));
+            SetPersonality(PersonalityType.Sociopathic, MathUtil.RandomChoice(MinBlinkTime));
+            SetPersonality(PersonalityType.Enthusiastic, MathUtil.RandomChoice(MinBlinkTime));
             // 0.125 is a 1 in 8 chance.
-            SetPersonality(PersonalityType.OPTIMISTIC, MathUtil.RandomChoice(0.125f));
-            SetPersonality(PersonalityType.PSYCHOPATHIC, MathUtil.RandomChoice(0.125f));
-            SetPersonality(PersonalityType.HARD_OF_HEARING, MathUtil.RandomChoice(0.125f));
+            SetPersonality(PersonalityType.Pretentious, MathUtil.RandomChoice(0.125f));
+            SetPersonality(PersonalityType.Weird, MathUtil.RandomChoice(0.125f));
+            SetPersonality(PersonalityType.Gay, MathUtil.RandomChoice(0.125f));
             // 0.0625 is a 1 in 16 chance.
-            SetPersonality(PersonalityType.STUPID, MathUtil.RandomChoice(0.0625f));
-            SetPersonality(PersonalityType.CREEPY, MathUtil.RandomChoice(0.0625f));
-            SetPersonality(PersonalityType.DIVORCED, MathUtil.RandomChoice(0.0625f));
-            SetPersonality(PersonalityType.COURAGEOUS, MathUtil.RandomChoice(0.0625f));
+            SetPersonality(PersonalityType.Religious, MathUtil.RandomChoice(0.0625f));
+            SetPersonality(PersonalityType.Nerd, MathUtil.RandomChoice(0.0625f));
+            SetPersonality(PersonalityType.Joker, MathUtil.RandomChoice(0.0625f));
+            SetPersonality(PersonalityType.Smoker, MathUtil.RandomChoice(0.0625f));
             // The chance depends on gender. Males roll against the instance's Radius and everyone
             // else against 0.15.
-            SetPersonality(PersonalityType.MEMORY_LOSS, MathUtil.RandomChoice(Appearance.Gender == Gender.Male ? Radius : 0.15f));
-            SetPersonality(PersonalityType.NARCISSISTIC, MathUtil.RandomChoice(MinBlinkTime));
-            // This is the reverse of the memory loss roll: males use 0.15 and everyone else uses
+            SetPersonality(PersonalityType.Alcoholic, MathUtil.RandomChoice(Appearance.Gender == GenderType.Male ? Radius : 0.15f));
+            SetPersonality(PersonalityType.Chocoholic, MathUtil.RandomChoice(MinBlinkTime));
+            // This is the reverse of the alcoholic roll: males use 0.15 and everyone else uses
             // Radius.
-            SetPersonality(PersonalityType.AMBIDEXTROUS, MathUtil.RandomChoice(Appearance.Gender == Gender.Male ? 0.15f : Radius));
-            SetPersonality(PersonalityType.AFFECTIONATE, MathUtil.RandomChoice(0.125f));
+            SetPersonality(PersonalityType.SexAddict, MathUtil.RandomChoice(Appearance.Gender == GenderType.Male ? 0.15f : Radius));
+            SetPersonality(PersonalityType.Homophobic, MathUtil.RandomChoice(0.125f));
         }
         #endregion Personality
 

@@ -46,7 +46,7 @@ namespace ZombieApocalypse
         public void IncrementGender()
         {
             Appearance = ModelManager.PickRandom(
-                (GenderType)Math.Min((int)Appearance.Gender + 1, (int)GenderType.Num - 1));
+                (GenderType)Math.Min((int)Appearance.Gender + 1, (int)GenderType.Count - 1));
         }
 
 
@@ -72,8 +72,8 @@ namespace ZombieApocalypse
         /// </summary>
         public void SetBodyModelf(float val)
         {
-            _appearance.BodyType = (BodyModelType)MathUtil.Clamp((int)(val + 0.5f), (int)BodyModelType.Thin,
-                (int)BodyModelType.Num - 1);
+            _appearance.BodyType = (BodyModelType)MathUtil.Clamp((int)(val + 0.5f), (int)BodyModelType.Male_Suit,
+                (int)BodyModelType.Count - 1);
             _appearance.ClothingVariation = Math.Min(_appearance.ClothingVariation, GetMaxClothingVariation());
         }
 
@@ -89,13 +89,13 @@ namespace ZombieApocalypse
         /// </summary>
         public void IncrementBodyModel()
         {
-            _appearance.BodyType = (BodyModelType)Math.Min((int)Appearance.BodyType + 1, (int)BodyModelType.Num - 1);
+            _appearance.BodyType = (BodyModelType)Math.Min((int)Appearance.BodyType + 1, (int)BodyModelType.Count - 1);
         }
 
 
         public void DecrementBodyModel()
         {
-            _appearance.BodyType = (BodyModelType)Math.Max((int)Appearance.BodyType - 1, (int)BodyModelType.Thin);
+            _appearance.BodyType = (BodyModelType)Math.Max((int)Appearance.BodyType - 1, (int)BodyModelType.Male_Suit);
         }
 
 
@@ -112,7 +112,7 @@ namespace ZombieApocalypse
         public void SetHairModelf(float val)
         {
             _appearance.HairType = (HairModelType)MathUtil.Clamp((int)(val + 0.5f),
-                (int)HairModelType.Celtic, (int)HairModelType.Num - 1);
+                (int)HairModelType.Male_Short, (int)HairModelType.Count - 1);
             _appearance.HatVariation = Math.Min(_appearance.HatVariation, GetMaxHatVariation());
         }
 
@@ -128,13 +128,13 @@ namespace ZombieApocalypse
         /// </summary>
         public void IncrementHairModel()
         {
-            _appearance.HairType = (HairModelType)Math.Min((int)Appearance.HairType + 1, (int)HairModelType.Num - 1);
+            _appearance.HairType = (HairModelType)Math.Min((int)Appearance.HairType + 1, (int)HairModelType.Count - 1);
         }
 
 
         public void DecrementHairModel()
         {
-            _appearance.HairType = (HairModelType)Math.Max((int)Appearance.HairType - 1, (int)HairModelType.Celtic);
+            _appearance.HairType = (HairModelType)Math.Max((int)Appearance.HairType - 1, (int)HairModelType.Male_Short);
         }
 
 
@@ -151,7 +151,7 @@ namespace ZombieApocalypse
         public void SetFacialHairTypef(float val)
         {
             _appearance.FacialHairType = (FacialHairType)MathUtil.Clamp((int)(val + 0.5f),
-                (int)FacialHairType.Beard, (int)FacialHairType.Num - 1);
+                (int)FacialHairType.Male_Beard, (int)FacialHairType.Count - 1);
         }
 
 
@@ -163,13 +163,13 @@ namespace ZombieApocalypse
 
         public void IncrementFacialHairType()
         {
-            _appearance.FacialHairType = (FacialHairType)Math.Min((int)Appearance.FacialHairType + 1, (int)FacialHairType.Num - 1);
+            _appearance.FacialHairType = (FacialHairType)Math.Min((int)Appearance.FacialHairType + 1, (int)FacialHairType.Count - 1);
         }
 
 
         public void DecrementFacialHairType()
         {
-            _appearance.FacialHairType = (FacialHairType)Math.Max((int)Appearance.FacialHairType - 1, (int)FacialHairType.Beard);
+            _appearance.FacialHairType = (FacialHairType)Math.Max((int)Appearance.FacialHairType - 1, (int)FacialHairType.Male_Beard);
         }
 
 
@@ -186,7 +186,7 @@ namespace ZombieApocalypse
         /// </summary>
         public void IncrementInfectionType()
         {
-            Infection = (InfectionType)Math.Min((int)Infection + 1, (int)InfectionType.Num - 1);
+            Infection = (InfectionType)Math.Min((int)Infection + 1, (int)InfectionType.Count - 1);
         }
 
 
@@ -206,7 +206,7 @@ namespace ZombieApocalypse
         #region Role
         public void IncrementRole()
         {
-            Role = (Role)Math.Min((int)Role + 1, (int)Role.Num);
+            Role = (Role)Math.Min((int)Role + 1, (int)Role.Count);
         }
 
 
@@ -229,7 +229,7 @@ namespace ZombieApocalypse
         /// </summary>
         public void IncrementRank()
         {
-            SetRank((Rank)Math.Min((int)Rank + 1, (int)Rank.Num));
+            SetRank((Rank)Math.Min((int)Rank + 1, (int)Rank.Count));
         }
 
 
@@ -790,7 +790,7 @@ namespace ZombieApocalypse
         /// True when any injury is bandaged below the given skill level, so a higher skill
         /// requirement counts more injuries as unbandaged.
         /// </summary>
-        public bool HasUnbandagedInjury(int skillLevel)
+        public bool HasUnbandagedInjury(int skillLevel = 0)
         {
             for (int i = 0; i < Injuries.Count; ++i)
             {
@@ -919,12 +919,12 @@ namespace ZombieApocalypse
                     switch (injury.Location)
                     {
                         case InjuryLocation.LeftLeg:
-                            if (Injuries[i].Type == InjuryType.Physical)
+                            if (Injuries[i].Type == InjuryType.Bullet)
                                 totalLeftLegInjuryAmount += Injuries[i].DamageAmount;
                             break;
 
                         case InjuryLocation.RightLeg:
-                            if (Injuries[i].Type == InjuryType.Physical)
+                            if (Injuries[i].Type == InjuryType.Bullet)
                                 totalRightLegInjuryAmount += Injuries[i].DamageAmount;
                             break;
                     }

@@ -173,7 +173,7 @@ namespace ZombieApocalypse
                 PlayVoiceSoundFromList(SoundManager.ZombieDieSounds);
             else
             {
-                CoreLib.Speech saySpeechOnDeath = StoryManager.Instance.GetSpeechForSituation(this, null, CoreLib.SpeechSituation.OnDeath);
+                CoreLib.Speech saySpeechOnDeath = StoryManager.Instance.GetSpeechForSituation(this, null, CoreLib.SpeechSituation.Death);
                 if (saySpeechOnDeath != null)
                 {
                     if (Speak(saySpeechOnDeath))
@@ -634,9 +634,9 @@ namespace ZombieApocalypse
                     // In combat, a stray hit from a non-enemy aimed at someone else is recorded as
                     // Attacked rather than WasAttacked.
                     if (InCombat && intendedTarget != this && !source.IsEnemy(this)) witnessed = false;
-                    Memory.OnMemorableEvent(witnessed ? MemoryType.WasAttacked : MemoryType.Attacked, source, this, damage, secret);
+                    Memory.OnMemorableEvent(witnessed ? MemoryType.IntentionallyHurt : MemoryType.AccidentallyHurt, source, this, damage, secret);
 
-                    CoreLib.Speech speechOnInjured = StoryManager.Instance.GetSpeechForSituation(this, source, CoreLib.SpeechSituation.OnInjured);
+                    CoreLib.Speech speechOnInjured = StoryManager.Instance.GetSpeechForSituation(this, source, CoreLib.SpeechSituation.Pain);
                     if (speechOnInjured != null)
                     {
                         if (Speak(speechOnInjured))

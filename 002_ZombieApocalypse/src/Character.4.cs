@@ -245,7 +245,7 @@ namespace ZombieApocalypse
             }
         }
 
-        public bool TryStartAnimation(Animation anim, Animation upperBodyAnim, Reaction reaction, Character interactionCharacter, AnimationVariation variationOverride)
+        public bool TryStartAnimation(Animation anim, Animation upperBodyAnim, Reaction reaction = Reaction.None, Character interactionCharacter = null, AnimationVariation variationOverride = AnimationVariation.Count)
         {
             // A new animation wins if its reaction ranks at least as high as the current one. A
             // lower-ranked one wins only if the current reaction is below FirstWholeBodyReaction
@@ -253,7 +253,7 @@ namespace ZombieApocalypse
             // reaction. Otherwise the call is refused and nothing changes.
             if (reaction >= _reaction || 
                 (_reaction < Reaction.FirstWholeBodyReaction && _animationPlayer.Finished) || 
-                (_reaction == Reaction.Movement && MovementType == MovementType.Idle))
+                (_reaction == Reaction.Movement && _movementType == MovementType.None))
             {
                 switch (_reaction)
                 {
@@ -327,7 +327,7 @@ namespace ZombieApocalypse
             }
         }
 
-        public bool TryStartDirectControlUpperBodyAnimation(Animation upperBodyAnim, AnimationVariation variationOverride)
+        public bool TryStartDirectControlUpperBodyAnimation(Animation upperBodyAnim, AnimationVariation variationOverride = AnimationVariation.Count)
         {
             if (_reaction <= Reaction.DirectControl ||
                 (_reaction < Reaction.FirstWholeBodyReaction && _animationPlayer.Finished))
@@ -412,7 +412,7 @@ namespace ZombieApocalypse
             switch (movementType)
             {
                 case MovementType.Walk:
-                    if (Zombie && _infection != InfectionType.Invisible)
+                    if (Zombie && Infection != InfectionType.Invisible)
                     {
                         if (!ShouldLimp())
                         {
@@ -589,8 +589,8 @@ namespace ZombieApocalypse
 
                     do
                     {
-                        TerrainCoord topLeftCorner = InsideBuilding.MinTile - new TerrainCoord(squareDist, squareDist);
-                        TerrainCoord bottomRightCorner = InsideBuilding.MaxTile + new TerrainCoord(squareDist, squareDist);
+                        TerrainCoord topLeftCorner = InsideBuilding.GetMinTile() - new TerrainCoord(squareDist, squareDist);
+                        TerrainCoord bottomRightCorner = InsideBuilding.GetMaxTile() + new TerrainCoord(squareDist, squareDist);
 
                         // bestDistSq resets on each ring, so a tile in a farther ring is never
                         // chosen once a nearer ring has a free tile.
@@ -701,27 +701,27 @@ namespace ZombieApocalypse
             switch (giftType)
             {
                 case GameObjectType.Bible:
-                    return HasPersonality(PersonalityType.DevoutlyReligious);
+                    return HasPersonality(PersonalityType.Religious);
                 case GameObjectType.ClassicNovel:
                     return HasPersonality(PersonalityType.LikesLiterature) || HasPersonality(PersonalityType.Pretentious);
                 case GameObjectType.DetectiveNovel:
                     // Males like these unless they like literature. Females like them only if
-                    // paranoid.
+                    // bullies.
                     return _appearance.Gender == GenderType.Male && !HasPersonality(PersonalityType.LikesLiterature) || 
-                        _appearance.Gender == GenderType.Female && HasPersonality(PersonalityType.Paranoid);
+                        _appearance.Gender == GenderType.Female && HasPersonality(PersonalityType.Bully);
                 case GameObjectType.RomanceNovel:
                     return _appearance.Gender == GenderType.Female && 
-                        !HasPersonality(PersonalityType.LikesLiterature) && !HasPersonality(PersonalityType.HighlySexual);
+                        !HasPersonality(PersonalityType.LikesLiterature) && !HasPersonality(PersonalityType.SexAddict);
                 case GameObjectType.SciFiNovel:
-                    return HasPersonality(PersonalityType.Geek);
+                    return HasPersonality(PersonalityType.Nerd);
                 case GameObjectType.TastefulEroticaNovel:
                     return HasPersonality(PersonalityType.Romantic);
                 case GameObjectType.Cigarettes:
-                    return HasPersonality(PersonalityType.Chainsmoker);
+                    return HasPersonality(PersonalityType.Smoker);
                 case GameObjectType.Wine:
                     return HasPersonality(PersonalityType.Alcoholic);
                 case GameObjectType.Chocolates:
-                    return HasPersonality(PersonalityType.ChocoholicFemale);
+                    return HasPersonality(PersonalityType.Chocoholic);
                 default:
                     return false;
             }
@@ -927,11 +927,11 @@ namespace ZombieApocalypse
             {
                 return;
             }
-            if (Zombie && _infection != InfectionType.Invisible)
+            if (Zombie && Infection != InfectionType.Invisible)
             {
                 return;
             }
-            if (actor.Zombie && actor._infection != InfectionType.Invisible)
+            if (actor.Zombie && actor.Infection != InfectionType.Invisible)
             {
                 // Normal zombies don't do anything interesting worth remembering.
                 return;

@@ -87,7 +87,7 @@ namespace ZombieApocalypse
 					if (gun != null)
 					{
 				        bool burst_fire = animEvent.EventType == AnimationEventType.BurstFire;
-						gun.OnFired(this, target, burst_fire, ignore_range: false, force_crit: false);
+						gun.OnFired(this, target, burst_fire, assassinate: false, secret: false);
 				    }
 
 					return true;
@@ -395,8 +395,8 @@ namespace ZombieApocalypse
 				Animation anim = (Animation)(AnimationManager.AnimationNameHashes.IndexOf(speech.AnimationHash) - 1);
 
 				// BlockEars and HeartAttack return to Idle1 afterwards. All other speech
-				// animations return to Idle2.
-				Animation end = (anim == Animation.BlockEars || anim == Animation.HeartAttack) ? Animation.Idle1 : Animation.Idle2;
+				// animations return to CarryEquipment.
+				Animation end = (anim == Animation.BlockEars || anim == Animation.HeartAttack) ? Animation.Idle1 : Animation.CarryEquipment;
 				_speechAnimStarted = TryStartAnimation(anim, end, Reaction.SpeechAnim) ? 1 : 0;
 			}
 
@@ -447,10 +447,10 @@ namespace ZombieApocalypse
 
 			switch (Speaking.Situation)
 			{
-				case SpeechSituation.StateGoalIntroReply:
-				case SpeechSituation.PlayerInitiative:
+				case SpeechSituation.Important:
+				case SpeechSituation.OpenerToSelf:
 					return false;
-				case SpeechSituation.Retaliation:
+				case SpeechSituation.UnderAttack:
 					return Speaking.AnimationHash == 0;
 
 				default:

@@ -60,7 +60,7 @@ namespace ZombieApocalypse
                 // it plays a side step, and beyond that it plays backward.
                 if (hud.WantLockOnTarget || FaceTarget != null)
                 {
-                    float moveAngle = MathUtil.GetAngleFromDir(_velocityXZ, FacingAngle);
+                    float moveAngle = MathUtil.GetAngleFromDir(_velocityXZ, _facingAngle);
                     float diff = MathUtil.SignedAngleDiff(moveAngle, DesiredFacingAngle);
                     if (diff >= -MathHelper.PiOver4 && diff <= MathHelper.PiOver4)
                     {
@@ -699,7 +699,7 @@ namespace ZombieApocalypse
                         anim = Animation.JogForward;
                         break;
                     case MovementType.Run:
-                        anim = GetFatigueMinusAdrenaline() < 1f ? Animation.Run : Animation.RunCautious;
+                        anim = GetFatigueMinusAdrenaline() < 1f ? Animation.Run : Animation.JogForward;
                         break;
                     case MovementType.JogAndAim:
                         if (FaceTarget != null)
@@ -721,7 +721,7 @@ namespace ZombieApocalypse
                             {
                                 anim = Animation.JogBackward;
                             }
-                            upperBodyAnim = _upperBodyAnimation == Animation.Attack ? Animation.AttackCautious : Animation.Aim;
+                            upperBodyAnim = _upperBodyAnimation == Animation.Attack ? Animation.Attack : Animation.Aim;
                         }
                         else
                         {
@@ -950,14 +950,14 @@ namespace ZombieApocalypse
             // or boxing event already queued, so each outcome is queued once. Queuing a speech
             // ends this update early.
             if (SparringPartner != null && !IsControllableByPlayer()
-                && !HasQueuedSpeechOfType(SpeechSituation.BoxingMatchTaunt)
-                && !HasQueuedSpeechOfType(SpeechSituation.BoxingMatchWin)
-                && !HasQueuedSpeechOfType(SpeechSituation.BoxingMatchLose)
+                && !HasQueuedSpeechOfType(SpeechSituation.FisticuffsYouRanAway)
+                && !HasQueuedSpeechOfType(SpeechSituation.FisticuffsYouWin)
+                && !HasQueuedSpeechOfType(SpeechSituation.FisticuffsIWin)
                 && !StoryManager.Instance.HasQueuedBoxingMatchEvents(this))
             {
                 if ((SparringPartner.PosXZ - PosXZ).LengthSquared() >= FisticuffsCancelDist * FisticuffsCancelDist)
                 {
-                    Speech speech = StoryManager.Instance.GetSpeechForSituation(this, SparringPartner, SpeechSituation.BoxingMatchTaunt);
+                    Speech speech = StoryManager.Instance.GetSpeechForSituation(this, SparringPartner, SpeechSituation.FisticuffsYouRanAway);
                     if (speech != null)
                     {
                         PushQueuedSpeech(speech, SparringPartner);
@@ -966,7 +966,7 @@ namespace ZombieApocalypse
                 }
                 else if (BloodLoss >= FisticuffsWinBloodLoss && BloodLoss >= SparringPartner.GetBloodLoss())
                 {
-                    Speech speech = StoryManager.Instance.GetSpeechForSituation(this, SparringPartner, SpeechSituation.BoxingMatchWin);
+                    Speech speech = StoryManager.Instance.GetSpeechForSituation(this, SparringPartner, SpeechSituation.FisticuffsYouWin);
                     if (speech != null)
                     {
                         PushQueuedSpeech(speech, SparringPartner);
@@ -975,7 +975,7 @@ namespace ZombieApocalypse
                 }
                 else if (SparringPartner.BloodLoss >= FisticuffsWinBloodLoss && SparringPartner.GetBloodLoss() >= BloodLoss)
                 {
-                    Speech speech = StoryManager.Instance.GetSpeechForSituation(this, SparringPartner, SpeechSituation.BoxingMatchLose);
+                    Speech speech = StoryManager.Instance.GetSpeechForSituation(this, SparringPartner, SpeechSituation.FisticuffsIWin);
                     if (speech != null)
                     {
                         PushQueuedSpeech(speech, SparringPartner);
@@ -989,7 +989,7 @@ namespace ZombieApocalypse
         {
             // Only non-zombie members of an Abandoned community reveal map tiles. The dead keep
             // revealing for LoseFogOfWarAfterDeathTime after death.
-            bool wantCache = Community != null && Community.CommunityType == CommunityType.Abandoned && !Zombie
+            bool wantCache = Community != null && Community.CommunityType == CommunityType.Player && !Zombie
                 && (Alive || (Session.Instance.Time - TimeOfDeath) < LoseFogOfWarAfterDeathTime);
 
             if (VisibleTilesCache == null && wantCache)

@@ -142,7 +142,7 @@ private bool ShouldReactToAttackSound(Character source, TileObject target)
     if (SquadLeader != null && targetCommunity != null && targetCommunity == SquadLeader.Community && source.Community.IsLooterCommunity()) {
         return true;
     }
-    if (CanFollowPlayer && targetCommunity != null && targetCommunity.CommunityType == CommunityType.PlayerCommunity && source.Community.IsLooterCommunity()) {
+    if (CanFollowPlayer && targetCommunity != null && targetCommunity.CommunityType == CommunityType.Player && source.Community.IsLooterCommunity()) {
         return true;
     }
     return false;
@@ -355,20 +355,20 @@ public void OnHearSound(AISoundType type, Character source, TileObject target)
             // the opposite gives -1. Traits not listed in the switch give 0 or 1.
             int value = HasPersonality(personalityType) ? 1 : 0;
             switch (personalityType) {
-                case PersonalityType.Charitable:    value -= HasPersonality(PersonalityType.Selfish) ? 1 : 0; break;
-                case PersonalityType.Selfish:       value -= HasPersonality(PersonalityType.Charitable) ? 1 : 0; break;
-                case PersonalityType.Lawful:        value -= HasPersonality(PersonalityType.Chaotic) ? 1 : 0; break;
-                case PersonalityType.Chaotic:       value -= HasPersonality(PersonalityType.Lawful) ? 1 : 0; break;
-                case PersonalityType.Good:          value -= HasPersonality(PersonalityType.Evil) ? 1 : 0; break;
-                case PersonalityType.Evil:          value -= HasPersonality(PersonalityType.Good) ? 1 : 0; break;
-                case PersonalityType.Friendly:      value -= HasPersonality(PersonalityType.Immodest) ? 1 : 0; break;
-                case PersonalityType.Immodest:      value -= HasPersonality(PersonalityType.Friendly) ? 1 : 0; break;
-                case PersonalityType.Coward:        value -= HasPersonality(PersonalityType.Strong) ? 1 : 0; break;
-                case PersonalityType.Strong:        value -= HasPersonality(PersonalityType.Coward) ? 1 : 0; break;
-                case PersonalityType.Paranoid:      value -= HasPersonality(PersonalityType.Trusting) ? 1 : 0; break;
-                case PersonalityType.Trusting:      value -= HasPersonality(PersonalityType.Paranoid) ? 1 : 0; break;
-                case PersonalityType.Optimist:      value -= HasPersonality(PersonalityType.Pessimist) ? 1 : 0; break;
-                case PersonalityType.Pessimist:     value -= HasPersonality(PersonalityType.Optimist) ? 1 : 0; break;
+                case PersonalityType.Compassionate: value -= HasPersonality(PersonalityType.Detatched) ? 1 : 0; break;
+                case PersonalityType.Detatched:     value -= HasPersonality(PersonalityType.Compassionate) ? 1 : 0; break;
+                case PersonalityType.Idealistic:    value -= HasPersonality(PersonalityType.Cynical) ? 1 : 0; break;
+                case PersonalityType.Cynical:       value -= HasPersonality(PersonalityType.Idealistic) ? 1 : 0; break;
+                case PersonalityType.Intelligent:   value -= HasPersonality(PersonalityType.Thick) ? 1 : 0; break;
+                case PersonalityType.Thick:         value -= HasPersonality(PersonalityType.Intelligent) ? 1 : 0; break;
+                case PersonalityType.Friendly:      value -= HasPersonality(PersonalityType.Withdrawn) ? 1 : 0; break;
+                case PersonalityType.Withdrawn:     value -= HasPersonality(PersonalityType.Friendly) ? 1 : 0; break;
+                case PersonalityType.Loyal:         value -= HasPersonality(PersonalityType.Fickle) ? 1 : 0; break;
+                case PersonalityType.Fickle:        value -= HasPersonality(PersonalityType.Loyal) ? 1 : 0; break;
+                case PersonalityType.Bully:         value -= HasPersonality(PersonalityType.Dominant) ? 1 : 0; break;
+                case PersonalityType.Dominant:      value -= HasPersonality(PersonalityType.Bully) ? 1 : 0; break;
+                case PersonalityType.Submissive:    value -= HasPersonality(PersonalityType.Bold) ? 1 : 0; break;
+                case PersonalityType.Bold:          value -= HasPersonality(PersonalityType.Submissive) ? 1 : 0; break;
             }
             return value;
         }
@@ -564,9 +564,9 @@ public void OnHearSound(AISoundType type, Character source, TileObject target)
                 withMinRespect -= MaxInventoryWeightAtMinStrength;
             }
 
-            // GetPersonality returns -1, 0 or 1, so a Strong person's attack line drops by 10 at
-            // the low-respect end, and a Coward's line rises by 10.
-            float strength = GetPersonality(PersonalityType.Strong);
+            // GetPersonality returns -1, 0 or 1, so a Fickle person's attack line drops by 10 at
+            // the low-respect end, and a Loyal one's line rises by 10.
+            float strength = GetPersonality(PersonalityType.Fickle);
             withMinRespect -= strength * 10f;
             withMaxRespect -= strength * MaxInventoryWeightAtMinStrength;
         }
@@ -575,9 +575,9 @@ public void OnHearSound(AISoundType type, Character source, TileObject target)
             withMaxApproval = 10f;
             withMinApproval = 90f;
             
-            float strength = GetPersonality(PersonalityType.Strong);
-            // Strong raises the respect needed at approval -100 from 90 to 130, beyond the clamp
-            // of 100. No amount of respect can then overcome the lowest approval; a Coward lowers
+            float strength = GetPersonality(PersonalityType.Fickle);
+            // Fickle raises the respect needed at approval -100 from 90 to 130, beyond the clamp
+            // of 100. No amount of respect can then overcome the lowest approval; Loyal lowers
             // it to 50.
             withMinApproval += strength * 40f;
         }
@@ -585,12 +585,12 @@ public void OnHearSound(AISoundType type, Character source, TileObject target)
         public void GetLeaveCommunityRespectThreshold(out float withMinApproval, out float withMaxApproval) {
             withMaxApproval = -60f;
             withMinApproval = 0f;
-            float selfish = GetPersonality(PersonalityType.Selfish);
-            // A Selfish person's high-approval end moves from -60 to -100 respect, so they leave
-            // more readily. Strong pushes the low-approval end up the same way.
+            float selfish = GetPersonality(PersonalityType.Detatched);
+            // A Detatched person's high-approval end moves from -60 to -100 respect, so they leave
+            // more readily. Fickle pushes the low-approval end up the same way.
             withMaxApproval -= selfish * 40f;
             
-            float strength = GetPersonality(PersonalityType.Strong);
+            float strength = GetPersonality(PersonalityType.Fickle);
             withMinApproval += strength * 40f;
         }
 
@@ -783,7 +783,7 @@ public override bool IsImpassable(Character requester, int options, TerrainCoord
         }
 
         #region Leader commands
-        public void SetLeaderCommand(Goal goal, TileObject target, bool fromPlayer) {
+        public void SetLeaderCommand(Goal goal, TileObject target, bool fromPlayer = false) {
             // We always have a Self goal to fall back on
             if (_goal != null) {
                 _goal.SetLeaderCommand(this, null, goal, target, fromPlayer);

@@ -104,7 +104,7 @@ namespace ZombieApocalypse
 			OnMoved(oldTile, Tile);
 		}
 
-		public void AddVelocityXZ(Vector2 velXZ, bool setFollowMeDir)
+		public void AddVelocityXZ(Vector2 velXZ, bool setFollowMeDir = false)
 		{
 			// Velocities accumulate within an update; ClearVelocityXZ resets them and takes the
 			// character off the movers list.
@@ -606,10 +606,10 @@ namespace ZombieApocalypse
 					// Emoticons must be ordered by Pos; the loop stops at the first one not yet
 					// reached, so the last one passed sets the mood. An empty SpeakingText or zero
 					// lips time would make this a division by zero.
-					if (t / f < (float)SpeakingEmoticons[i].Pos / (float)SpeakingText.Length)
+					if (t / f < (float)SpeakingEmoticons[i].SplitPos / (float)SpeakingText.Length)
 						break;
 
-					mood = SpeakingEmoticons[i].Mood;
+					mood = (Mood)SpeakingEmoticons[i].Emoticon;
 					moodT = 1.0f;
 					done = true;
 				}

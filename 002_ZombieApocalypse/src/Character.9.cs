@@ -577,11 +577,11 @@ namespace ZombieApocalypse
                 effect.LightSpecularColour.SetValue(Vector3.Zero);
             }
 
-            if (drawParams.ViewType == ViewType.Full)
+            if (drawParams.ViewType == ViewType.Main)
             {
                 // Squad overlays are shown only while the focus arrow timer is running or the game
                 // is paused.
-                if (Hud.Instance.FocusedCharacterArrowTimeout > 0f || Session.Instance.PlaySpeed == PlaySpeedType.Paused)
+                if (Hud.Instance.FocusedCharacterArrowTimeout > 0f || Session.Instance.PlaySpeed == PlaySpeed.Paused)
                 {
                     if (IsInSameSquad(Session.Instance.ControlledCharacter))
                     {

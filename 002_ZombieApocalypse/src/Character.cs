@@ -687,10 +687,10 @@ namespace ZombieApocalypse
                     // example, a day length of 600 going from 1150 to 1250 crosses 1200 and speaks
                     // once.
                     if (Math.Floor(BloodSugar / Sun.DayLengthSecs) > Math.Floor(old / Sun.DayLengthSecs) &&
-                        !HasQueuedSpeechOfType(CoreLib.SpeechSituation.Instruction_OutOfInsulin) &&
+                        !HasQueuedSpeechOfType(CoreLib.SpeechSituation.InsulinWarning) &&
                         this.Inventory.FindItemOfType(GameObjectType.Insulin) == null)
                     {
-                        CoreLib.Speech seek = StoryManager.Instance.GetSpeechForSituation(this, null, CoreLib.SpeechSituation.Instruction_OutOfInsulin);
+                        CoreLib.Speech seek = StoryManager.Instance.GetSpeechForSituation(this, null, CoreLib.SpeechSituation.InsulinWarning);
                         if (seek != null)
                             PushQueuedSpeech(seek, null);
                     }

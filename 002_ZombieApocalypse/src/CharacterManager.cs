@@ -265,7 +265,7 @@ namespace ZombieApocalypse
 							character.AddVelocityXZ(tileVec * tilePen * 1.001f);
 
 							// Finally, do any gates
-							if (character.GetMovementType() != Character.MovementType.None &&
+							if (character.GetMovementType() != MovementType.None &&
 								character.GetRouteCount() > 0)
 							{
 								Gate gate = terrain.GetProp(tileToPushBy.X, tileToPushBy.Y) as Gate;

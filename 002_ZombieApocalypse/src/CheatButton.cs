@@ -147,7 +147,7 @@ namespace ZombieApocalypse
 				// A throwaway instance is created only to read its display name, icon and whether
 				// it is a Prop; it is never added to the game.
 				GameObject go = Activator.CreateInstance( _spawnType ) as GameObject;
-				if( _onClickedMode == CheatMenu.Mode.Equipment ) {
+				if( _onClickedMode == CheatMenu.Mode.Invalid ) {
 					_caption = go.GetDisplayNameString();
 					Equipment equipment = go as Equipment;
 					if( equipment != null ) {
@@ -210,7 +210,7 @@ namespace ZombieApocalypse
 
 		public bool CanClick()
 		{
-			return _onClickedFunc != null || _onClickedMode != CheatMenu.Mode.None || _spawnType != null || _infectionType != InfectionType.None;
+			return _onClickedFunc != null || _onClickedMode != CheatMenu.Mode.Invalid || _spawnType != null || _infectionType != InfectionType.None;
 		}
 
 		public void OnClicked()
@@ -225,7 +225,7 @@ namespace ZombieApocalypse
 					Populate();
 				}
 				return;
-			} else if( _onClickedMode != CheatMenu.Mode.None ) {
+			} else if( _onClickedMode != CheatMenu.Mode.Invalid ) {
 				CheatMenu cheatMenu = new CheatMenu( _onClickedMode );
 				cheatMenu.SpawnCommunity = _community;
 				cheatMenu.SpawnBuildingType = _spawnType;
@@ -266,9 +266,9 @@ namespace ZombieApocalypse
 						}
 					}
 				} else {
-					// Buildings picked from the shanty-town list open the upgrades list; other
-					// building types open a menu with no items.
-					CheatMenu.Mode mode = ( ((Parent as CheatMenu)._mode == CheatMenu.Mode.ShantyTownBuildings) ? CheatMenu.Mode.Upgrades : CheatMenu.Mode.NoItems );
+					// Buildings picked from the shanty-town list ask for the owning community; other
+					// building types are placed at once.
+					CheatMenu.Mode mode = ( ((Parent as CheatMenu)._mode == CheatMenu.Mode.ShantyTownBuildings) ? CheatMenu.Mode.ChooseBuildingCommunity : CheatMenu.Mode.SpawnBuilding );
 					CheatMenu cheatMenu = new CheatMenu( mode );
 					cheatMenu.SpawnBuildingType = _spawnType;
 					( Parent as CheatMenu ).SetChild( cheatMenu );

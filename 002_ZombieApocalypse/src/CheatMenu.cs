@@ -393,7 +393,7 @@ namespace ZombieApocalypse
 					(child as WidgetImage).Size.X = Size.X;
 			}
 
-			WidgetText closeButton = new CheatMenuCloseButton(GameImpl.Instance.LineHeight);
+			CheatMenuCloseButton closeButton = new CheatMenuCloseButton(GameImpl.Instance.LineHeight);
 			// The width must fit the title and the close button on the top row, with the close
 			// button aligned to the right border.
 			Size.X = Math.Max(Size.X, DefaultBorderWidth + title.Size.X + closeButton.Size.X + DefaultBorderWidth);

@@ -14,5 +14,6 @@ namespace ZombieApocalypse
         HunterZombie, // an ambient zombie that has occasionally hunted down a survivor
         HunterLooter, // an ambient looter that has occasionally hunted down a survivor
         Count,
+        Intruders,
     }
 }

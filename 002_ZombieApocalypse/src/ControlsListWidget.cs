@@ -57,7 +57,7 @@ namespace ZombieApocalypse
         inputWidget.LocalOffset = new Vector2(captionText.Right() + Widget.DefaultSpacing, height * 0.5f - inputWidget.Size.Y * 0.5f);
         AddChild(inputWidget);
 
-        string text = Input.Instance.GetInputName(InputFunction);
+        string text = Input.Instance.GetInputName(InputFunction, inputWidget.NeverPad);
         // GetInputName may return null, and then only the icon is shown.
         if (text != null)
         {

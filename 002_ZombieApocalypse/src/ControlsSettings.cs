@@ -182,13 +182,13 @@ namespace ZombieApocalypse {
         /// vanish at once.
         /// </summary>
         private void ToggleMouseLook() {
-            Input.Instance.SetInputMappingMouseButton( InputFunction.RotateCamera, this.MouseLook() ? MouseButtons.None : MouseButtons.Movement, true );
+            Input.Instance.SetInputMappingMouseButton( InputFunction.RotateCamera, this.MouseLook() ? MouseButtons.None : MouseButtons.Move, true );
             UpdateControlsList();
             SaveRequired = true;
         }
 
         private void ToggleMouseTarget() {
-            Input.Instance.SetInputMappingMouseButton( InputFunction.Target, this.MouseTarget() ? MouseButtons.None : MouseButtons.Movement, true );
+            Input.Instance.SetInputMappingMouseButton( InputFunction.Target, this.MouseTarget() ? MouseButtons.None : MouseButtons.Move, true );
             UpdateControlsList();
             SaveRequired = true;
         }

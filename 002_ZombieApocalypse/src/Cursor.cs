@@ -292,10 +292,10 @@ namespace ZombieApocalypse
                     int ownerId = terrain.GetOwnerCommunityIdForLookupSquare(lookupX, lookupY);
                     if (ownerId != 0)
                     {
-                        Community owner = GameObjectManager.Instance.FindGameObjectByID(ownerId) as Community;
+                        Community owner = GameObjectManager.Instance.GetObjectByUniqueID(ownerId) as Community;
                         // Land of the initial player community, or of a community with no living
                         // non-zombie members, does not block building.
-                        if (owner != null && owner.CommunityType != CommunityType.InitialPlayer && owner.GetLivingNonZombieMemberCount() > 0)
+                        if (owner != null && owner.CommunityType != CommunityType.Player && owner.GetLivingNonZombieMemberCount() > 0)
                         {
                             return false;
                         }
@@ -342,8 +342,8 @@ namespace ZombieApocalypse
             int ownerId = terrain.GetOwnerCommunityIdForTile(tile.X, tile.Y);
             if (ownerId != 0)
             {
-                Community owner = GameObjectManager.Instance.FindGameObjectByID(ownerId) as Community;
-                if (owner != null && owner.CommunityType != CommunityType.InitialPlayer && owner.GetLivingNonZombieMemberCount() > 0)
+                Community owner = GameObjectManager.Instance.GetObjectByUniqueID(ownerId) as Community;
+                if (owner != null && owner.CommunityType != CommunityType.Player && owner.GetLivingNonZombieMemberCount() > 0)
                 {
                     return false;
                 }
@@ -788,7 +788,7 @@ namespace ZombieApocalypse
                                         // by someone else.
                                         bool canBeRemoved = Buildable.FindIndexByType(target.GetGameObjectType()) != -1;
 
-                                        newHoldAlternateAction = canBeRemoved ? CursorAction.Dismantle : CursorAction.RemoveFromWorld;
+                                        newHoldAlternateAction = canBeRemoved ? CursorAction.Demolish : CursorAction.Abandon;
                                         newHoldAlternateActionDisabled = false;
                                         if (canBeRemoved)
                                         {
@@ -957,7 +957,7 @@ namespace ZombieApocalypse
                             {
                                 // Ripe maize of another community is offered as stealing. Both
                                 // harvest and steal need room for one ear of corn.
-                                newAction = targetAsMaize.CommunityId == controlledCharacter.Community.Id ? CursorAction.HarvestCrop : CursorAction.Steal;
+                                newAction = targetAsMaize.CommunityId == controlledCharacter.Community.Id ? CursorAction.Harvest : CursorAction.StealCrops;
                                 newActionDisabled = !controlledCharacter.HasInventorySpaceFor( EarOfCorn.Weight);
                             }
                         }
@@ -993,12 +993,12 @@ namespace ZombieApocalypse
                         }
                         else if (targetAsCharacter != null && !targetAsCharacter.Alive)
                         {
-                            newAction = targetAsCharacter.Inventory.Count > 0 ? CursorAction.Search : CursorAction.Embalm;
+                            newAction = targetAsCharacter.Inventory.Count > 0 ? CursorAction.Take : CursorAction.TakeEmpty;
                             newActionDisabled = false;
                         }
                         else if (targetProp != null && targetProp.GetMaxInventoryWeight() > 0.0f)
                         {
-                            newAction = targetProp.Inventory.Count > 0 ? CursorAction.Search : CursorAction.Investigate;
+                            newAction = targetProp.Inventory.Count > 0 ? CursorAction.Take : CursorAction.TakeEmpty;
                             newActionDisabled = false;
                             if (session.GatherEnabled && targetProp.Inventory.Count > 0)
                             {
@@ -1195,8 +1195,8 @@ namespace ZombieApocalypse
                         {
                             switch (replyCondition.Type)
                             {
-                                case ConditionType.JoinCommunity:
-                                case ConditionType.Opinion:
+                                case ConditionType.WantJoinCommunity:
+                                case ConditionType.Approval:
                                 case ConditionType.Respect:
                                     marker = replyCondition;
                                     break;
@@ -1238,7 +1238,7 @@ namespace ZombieApocalypse
                     Condition conditionMarker = SuccessfulResponseConditions[i2];
                     switch (SuccessfulResponseConditions[i2].Type)
                     {
-                        case ConditionType.Opinion:
+                        case ConditionType.Approval:
                         {
                             // Data is the threshold and Data2 the spread. The quad runs from that
                             // band out to ChangeOpinionDistance, far past the clipped edge. For
@@ -1267,7 +1267,7 @@ namespace ZombieApocalypse
                             attracted |= Character.RespectExceeds(opinion, approval, conditionMarker.Data, conditionMarker.Data2);
                             break;
                         }
-                        case ConditionType.JoinCommunity:
+                        case ConditionType.WantJoinCommunity:
                         {
                             // We can join a community as well.
                             targetAsCharacter.GetJoinCommunityRespectThreshold(out float respectMax, out float respectMin);

@@ -81,7 +81,7 @@ namespace ZombieApocalypse
         }
 
         // Create from existing EquipmentContainer
-        public static EquipmentContainerWidget CreateOrRefresh(Widget[] children, EquipmentContainer equipmentContainer, BasicModelObject carrier, float height, Character tradingWith, bool disabled)
+        public static EquipmentContainerWidget CreateOrRefresh(Widget[] children, EquipmentContainer equipmentContainer, BasicModelObject carrier, float height, Character tradingWith, bool disabled = false)
         {
             EquipmentContainerWidget equipmentContainerWidget = null;
             // A widget already showing this container is reused and only repopulated; it keeps its
@@ -179,7 +179,7 @@ namespace ZombieApocalypse
             }
 
             // Sort anything we need:
-            if (Session.Instance.InventorySortBy != SortBy.None)
+            if (Session.Instance.InventorySortBy != SortBy.Time)
             {
                 // List.Sort is not stable, so items with equal scores may come out in any order.
                 Temp.Sort(EquipmentSorter);
@@ -188,7 +188,7 @@ namespace ZombieApocalypse
             // Sort descending:
             if (Session.Instance.InventorySortOrder == SortOrder.Descending)
             {
-                // The sort is always ascending, so reversing gives descending; with SortBy.None it
+                // The sort is always ascending, so reversing gives descending; with SortBy.Time it
                 // just reverses the container's order.
                 Temp.Reverse();
             }

@@ -778,7 +778,7 @@ namespace ZombieApocalypse
         {
             Left, Centre, Right
         }
-        public static Vector2 DrawString(this SpriteBatch spriteBatch, SpriteFont font, string text, float maxWidth, Vector2 position, Color color, Justify justify, float transition)
+        public static Vector2 DrawString(this SpriteBatch spriteBatch, SpriteFont font, string text, float maxWidth, Vector2 position, Color color, Justify justify, float transition = 1f)
         {
             return spriteBatch.DrawString(font, text, maxWidth, position, color, justify, transition, font == GameImpl.Instance.MiramonteOutlinedDouble ? GameImpl.MiramonteOutlinedDoubleDefaultScale : GameImpl.MiramonteDefaultScale);
         }
@@ -859,7 +859,7 @@ namespace ZombieApocalypse
                 start = end;
             }
         }
-        public static Vector2 DrawString(this SpriteBatch spriteBatch, SpriteFont font, StringBuilder text, float maxWidth, Vector2 position, Color color, Justify justify, float transition)
+        public static Vector2 DrawString(this SpriteBatch spriteBatch, SpriteFont font, StringBuilder text, float maxWidth, Vector2 position, Color color, Justify justify, float transition = 1f)
         {
             return spriteBatch.DrawString(font, text, maxWidth, position, color, justify, transition, font == GameImpl.Instance.MiramonteOutlinedDouble ? GameImpl.MiramonteOutlinedDoubleDefaultScale : GameImpl.MiramonteDefaultScale);
         }

@@ -68,7 +68,7 @@ namespace ZombieApocalypse
                     }
                         
                     Speech speech = StoryManager.Instance.GetSpeechForSituation(character, targetCharacter,
-                        SpeechSituation.OpinionAboutTargetCharacter, index);
+                        SpeechSituation.Opinion, index);
                     if (speech != null)
                     {
                         _speeches.Add(SpeechWithParams.Create(speech, index));
@@ -77,7 +77,7 @@ namespace ZombieApocalypse
                 }
             }
             Speech speechGeneral = StoryManager.Instance.GetSpeechForSituation(character, targetCharacter,
-                SpeechSituation.OpinionAboutTargetCharacterGeneral);
+                SpeechSituation.AskOpinion);
             if (speechGeneral != null)
                 _speeches.Add(SpeechWithParams.Create(speechGeneral, 0));
 

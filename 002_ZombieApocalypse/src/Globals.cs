@@ -111,8 +111,15 @@ namespace ZombieApocalypse
         StruggleFree,
         DamagedRagdoll,
         Die,
+        FinalDie,
 
-        Count
+        Count,
+
+        /// <summary>
+        /// Reactions below this one play on the upper body and may be replaced once their animation
+        /// has finished; from Hugged up they take the whole body.
+        /// </summary>
+        FirstWholeBodyReaction = Hugged
     }
 
     public enum Mood
@@ -202,7 +209,8 @@ namespace ZombieApocalypse
         Grass = 0x4,
         BuiltOn = 0x8,
         Spawnable = 0x10,
-        Enclosed = 0x20
+        Enclosed = 0x20,
+        HasEncloseAreaObject = 0x40
     }
 
     public enum TerrainType
@@ -286,7 +294,8 @@ namespace ZombieApocalypse
     {
         Torso,
         Head,
-        Legs
+        Legs,
+        AutoDetect
     }
 
     public enum SpecialEffectPriority

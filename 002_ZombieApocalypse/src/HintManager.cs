@@ -554,7 +554,7 @@ namespace ZombieApocalypse
 					// Only a non-limping zombie qualifies. It must be the only zombie on screen,
 					// the character must face at most one attacker, and firearms skill must allow
 					// aiming at the legs.
-					if( lockedTarget != null && lockedTarget.Zombie && lockedTarget.Alive && lockedTarget.ShouldLimp() == false && HasBeenAWhileSinceLastHint() && Hud.Instance.TargetBodyLocationToAimFor == TargettableBodyLocation.Body && GetNumZombiesOnScreen() == 1 && controlled.UnderAttackRefCount <= 1 && controlled.EquipedItem as Gun != null && controlled.GetSkillLevelWithEffects( SkillType.Firearms ) >= Hud.GetSkillRequiredToTargetBodyLocation( TargettableBodyLocation.Legs ) )
+					if( lockedTarget != null && lockedTarget.Zombie && lockedTarget.Alive && lockedTarget.ShouldLimp() == false && HasBeenAWhileSinceLastHint() && Hud.Instance.TargetBodyLocationToAimFor == TargettableBodyLocation.Torso && GetNumZombiesOnScreen() == 1 && controlled.UnderAttackRefCount <= 1 && controlled.EquipedItem as Gun != null && controlled.GetSkillLevelWithEffects( SkillType.Firearms ) >= Hud.GetSkillRequiredToTargetBodyLocation( TargettableBodyLocation.Legs ) )
 						OnWantLegshot( controlled );
 				}
 				#endregion
@@ -562,7 +562,7 @@ namespace ZombieApocalypse
 				else if( IsHintCurrentlyAllowed( Hint.Headshot ) )
 				{
 					Character lockedTarget = Hud.Instance.LockedTargetObject as Character;
-					if( lockedTarget != null && lockedTarget.Zombie && lockedTarget.Alive && HasBeenAWhileSinceLastHint() && Hud.Instance.TargetBodyLocationToAimFor == TargettableBodyLocation.Body && GetNumZombiesOnScreen() == 1 && controlled.UnderAttackRefCount <= 1 && controlled.EquipedItem as Gun != null && controlled.GetSkillLevelWithEffects( SkillType.Firearms ) >= Hud.GetSkillRequiredToTargetBodyLocation( TargettableBodyLocation.Head ) )
+					if( lockedTarget != null && lockedTarget.Zombie && lockedTarget.Alive && HasBeenAWhileSinceLastHint() && Hud.Instance.TargetBodyLocationToAimFor == TargettableBodyLocation.Torso && GetNumZombiesOnScreen() == 1 && controlled.UnderAttackRefCount <= 1 && controlled.EquipedItem as Gun != null && controlled.GetSkillLevelWithEffects( SkillType.Firearms ) >= Hud.GetSkillRequiredToTargetBodyLocation( TargettableBodyLocation.Head ) )
 						OnWantHeadshot( controlled );
 				}
 				#endregion
@@ -946,7 +946,7 @@ namespace ZombieApocalypse
 					case Hint.FastForwarded:
 						// Stays only while play speed is SuperFast or higher, going by the
 						// PlaySpeed order.
-						if( Session.Instance.PlaySpeed < PlaySpeed.SuperFast || Session.Instance.Time - CurrentHintStartTime >= HintShowTime )
+						if( Session.Instance.PlaySpeed < PlaySpeed.FastForwardx2 || Session.Instance.Time - CurrentHintStartTime >= HintShowTime )
 							ClearCurrentHint();
 						break;
 					#endregion

@@ -32,7 +32,7 @@ public class InfoFile : WidgetContainer{
 	/// selected picks the starting page by exact runtime type. When it is null, the file opens on
 	/// the first page.
 	/// </summary>
-	public static InfoFile Create(BasicModelObject obj, Type selected) {
+	public static InfoFile Create(BasicModelObject obj, Type selected = null) {
 		var file = new InfoFile(obj, true);
 
 		Character c = obj as Character;

@@ -161,7 +161,7 @@ namespace ZombieApocalypse
             }
             else
             {
-                return GameObjectManager.Instance.FindGameObjectByID(CommunityId) as Community;
+                return GameObjectManager.Instance.GetObjectByUniqueID(CommunityId) as Community;
             }
         }
 
@@ -273,7 +273,7 @@ namespace ZombieApocalypse
             if (community != null &&
                 community.CommunityType != CommunityType.Player &&
                 community.GetCurrentMaizeCropCount() == 0 &&
-                (Session.Instance.CommunityManager.GetRelationship(community, Session.Instance.CommunityManager.PlayerCommunity) < RelationshipLevel.Non_Aggression))
+                (Session.Instance.CommunityManager.GetRelationship(community, Session.Instance.CommunityManager.PlayerCommunity) == CommunityRelationshipType.Hostile))
             {
                 Awardments.Instance.AddAwardmentProgress(Awardment.StarveThemOut);
             }

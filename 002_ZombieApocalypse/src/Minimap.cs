@@ -643,7 +643,7 @@ namespace ZombieApocalypse
 					
 					// Empty places that have never been explored stay hidden, unless fog of war is
 					// off.
-					if (!hasInhabitants && FogOfWar.DebugFogOfWarEnabled && !terrain.FogOfWar.IsAnyTileInRectCornersExplored(bmo.MinTile, bmo.MaxTile))
+					if (!hasInhabitants && FogOfWar.DebugFogOfWarEnabled && !terrain.FogOfWar.IsAnyTileInRectCornersExplored(bmo.GetMinTile(), bmo.GetMaxTile()))
 						continue;
 				}
 
@@ -692,9 +692,9 @@ namespace ZombieApocalypse
 					icon.LocalOffset = new Vector2(x, y);
 					HoverWidget.AddChild(icon);
 
-					StringBuilder text = new StringBuilder(50);
-					HoverObject.BuildDisplayName(text, false);
-					WidgetText widget = new WidgetText(text, Widget.StyleType.Default);
+					StringBuilder displayName = new StringBuilder(50);
+					HoverObject.BuildDisplayName(displayName, false);
+					WidgetText widget = new WidgetText(displayName, Widget.StyleType.Default);
 					widget.MaxWidth = HoverWidget.Size.X - Widget.DefaultSpacing * 2 - bigIcon - Widget.DefaultSpacing;
 					widget.LocalOffset = new Vector2(x + bigIcon + Widget.DefaultSpacing, y);
 					HoverWidget.AddChild(widget);

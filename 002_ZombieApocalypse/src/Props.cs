@@ -332,7 +332,7 @@ namespace ZombieApocalypse
             if (_destroyed) {return false;}
             if (!Hud.Instance.WantLockOnTarget) { return false; }
             if (!FogOfWar.DebugFogOfWarEnabled) { return true; }
-            return Terrain.Instance.FogOfWar.IsAnyTileInRectExplored(MinTile, MaxTile);
+            return Terrain.Instance.FogOfWar.IsAnyTileInRectExplored(GetMinTile(), GetMaxTile());
         }
 
         private Vector3 RotAxis = Vector3.UnitX;
@@ -531,7 +531,7 @@ namespace ZombieApocalypse
             if (_destroyed) { return false; }
             if (!Hud.Instance.WantLockOnTarget) { return false; }
             if (!FogOfWar.DebugFogOfWarEnabled) { return true; }
-            return Terrain.Instance.FogOfWar.IsAnyTileInRectExplored(MinTile, MaxTile);
+            return Terrain.Instance.FogOfWar.IsAnyTileInRectExplored(GetMinTile(), GetMaxTile());
         }
 
         public void OnBulletHit(Character shooter)

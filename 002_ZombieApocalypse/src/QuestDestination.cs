@@ -87,7 +87,7 @@ namespace ZombieApocalypse
 
             switch (_hideDestMarkerCondition)
             {
-                case CoreLib.HideDestMarkerCondition.TargetCharacterIsDead:
+                case CoreLib.HideDestMarkerCondition.Dead:
                     var character = _target as Character;
                     if (character != null && !character.Alive)
                     {
@@ -97,7 +97,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case CoreLib.HideDestMarkerCondition.TargetCharacterVotesForAction:
+                case CoreLib.HideDestMarkerCondition.Voted:
                     var character2 = _target as Character;
                     // A vote of any nonzero value, or a target who is dead or a zombie, ends the
                     // marker.
@@ -109,7 +109,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case CoreLib.HideDestMarkerCondition.TriggerInteractiveIsFinished:
+                case CoreLib.HideDestMarkerCondition.Built:
                     // Hides the marker once the target no longer reports under-construction info.
                     if (_target != null && _target.GetUnderConstructionInfo() == null)
                     {
@@ -122,7 +122,7 @@ namespace ZombieApocalypse
                 // Unlike the other cases, the marker is not removed here. The caller is only asked
                 // to refresh, and the rest of Update, including the bounding box, is skipped while
                 // the variable is set.
-                case CoreLib.HideDestMarkerCondition.FemaHasSurrendered:
+                case CoreLib.HideDestMarkerCondition.FEMASurrendered:
                     if (StoryManager.Instance.GetVariable(StoryManager.VAR_FemaSurrendered) != 0)
                     {
                         wantRefresh = true;
@@ -150,14 +150,14 @@ namespace ZombieApocalypse
         {
             switch (_hideDestMarkerCondition)
             {
-                case CoreLib.HideDestMarkerCondition.WhenInsideAFence:
+                case CoreLib.HideDestMarkerCondition.HasWoodFence:
                     {
                         var c = _target.GetCentreTile();
                         if (Terrain.Instance.GetFence(c.X, c.Y, GameObjectType.CorrugatedFence) != null)
                             return true;
                     }
                     break;
-                case CoreLib.HideDestMarkerCondition.WhenInsideAGate:
+                case CoreLib.HideDestMarkerCondition.HasWoodGate:
                     {
                         var c = _target.GetCentreTile();
                         if (Terrain.Instance.GetProp(c.X, c.Y) is CorrugatedFenceGate)

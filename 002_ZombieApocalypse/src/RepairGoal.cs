@@ -29,7 +29,7 @@ namespace ZombieApocalypse
         /// Fractional resource carried between swings, indexed by ResourceType; one item adds 1.0
         /// and each swing spends up to the per-swing amount, so an item can cover several swings.
         /// </summary>
-        private float[] LeftOverResources = new float[(int)ResourceType.NumResourceTypes];
+        private float[] LeftOverResources = new float[(int)ResourceType.Count];
 
         public override GoalType GetGoalType()
         {
@@ -215,7 +215,7 @@ namespace ZombieApocalypse
                         if (prop != null)
                             prop.SetCommunity(character.Community);
 
-                        var speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.DoneCapturingBuilding);
+                        var speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.CaptureComplete);
                         character.Speak(speech);
                         character.SetRole(Role.None);
                         return null;
@@ -248,7 +248,7 @@ namespace ZombieApocalypse
                             }
                         }
 
-                        var speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.DoneRepairingBuilding);
+                        var speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.RepairsComplete);
                         character.Speak(speech);
                         character.SetRole(Role.None);
                         return null;
@@ -388,7 +388,7 @@ namespace ZombieApocalypse
                         resourceEquip, (int)Math.Ceiling(Building.GetCaptureResourceNeeded()), false, _movementType);
                 else
                 {
-                    var speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.HaveNoInventorySpaceForBuildingResource);
+                    var speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.GatherTooHeavy);
                     character.Speak(speech);
                     character.SetRole(Role.None);
                     return null;
@@ -396,7 +396,7 @@ namespace ZombieApocalypse
             }
             else
             {
-                var speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.HaveNoBuildingResourceToPickUp);
+                var speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.InsufficientResources);
                 if (speech != null)
                     character.Speak(speech);
 

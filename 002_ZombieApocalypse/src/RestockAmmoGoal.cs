@@ -160,7 +160,7 @@ namespace ZombieApocalypse
             // locate the closest place with ammo, measured in walking time
             Vector2 posXZ = character.PosXZ;
             BasicModelObject ammoSource = null;
-            CoreLib.SpeechSituation ammoSpeechSituation = CoreLib.SpeechSituation.WhereSuppliesAtNonHome;
+            CoreLib.SpeechSituation ammoSpeechSituation = CoreLib.SpeechSituation.ScavengingAmmo;
             // Only sources under 30 s of straight-line walking count; each match lowers the limit,
             // so the nearest one wins.
             float ammoSourceTime = 30.0f;
@@ -179,7 +179,7 @@ namespace ZombieApocalypse
                             {
                                 ammoSourceTime = time;
                                 ammoSource = ch;
-                                ammoSpeechSituation = CoreLib.SpeechSituation.WhereSuppliesAtNonHome;
+                                ammoSpeechSituation = CoreLib.SpeechSituation.ScavengingAmmo;
                             }
                         }
                     }
@@ -193,7 +193,7 @@ namespace ZombieApocalypse
                 float time = (MathUtil.ToXZ(prop.Position) - posXZ).Length() / Character.WalkSpeed;
                 if (time < ammoSourceTime)
                 {
-                    if (terrain.FogOfWar.IsAnyTileInRectCornersExplored(prop.MinTile, prop.MaxTile))
+                    if (terrain.FogOfWar.IsAnyTileInRectCornersExplored(prop.GetMinTile(), prop.GetMaxTile()))
                     {
                         if (prop.Inventory.HasAmmo(hasPistol, hasShotgun, hasRifle, hasSnipe, hasRPG))
                         {
@@ -206,7 +206,7 @@ namespace ZombieApocalypse
                                 {
                                     ammoSourceTime = time;
                                     ammoSource = prop;
-                                    ammoSpeechSituation = prop.Community == character.Community ? CoreLib.SpeechSituation.WhereSuppliesAtHome : CoreLib.SpeechSituation.WhereSuppliesAtNonHome;
+                                    ammoSpeechSituation = prop.Community == character.Community ? CoreLib.SpeechSituation.FindingAmmo : CoreLib.SpeechSituation.ScavengingAmmo;
                                 }
                             }
                         }
@@ -217,7 +217,7 @@ namespace ZombieApocalypse
             // push the retrieval goal
             if (ammoSource != null)
             {
-                Inventory sourceInventory = ammoSource.GetInventory();
+                EquipmentContainer sourceInventory = ammoSource.GetInventory();
 
                 Equipment ammo = null;
                 int minAmt = 0;

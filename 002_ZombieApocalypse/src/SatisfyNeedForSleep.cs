@@ -192,7 +192,7 @@ namespace ZombieApocalypse
 						// bestDist starts as the search radius, so this test also enforces range.
 						// Player-controlled characters only pick buildings with an explored tile.
 						if (building.HasAnyInternalSlots()
-							&& (!isControllableByPlayer || terrain.FogOfWar.IsAnyTileInRectCornersExplored(building.MinTile, building.MaxTile))
+							&& (!isControllableByPlayer || terrain.FogOfWar.IsAnyTileInRectCornersExplored(building.GetMinTile(), building.GetMaxTile()))
 							&& dist < bestDist)
 						{
 							bestBuilding = building;
@@ -206,7 +206,7 @@ namespace ZombieApocalypse
 			{
 				if (character.IsControllableByPlayer() && Hud.Instance.SpeechBubbleManager.PipSpeechBubble == null)
 				{
-					Speech speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.Tired);
+					Speech speech = StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.GoingToBed);
 					if (speech != null)
 						character.Speak(speech);
 				}

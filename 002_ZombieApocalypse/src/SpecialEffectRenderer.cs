@@ -28,7 +28,7 @@ namespace ZombieApocalypse
         {
             _particleTex[(int)SFXTex.Bullet] = content.Load<Texture>("Textures\\SpecialEffects\\Bullet");
             _particleTex[(int)SFXTex.MuzzleFlash] = content.Load<Texture>("Textures\\SpecialEffects\\MuzzleFlash");
-            _particleTex[(int)SFXTex.BloodDrop] = content.Load<Texture>("Textures\\SpecialEffects\\BloodDrop");
+            _particleTex[(int)SFXTex.Blood] = content.Load<Texture>("Textures\\SpecialEffects\\BloodDrop");
             _particleTex[(int)SFXTex.Smoke] = content.Load<Texture>("Textures\\SpecialEffects\\Smoke");
             _particleTex[(int)SFXTex.Splosion] = content.Load<Texture>("Textures\\SpecialEffects\\Splosion");
             _particleTex[(int)SFXTex.Flame] = content.Load<Texture>("Textures\\SpecialEffects\\FlamesStrip");

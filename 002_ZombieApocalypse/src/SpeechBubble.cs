@@ -147,27 +147,27 @@ namespace ZombieApocalypse
                                 _stringBuilder.Insert(pos, GameImpl.Translate(speaker.SurnameHash));
                                 break;
 
-                            case SpeechParamType.ListenerFirstName:
+                            case SpeechParamType.TargetFirstName:
                                 if (listener != null) _stringBuilder.Insert(pos, GameImpl.Translate(listener.FirstNameHash));
                                 break;
 
-                            case SpeechParamType.ListenerSurname:
+                            case SpeechParamType.TargetSurname:
                                 if (listener != null) _stringBuilder.Insert(pos, GameImpl.Translate(listener.SurnameHash));
                                 break;
 
-                            case SpeechParamType.ListenerGender:
-                                if (listener != null) _stringBuilder.Insert(pos, GameImpl.Translate(listener.Appearance.Gender == Gender.MALE ? SPEECH_Guy : SPEECH_Chick));
+                            case SpeechParamType.TargetNounColloquial:
+                                if (listener != null) _stringBuilder.Insert(pos, GameImpl.Translate(listener.Appearance.Gender == GenderType.Male ? SPEECH_Guy : SPEECH_Chick));
                                 break;
 
-                            case SpeechParamType.ListenerGenderToAddress:
-                                if (listener != null) _stringBuilder.Insert(pos, GameImpl.Translate(listener.Appearance.Gender == Gender.MALE ? SPEECH_Sir : SPEECH_Madam));
+                            case SpeechParamType.TargetSirOrMadam:
+                                if (listener != null) _stringBuilder.Insert(pos, GameImpl.Translate(listener.Appearance.Gender == GenderType.Male ? SPEECH_Sir : SPEECH_Madam));
                                 break;
 
-                            case SpeechParamType.ListenerGenderPronoun:
-                                if (listener != null) _stringBuilder.Insert(pos, GameImpl.Translate(listener.Appearance.Gender == Gender.MALE ? SPEECH_Him : SPEECH_Her));
+                            case SpeechParamType.TargetHimOrHer:
+                                if (listener != null) _stringBuilder.Insert(pos, GameImpl.Translate(listener.Appearance.Gender == GenderType.Male ? SPEECH_Him : SPEECH_Her));
                                 break;
 
-                            case SpeechParamType.PriceToBandageListener:
+                            case SpeechParamType.PriceForSpeakerToBandageTarget:
                                 if (listener != null)
                                 {
                                     int price = speaker.GetPriceToBandage(listener);
@@ -180,7 +180,7 @@ namespace ZombieApocalypse
                                 }
                                 break;
 
-                            case SpeechParamType.PriceToBuy:
+                            case SpeechParamType.PriceToSellItemToTarget:
                                 if (listener != null)
                                 {
                                     // IndexOf returns -1 for an unknown hash, which is then cast
@@ -208,21 +208,21 @@ namespace ZombieApocalypse
                                 }
                                 break;
 
-                            case SpeechParamType.GroupMembersCountName:
+                            case SpeechParamType.SpeakerCommunityMeOrUs:
                                 // Uses the "us" word only when the community has more than one
                                 // living non-zombie member; no community or a lone member gives
                                 // the "me" word.
                                 _stringBuilder.Insert(pos, GameImpl.Translate(speaker.Community != null && speaker.Community.GetLivingNonZombieMemberCount() > 1 ? SPEECH_Us : SPEECH_Me));
                                 break;
 
-                            case SpeechParamType.BoxerName:
+                            case SpeechParamType.SpeakerCommunityBoxerReadyToFight:
                                 {
                                     Character boxer = speaker.Community != null ? speaker.Community.GetFirstBoxerReadyToFight() : null;
                                     _stringBuilder.Insert(pos, boxer != null ? boxer.GetDisplayNameString() : "");
                                     break;
                                 }
 
-                            case SpeechParamType.RandomWineAdjective:
+                            case SpeechParamType.WineAdjUpper:
                                 {
                                     // Picks one of 35 translated wine adjectives; that count
                                     // matches the size of WineAdjectives, so the two must be kept
@@ -241,7 +241,7 @@ namespace ZombieApocalypse
                                     break;
                                 }
 
-                            case SpeechParamType.RandomWineAdjectiveWithAn:
+                            case SpeechParamType.WineAdjLower:
                                 {
                                     string adjective = MathUtil.RandomTranslatedString("WINE_ADJ", 35);
 
@@ -264,26 +264,26 @@ namespace ZombieApocalypse
                                 }
                                 break;
 
-                            case SpeechParamType.RandomWineNoun:
+                            case SpeechParamType.WineNoun:
                                 // The counts 20, 10, 5 and 5 match the sizes of WineNouns,
                                 // WineWith and the two descriptor arrays.
                                 _stringBuilder.Insert(pos, MathUtil.RandomTranslatedString("WINE_NOUN", 20));
                                 break;
 
-                            case SpeechParamType.RandomWineWith:
+                            case SpeechParamType.WineWith:
                                 _stringBuilder.Insert(pos, MathUtil.RandomTranslatedString("WINE_WITH", 10));
                                 break;
 
-                            case SpeechParamType.RandomWinePluralDescriptor:
+                            case SpeechParamType.WineDescPl:
                                 _stringBuilder.Insert(pos, MathUtil.RandomTranslatedString("WINE_DESC_PL", 5));
                                 break;
 
-                            case SpeechParamType.RandomWineSingularDescriptor:
+                            case SpeechParamType.WineDescSing:
                                 _stringBuilder.Insert(pos, MathUtil.RandomTranslatedString("WINE_DESC_SG", 5));
                                 break;
 
 
-                            case SpeechParamType.MemoryActorFirstName:
+                            case SpeechParamType.MemoryActorName:
                                 // Memory-based parameters insert nothing when param is out of
                                 // range; a negative param would throw.
                                 if (param < speaker.Memories.Count)
@@ -292,7 +292,7 @@ namespace ZombieApocalypse
                                 }
                                 break;
 
-                            case SpeechParamType.MemoryRecipientName:
+                            case SpeechParamType.MemoryObjectFirstName:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
@@ -312,7 +312,7 @@ namespace ZombieApocalypse
                                 }
                                 break;
 
-                            case SpeechParamType.MemoryRecipientSurname:
+                            case SpeechParamType.MemoryObjectSurname:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
@@ -324,53 +324,53 @@ namespace ZombieApocalypse
                                 }
                                 break;
 
-                            case SpeechParamType.MemoryRecipientPronoun:
+                            case SpeechParamType.MemoryObjectHimOrHerself:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
                                     if (recipient != null)
                                     {
                                         _stringBuilder.Insert(pos, GameImpl.Translate(
-                                            recipient.Appearance.Gender == Gender.MALE ? SPEECH_Himself : SPEECH_Herself));
+                                            recipient.Appearance.Gender == GenderType.Male ? SPEECH_Himself : SPEECH_Herself));
                                     }
                                 }
                                 break;
 
-                            case SpeechParamType.MemoryRecipientHimHer:
+                            case SpeechParamType.MemoryObjectHimOrHer:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
                                     if (recipient != null)
                                     {
-                                        _stringBuilder.Insert(pos, GameImpl.Translate(recipient.Appearance.Gender == Gender.MALE ? SPEECH_Him : SPEECH_Her));
+                                        _stringBuilder.Insert(pos, GameImpl.Translate(recipient.Appearance.Gender == GenderType.Male ? SPEECH_Him : SPEECH_Her));
                                     }
                                 }
                                 break;
 
-                            case SpeechParamType.MemoryRecipientHisHer:
+                            case SpeechParamType.MemoryObjectHisOrHer:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
                                     if (recipient != null)
                                     {
-                                        _stringBuilder.Insert(pos, GameImpl.Translate(recipient.Appearance.Gender == Gender.MALE ? SPEECH_His : SPEECH_Her));
+                                        _stringBuilder.Insert(pos, GameImpl.Translate(recipient.Appearance.Gender == GenderType.Male ? SPEECH_His : SPEECH_Her));
                                     }
                                 }
                                 break;
 
-                            case SpeechParamType.MemoryRecipientSheHe:
+                            case SpeechParamType.MemoryObjectHeSheI:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
                                     if (recipient != null)
                                     {
                                         _stringBuilder.Insert(pos, GameImpl.Translate(recipient == speaker ? SPEECH_I :
-                                            (recipient.Appearance.Gender == Gender.MALE ? SPEECH_He : SPEECH_She)));
+                                            (recipient.Appearance.Gender == GenderType.Male ? SPEECH_He : SPEECH_She)));
                                     }
                                 }
                                 break;
 
-                            case SpeechParamType.MemoryRecipientPossessive:
+                            case SpeechParamType.MemoryObjectFirstNamePossessive:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
@@ -392,7 +392,7 @@ namespace ZombieApocalypse
                                 }
                                 break;
 
-                            case SpeechParamType.MemoryRecipientPossessive2:
+                            case SpeechParamType.MemoryObjectFirstNameActive:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
@@ -403,27 +403,27 @@ namespace ZombieApocalypse
                                 }
                                 break;
 
-                            case SpeechParamType.RecipientGender:
+                            case SpeechParamType.MemoryObjectPartner:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
                                     if (recipient != null)
                                     {
                                         _stringBuilder.Insert(pos, GameImpl.Translate(
-                                            recipient.Appearance.Gender == Gender.MALE ?
+                                            recipient.Appearance.Gender == GenderType.Male ?
                                                 SPEECH_Guy : SPEECH_Girl));
                                     }
                                 }
                                 break;
 
-                            case SpeechParamType.RecipientBrother:
+                            case SpeechParamType.MemoryObjectSibling:
                                 if (param < speaker.Memories.Count)
                                 {
                                     Character recipient = speaker.Memories[param].Object as Character;
                                     if (recipient != null)
                                     {
                                         _stringBuilder.Insert(pos, GameImpl.Translate(
-                                            recipient.Appearance.Gender == Gender.MALE ?
+                                            recipient.Appearance.Gender == GenderType.Male ?
                                                 SPEECH_Bro : SPEECH_Sis));
                                     }
                                 }
@@ -791,7 +791,7 @@ namespace ZombieApocalypse
                 // Reveals text gradually over the lip-move time for that text; pausing shows it
                 // all at once.
                 float fraction = MathHelper.Clamp((float)((Session.Instance.Time - SpeechStartTime).TotalSeconds / StoryManager.GetSpeechLipsMoveTime(_text)), 0.0f, 1.0f);
-                if (session.PlaySpeed == PlaySpeed.Pause)
+                if (session.PlaySpeed == PlaySpeed.Paused)
                 {
                     fraction = 1.0f;
                 }

@@ -8,7 +8,7 @@ namespace ZombieApocalypse {
     /// </summary>
     public class StartBiteTarget : AnimationGoal {
         public StartBiteTarget() { }
-        public StartBiteTarget(bool fromJumping) : base(fromJumping ? Animation.ZombieBiteMovingStart : Animation.ZombieApproachStanding, Animation.None) {
+        public StartBiteTarget(bool fromJumping) : base(fromJumping ? Animation.ZombieJumpBiteStart : Animation.ZombieBiteStart, Animation.None) {
             _fromJumping = fromJumping;
         }
         public override void Reflect(Reflector reflector, Character character) {
@@ -51,7 +51,7 @@ namespace ZombieApocalypse {
     /// </summary>
     public class PrepareBiteTarget : AnimationGoal {
         public PrepareBiteTarget() { }
-        public PrepareBiteTarget(bool fromJumping) : base(fromJumping ? Animation.ZombieBiteMovingLoop : Animation.ZombieBiteComingIntoReach, Animation.None) {
+        public PrepareBiteTarget(bool fromJumping) : base(fromJumping ? Animation.ZombieJumpBitePrepare : Animation.ZombieBitePrepare, Animation.None) {
             _fromJumping = fromJumping;
         }
         public override void Reflect(Reflector reflector, Character character) {
@@ -84,7 +84,7 @@ namespace ZombieApocalypse {
     /// </summary>
     public class FailBiteTarget : AnimationGoal {
         public FailBiteTarget() { }
-        public FailBiteTarget(bool fromJumping) : base(fromJumping ? Animation.ZombieBiteMovingEnd : Animation.ZombieBiteEndStanding, Animation.None) {
+        public FailBiteTarget(bool fromJumping) : base(fromJumping ? Animation.ZombieJumpBiteFail : Animation.ZombieBiteFail, Animation.None) {
             _fromJumping = fromJumping;
         }
 
@@ -129,7 +129,7 @@ namespace ZombieApocalypse {
 
     public class FinishBiteTarget : AnimationGoal {
         public FinishBiteTarget() { }
-        public FinishBiteTarget(bool fromJumping) : base(fromJumping ? Animation.ZombieBiteMovingEndContinue : Animation.ZombieBiteEndContinue, Animation.None) {
+        public FinishBiteTarget(bool fromJumping) : base(fromJumping ? Animation.ZombieJumpBiteFinish : Animation.ZombieBiteFinish, Animation.None) {
             _fromJumping = fromJumping;
         }
         public override void Reflect(Reflector reflector, Character character) {

@@ -159,7 +159,7 @@ namespace ZombieApocalypse
                     for (int i = 0; i < _currentQuest.Quest.SubQuests.Count; i++)
                     {
                         SubQuest subquest = _currentQuest.Quest.SubQuests[i];
-                        if (subquest.Metric == SubQuestMetric.ConvinceCommunities)
+                        if (subquest.Metric == SubQuestMetric.RegionalThreats)
                         {
                             int amount;
                             int full;
@@ -208,8 +208,8 @@ namespace ZombieApocalypse
                 {
                     switch (QueuedEvents[i].Event.Type)
                     {
-                        case EventType.EndBoxingMatchWithActorLoss:
-                        case EventType.EndBoxingMatchWithActorWin:
+                        case EventType.LoseBoxingMatch:
+                        case EventType.WinBoxingMatch:
                             return true;
                     }
                 }
@@ -231,23 +231,23 @@ namespace ZombieApocalypse
             {
                 switch (conditions[j].Type)
                 {
-                    case ConditionType.CommunityHasMinAmountOfItem:
-                    case ConditionType.CommunityHasMinAmountOfBackpacks:
-                    case ConditionType.BuildingOccupiedByCommunity:
-                    case ConditionType.HasEquipment:
-                    case ConditionType.ActorHasEquipment:
-                    case ConditionType.TargetCharacterLikesGift:
-                    case ConditionType.QuestActive:
-                    case ConditionType.QuestDiscovered:
-                    case ConditionType.QuestCompleted:
-                    case ConditionType.QuestFailed:
-                    case ConditionType.ActorHasGotEquipmentType:
-                    case ConditionType.BuiltTypeAtCommAt:
-                    case ConditionType.BuiltTypeAtComm:
-                    case ConditionType.QuestSubQuestsComplete:
-                    case ConditionType.IsActorHoldingEquipmentType:
-                    case ConditionType.IsActorsGatheringLocationAndObject:
-                    case ConditionType.IsActorGatherersDesiredType:
+                    case ConditionType.CommunityHasNItemsOfType:
+                    case ConditionType.CommunityHasBackpack:
+                    case ConditionType.BuildingIsOccupiedByCommunity:
+                    case ConditionType.GameObjectHasNItemsOfType:
+                    case ConditionType.ActorHasNItemsOfType:
+                    case ConditionType.LikesGift:
+                    case ConditionType.QuestIsActive:
+                    case ConditionType.QuestIsDiscovered:
+                    case ConditionType.QuestIsCompleted:
+                    case ConditionType.QuestIsFailed:
+                    case ConditionType.ActorCanAffordItemFromTarget:
+                    case ConditionType.BuildingOfTypeIsOnMarker:
+                    case ConditionType.CommunityHasBuildingOfType:
+                    case ConditionType.AreAllSubquestsCompleteExceptFollowYourHeart:
+                    case ConditionType.IsEquiped:
+                    case ConditionType.IsGatheringFrom:
+                    case ConditionType.IsGatheringResourceType:
                         break;
                 }
             }
@@ -262,15 +262,15 @@ namespace ZombieApocalypse
             {
                 switch (events[j].Type)
                 {
-                    case EventType.QuestDiscover:
-                    case EventType.QuestComplete:
-                    case EventType.QuestCompleteIfDiscovered:
-                    case EventType.QuestFail:
-                    case EventType.QuestFailIfDiscovered:
-                    case EventType.GiveItemToTarget:
-                    case EventType.TakeItemFromTarget:
-                    case EventType.GiveItem:
-                    case EventType.AwardmentProgress:
+                    case EventType.DiscoverQuest:
+                    case EventType.CompleteQuest:
+                    case EventType.CompleteQuestIfItIsDiscovered:
+                    case EventType.FailQuest:
+                    case EventType.FailQuestIfItIsDiscovered:
+                    case EventType.GiveEquipment:
+                    case EventType.TakeEquipment:
+                    case EventType.SpawnEquipment:
+                    case EventType.Awardment:
                         break;
                 }
             }
@@ -662,7 +662,7 @@ namespace ZombieApocalypse
         {
             switch (e.Type)
             {
-                case EventType.KnowName:
+                case EventType.DiscoverCharacterName:
                     {
                         // A SubjectHash of 0 means the event acts on the actor. Any other value
                         // names the character by unique ID. Many cases below follow this same
@@ -676,7 +676,7 @@ namespace ZombieApocalypse
                         break;
                     }
 
-                case EventType.KnowBackground:
+                case EventType.DiscoverCharacterBackground:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         if (subjectCharacter != null)
@@ -687,19 +687,19 @@ namespace ZombieApocalypse
                         break;
                     }
 
-                case EventType.QuestDiscover:
+                case EventType.DiscoverQuest:
                     Instance.DiscoverQuest(e.SubjectHash);
                     break;
 
-                case EventType.QuestComplete:
+                case EventType.CompleteQuest:
                     Instance.CompleteQuest(e.SubjectHash);
                     break;
 
-                case EventType.QuestCompleteIfDiscovered:
+                case EventType.CompleteQuestIfItIsDiscovered:
                     Instance.CompleteQuestIfItIsDiscovered(e.SubjectHash);
                     break;
 
-                case EventType.QuestFail:
+                case EventType.FailQuest:
                     {
                         // QuestFail creates the quest if it was never discovered, so it ends up
                         // recorded as failed. QuestFailIfDiscovered leaves undiscovered quests
@@ -708,7 +708,7 @@ namespace ZombieApocalypse
                         quest.Fail();
                         break;
                     }
-                case EventType.QuestFailIfDiscovered:
+                case EventType.FailQuestIfItIsDiscovered:
                     {
                         ActiveQuest quest = Instance.GetActiveQuest(Story.QuestsByDescriptionHash[e.SubjectHash]);
                         if (quest != null)
@@ -718,7 +718,7 @@ namespace ZombieApocalypse
                         break;
                     }
 
-                case EventType.DisableTriggerZone:
+                case EventType.DeleteTriggerZones:
                     {
                         StoryManager storyManager = Instance;
                         // Stepping back after Delete assumes that Delete removes the zone from
@@ -735,7 +735,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.DeleteGameObject:
+                case EventType.DeleteObject:
                     {
                         GameObject gameObject = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash);
                         if (gameObject != null)
@@ -757,7 +757,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterReceivesFoodAndWaterFromTarget:
+                case EventType.SellFood:
                     if (actor != null && target != null && actor.AliveAndNotZombie && target.AliveAndNotZombie)
                     {
                         Equipment targetGold = target.Inventory.GetGold();
@@ -778,7 +778,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterReceivesWaterAndFoodFromTarget:
+                case EventType.SellDrink:
                     if (actor != null && target != null && actor.AliveAndNotZombie && target.AliveAndNotZombie)
                     {
                         Equipment targetGold = target.Inventory.GetGold();
@@ -797,7 +797,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterReceivesFoodFromTarget:
+                case EventType.GiveFood:
                     if (actor != null && target != null && actor.AliveAndNotZombie && target.AliveAndNotZombie)
                     {
                         Equipment actorFood = actor.Inventory.GetFood(actor, actor, false);
@@ -809,7 +809,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterReceivesDrinkFromTarget:
+                case EventType.GiveDrink:
                     if (actor != null && target != null && actor.AliveAndNotZombie && target.AliveAndNotZombie)
                     {
                         Equipment actorDrink = actor.Inventory.GetDrink();
@@ -822,15 +822,15 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.SetStoryVariable:
+                case EventType.SetVariable:
                     Instance.SetVariable(Variable.Create(e.SubjectHash, e.Data));
                     break;
 
-                case EventType.AddStoryVariable:
+                case EventType.IncrementVariable:
                     Instance.IncrementVariable(e.SubjectHash, e.Data);
                     break;
 
-                case EventType.ActivateTradeScreen:
+                case EventType.OpenTradeScreen:
                     if (actor != null && target != null && actor.AliveAndNotZombie && target.AliveAndNotZombie)
                     {
                         Session.Instance.Hud.InfoScreen.ActivateTrade(actor, target);
@@ -838,14 +838,14 @@ namespace ZombieApocalypse
                     break;
 
 
-                case EventType.ActivateTakeScreen:
+                case EventType.OpenSwapSuppliesScreen:
                     if (actor != null && target != null && actor.AliveAndNotZombie && target.AliveAndNotZombie)
                     {
                         Session.Instance.Hud.InfoScreen.ActivateTake(actor, target);
                     }
                     break;
 
-                case EventType.GiveItem:
+                case EventType.SpawnEquipment:
                     if (actor != null)
                     {
                         // The item type is the index of the hash in TypeNameHashes. An unknown
@@ -864,7 +864,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.GiveItemToTarget:
+                case EventType.GiveEquipment:
                     if (actor != null && target != null)
                     {
                         GameObjectType itemType = (GameObjectType)GameObject.TypeNameHashes.IndexOf(e.ObjectHash);
@@ -888,7 +888,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TakeItemFromTarget:
+                case EventType.TakeEquipment:
                     if (actor != null && target != null)
                     {
                         GameObjectType itemType = (GameObjectType)GameObject.TypeNameHashes.IndexOf(e.ObjectHash);
@@ -923,7 +923,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ScriptedWakeUp:
+                case EventType.WakeUpZombie:
                     {
                         Character character = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character;
                         if (character != null && character.Alive)
@@ -938,7 +938,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterPushQueuedSpeechToTarget:
+                case EventType.ActorSpeakToCharacter:
                     {
                         Character speaker = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character;
                         Speech speech = Instance.GetSpeechByHash(e.ObjectHash);
@@ -952,7 +952,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterPushQueuedSpeechToTargetCharacter:
+                case EventType.ActorSpeakToTarget:
                     {
                         Speech speech = Instance.GetSpeechByHash(e.SubjectHash);
 
@@ -964,7 +964,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacterPushQueuedSpeechToCharacter:
+                case EventType.CharacterSpeakToTarget:
                     {
                         Character speaker = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character;
                         Speech speech = Instance.GetSpeechByHash(e.ObjectHash);
@@ -977,7 +977,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacterPushQueuedSpeechToSubjectCharacter:
+                case EventType.TargetSpeakToCharacter:
                     {
                         Character listener = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character;
                         Speech speech = Instance.GetSpeechByHash(e.ObjectHash);
@@ -991,7 +991,7 @@ namespace ZombieApocalypse
                     break;
 
 
-                case EventType.TargetCharacterPushQueuedSpeechToCharacterToActor:
+                case EventType.SpeakToActor:
                     {
                         Character speaker = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character;
                         Speech speech = Instance.GetSpeechByHash(e.ObjectHash);
@@ -1004,7 +1004,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCommunityFollowPlayer:
+                case EventType.SpeakToNearestPlayerControllerCharacter:
                     {
                         Character speaker = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         Speech speech = Instance.GetSpeechByHash(e.ObjectHash);
@@ -1040,7 +1040,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterPushQueuedSpeechToNobody:
+                case EventType.SpeakToSelf:
                     {
                         Character speaker = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character;
                         Speech speech = Instance.GetSpeechByHash(e.ObjectHash);
@@ -1051,7 +1051,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorPushQueuedSpeechToNobody:
+                case EventType.ActorSpeakToSelf:
                     {
                         Speech speech = Instance.GetSpeechByHash(e.ObjectHash);
                         if (actor != null && speech != null)
@@ -1062,7 +1062,7 @@ namespace ZombieApocalypse
                     break;
 
 
-                case EventType.TargetCommunityJoin:
+                case EventType.ActorJoinCommunity:
                     {
                         // The community is the one named by hash, or else the target's community.
                         Community community = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Community : target != null ? target.Community : null;
@@ -1073,7 +1073,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CommunityAddMemberIfMemberOfOtherCommunity:
+                case EventType.CharacterJoinCommunity:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         Community requiredCommunity = e.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Community : target != null ? target.Community : null;
@@ -1084,7 +1084,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCommunityLeave:
+                case EventType.CharacterLeaveCommunity:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         Community community = subjectCharacter != null ? subjectCharacter.Community : null;
@@ -1106,7 +1106,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.MainCharOrSquadRejoinInitialCommunity:
+                case EventType.ActorRejoinInitialCommunity:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
 
@@ -1125,7 +1125,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCommunityRecruitOtherCommunityMembers:
+                case EventType.CommunityJoinCommunity:
                     {
                         Community subjectCommunity = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community objectCommunity = e.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Community : target != null ? target.Community : null;
@@ -1165,7 +1165,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.EndFollowing:
+                case EventType.StopFollowing:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         if (subjectCharacter != null)
@@ -1180,7 +1180,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetFollowActor:
+                case EventType.ActorFollowTarget:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         if (subjectCharacter != null && target != null && subjectCharacter.AliveAndNotZombie && target.AliveAndNotZombie)
@@ -1190,7 +1190,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CommunityBecomeAcquaintedWithTargetCommunity:
+                case EventType.Introduce:
                     {
                         Community community1 = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community community2 = e.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Community : target != null ? target.Community : null;
@@ -1206,7 +1206,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CommunityForgetAbout:
+                case EventType.IntroductionFinished:
                     {
                         Community community1 = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community community2 = e.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Community : target != null ? target.Community : null;
@@ -1222,7 +1222,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.WarPlayer:
+                case EventType.DeclareWar:
                     {
                         Community community1 = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community community2 = e.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Community : target != null ? target.Community : null;
@@ -1233,7 +1233,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CallCeaseFire:
+                case EventType.CeaseFire:
                     {
                         Community community1 = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community community2 = e.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Community : target != null ? target.Community : null;
@@ -1268,13 +1268,13 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacterSaysToActor:
+                case EventType.PayRespectsToCharacter:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         Character objectCharacter = GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Character;
                         if (subjectCharacter != null && objectCharacter != null)
                         {
-                            Speech greeting = Instance.GetSpeechForSituation(subjectCharacter, objectCharacter, SpeechSituation.Greeting);
+                            Speech greeting = Instance.GetSpeechForSituation(subjectCharacter, objectCharacter, SpeechSituation.PayRespects);
                             if (greeting != null)
                             {
                                 subjectCharacter.PushQueuedSpeech(greeting, objectCharacter);
@@ -1283,7 +1283,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterSaysSpeech:
+                case EventType.RememberSpokenSpeech:
                     if (actor != null)
                     {
                         Speech speech = Instance.GetSpeechByHash(e.SubjectHash);
@@ -1291,21 +1291,21 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorApplyBandageOnActorFree:
+                case EventType.ActorApplyBandageToTarget:
                     if (actor != null && target != null)
                     {
                         actor.SetLeaderCommand(new MoveToAndInteractGoal(actor, InteractionType.ApplyBandage, 0), target);
                     }
                     break;
 
-                case EventType.ActorApplyBandageOnTargetFree:
+                case EventType.TargetApplyBandageToActor:
                     if (actor != null && target != null)
                     {
                         target.SetLeaderCommand(new MoveToAndInteractGoal(target, InteractionType.ApplyBandage, 0), actor);
                     }
                     break;
 
-                case EventType.ActorApplyBandageOnTargetPay:
+                case EventType.TargetApplyBandageToActorInExchangeForCashMoney:
                     if (actor != null && target != null)
                     {
                         int price = target.GetPriceToBandage(actor);
@@ -1314,21 +1314,21 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorApplyAntigenOnActor:
+                case EventType.ActorGiveGreenAntigenToTarget:
                     if (actor != null && target != null)
                     {
                         actor.SetLeaderCommand(new MoveToAndInteractGoal(actor, InteractionType.GiveGreenAntigen, 0), target);
                     }
                     break;
 
-                case EventType.ActorApplyBlueAntigenOnActor:
+                case EventType.ActorGiveBlueAntigenToTarget:
                     if (actor != null && target != null)
                     {
                         actor.SetLeaderCommand(new MoveToAndInteractGoal(actor, InteractionType.GiveBlueAntigen, 0), target);
                     }
                     break;
 
-                case EventType.ActorApplyRedAntigenOnActor:
+                case EventType.ActorGiveRedAntigenToTarget:
                     if (actor != null && target != null)
                     {
                         actor.SetLeaderCommand(new MoveToAndInteractGoal(actor, InteractionType.GiveRedAntigen, 0), target);
@@ -1336,21 +1336,21 @@ namespace ZombieApocalypse
                     break;
 
 
-                case EventType.ActorApplyAntigenOnTarget:
+                case EventType.TargetGiveGreenAntigenToActor:
                     if (actor != null && target != null)
                     {
                         target.SetLeaderCommand(new MoveToAndInteractGoal(target, InteractionType.GiveGreenAntigen, 0), actor);
                     }
                     break;
 
-                case EventType.ActorApplyBlueAntigenOnTarget:
+                case EventType.TargetGiveBlueAntigenToActor:
                     if (actor != null && target != null)
                     {
                         target.SetLeaderCommand(new MoveToAndInteractGoal(target, InteractionType.GiveBlueAntigen, 0), actor);
                     }
                     break;
 
-                case EventType.ActorApplyRedAntigenOnTarget:
+                case EventType.TargetGiveRedAntigenToActor:
                     if (actor != null && target != null)
                     {
                         target.SetLeaderCommand(new MoveToAndInteractGoal(target, InteractionType.GiveRedAntigen, 0), actor);
@@ -1358,7 +1358,7 @@ namespace ZombieApocalypse
                     break;
 
 
-                case EventType.ActorApplyAntigenOnTargetPay:
+                case EventType.TargetGiveGreenAntigenToActorInExchangeForCashMoney:
                     if (actor != null && target != null)
                     {
                         Antigen greenAntigen = target.Inventory.GetAntigen(InfectionType.Green);
@@ -1370,7 +1370,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorApplyBlueAntigenOnTargetPay:
+                case EventType.TargetGiveBlueAntigenToActorInExchangeForCashMoney:
                     if (actor != null && target != null)
                     {
                         Antigen blueAntigen = target.Inventory.GetAntigen(InfectionType.Blue);
@@ -1382,7 +1382,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorApplyRedAntigenOnTargetPay:
+                case EventType.TargetGiveRedAntigenToActorInExchangeForCashMoney:
                     if (actor != null && target != null)
                     {
                         Antigen redAntigen = target.Inventory.GetAntigen(InfectionType.Red);
@@ -1394,7 +1394,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.NotifyPlayer:
+                case EventType.Notification:
                     {
                         WidgetText text = new WidgetText(GameImpl.Translate(e.ObjectHash), Widget.StyleType.Outline);
                         text.Border = new Vector2(Widget.DefaultSpacing, Widget.DefaultSpacing);
@@ -1405,7 +1405,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorGiveGoldToTarget:
+                case EventType.ActorGiveAllGoldToTarget:
                     if (actor != null && target != null)
                     {
                         Equipment wallet = actor.Inventory.GetGold();
@@ -1418,7 +1418,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorGiveAllItemsToTarget:
+                case EventType.ActorGiveAllSuppliesToTarget:
                     if (actor != null && target != null)
                     {
                         for (int i = actor.Inventory.Count - 1; i >= 0; --i)
@@ -1434,7 +1434,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacter_SetGoalMarker:
+                case EventType.EnableScriptedMove:
                     {
                         Character sender = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         TileObject marker = GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as TileObject;
@@ -1445,7 +1445,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacter_SetGoalMarkerDirectControl:
+                case EventType.EnableScriptedMove_DisableOnReachedTarget:
                     {
                         Character sender = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         TileObject marker = GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as TileObject;
@@ -1456,7 +1456,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacter_SetGoalMarkerRunning:
+                case EventType.EnableScriptedMove_Run:
                     {
                         Character sender = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         TileObject marker = GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as TileObject;
@@ -1467,7 +1467,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacter_SetGoalMarkerRunningDirectControl:
+                case EventType.EnableScriptedMove_Run_DisableOnReachedTarget:
                     {
                         Character sender = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         TileObject marker = GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as TileObject;
@@ -1478,7 +1478,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacter_ClearGoalMarker:
+                case EventType.DisableScriptedMove:
                     {
                         Character sender = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         TileObject marker = e.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as TileObject : null;
@@ -1490,7 +1490,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.AllowTargetToFollowPlayererMatching:
+                case EventType.EnableCanFollowPlayer:
                     {
                         GameObject obj = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) : null;
                         Character character = obj as Character;
@@ -1519,7 +1519,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ForbidTargetFromFollowingPlayerer:
+                case EventType.DisableCanFollowPlayer:
                     {
                         GameObject obj = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) : null;
                         Character character = obj as Character;
@@ -1552,7 +1552,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.Rank:
+                case EventType.SetRank:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         if (subjectCharacter != null)
@@ -1563,14 +1563,14 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetRank:
+                case EventType.SetTargetRank:
                     if (target != null)
                     {
                         target.SetRank((Rank)Community.RankNameHashes.IndexOf(e.ObjectHash));
                     }
                     break;
 
-                case EventType.CharacterVote:
+                case EventType.SetVoted:
                     if (actor != null)
                     {
                         // Data holds the vote. CommunityMembersVoteResult counts 1 as yes and 2 as
@@ -1580,7 +1580,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorAttackTarget:
+                case EventType.Attack:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         Character objectCharacter = e.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Character : target;
@@ -1592,7 +1592,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorRangedShootTarget:
+                case EventType.Assassinate:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         Character objectCharacter = e.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Character : target;
@@ -1607,7 +1607,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ExplodeInvisibleStrain:
+                case EventType.ActivateInvisibleStrain:
                     // This case uses actor without a null test, so the event needs an actor.
                     if (actor.Community != null)
                         actor.Community.RemoveMemberWithNotifications(actor);
@@ -1618,7 +1618,7 @@ namespace ZombieApocalypse
                     Instance.SetConditionsDirty();
                     break;
 
-                case EventType.ActorFleeFrom:
+                case EventType.CharacterFleeAndDisappear:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         if (subjectCharacter != null)
@@ -1628,7 +1628,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorEmbargoLifted:
+                case EventType.LiftEmbargo:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         if (subjectCharacter != null)
@@ -1639,7 +1639,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorAskedKitAboutWakeman:
+                case EventType.SetAskedAboutKitWakeman:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         if (subjectCharacter != null)
@@ -1658,7 +1658,7 @@ namespace ZombieApocalypse
                     Instance.DeactivateEventBucket(e.SubjectHash);
                     break;
 
-                case EventType.ActorSkillIncreaseFirearms:
+                case EventType.IncrementFirearmsSkill:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         // These skill cases call the character without a null test, so the subject
@@ -1667,21 +1667,21 @@ namespace ZombieApocalypse
                         break;
                     }
 
-                case EventType.ActorSkillIncreaseStrength:
+                case EventType.IncrementFitnessSkill:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         subjectCharacter.IncrementSkillLevel(SkillType.Strength);
                         break;
                     }
 
-                case EventType.ActorSkillIncreaseConstruction:
+                case EventType.IncrementConstructionSkill:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         subjectCharacter.IncrementSkillLevel(SkillType.Construction);
                         break;
                     }
 
-                case EventType.ActorSkillIncreaseFarming:
+                case EventType.IncrementFarmingSkill:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         subjectCharacter.IncrementSkillLevel(SkillType.Farming);
@@ -1726,7 +1726,7 @@ namespace ZombieApocalypse
                     Session.Instance.WantFinish = Session.WantFinishState.GameOverMenu;
                     break;
 
-                case EventType.AwardmentProgress:
+                case EventType.Awardment:
                     {
                         // The award is the index of the hash in AwardmentNameHashes.
                         Awardment awardment = (Awardment)Awardments.AwardmentNameHashes.IndexOf(e.SubjectHash);
@@ -1734,7 +1734,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CreateNotepad_Felipe:
+                case EventType.SpawnFelipeNotepad:
                     {
                         Character felipe = GameObjectManager.Instance.GetObjectByUniqueID(Character.UNIQUEID_FelipeEspinosa) as Character;
                         {
@@ -1749,7 +1749,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CreateNotepad_Clara:
+                case EventType.SpawnClaraNotepad:
                     {
                         Character clara = GameObjectManager.Instance.GetObjectByUniqueID(Character.UNIQUEID_ClaraAllison) as Character;
                         {
@@ -1764,7 +1764,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CreateNotepad_AlMartin:
+                case EventType.SpawnAlMartinNotepad:
                     {
                         Character almartin = GameObjectManager.Instance.GetObjectByUniqueID(Character.UNIQUEID_AlMartin) as Character;
                         {
@@ -1817,7 +1817,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacterConstructsTarget:
+                case EventType.ExplodeMarker:
                     {
                         Character actor_ = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character;
                         Marker marker = GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Marker;
@@ -1829,7 +1829,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetCharacterSabotagesTargetBuilding:
+                case EventType.ExplodeBuilding:
                     {
                         Character actor_ = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character;
                         Building target_ = GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Building;
@@ -1851,35 +1851,35 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.ActorSaysJustBeenInjuredRemark:
+                case EventType.SetActorInjuryRemarkedOn:
                     if (actor != null)
                     {
                         actor.InjuryRemarkedOn = true;
                     }
                     break;
 
-                case EventType.ActorSaysJustBeenInfectedRemark:
+                case EventType.SetActorInfectionRemarkedOn:
                     if (actor != null)
                     {
                         actor.InfectionRemarkedOn = true;
                     }
                     break;
 
-                case EventType.TargetSaysJustBeenInjuredRemark:
+                case EventType.SetTargetInjuryRemarkedOn:
                     if (target != null)
                     {
                         target.InjuryRemarkedOn = true;
                     }
                     break;
 
-                case EventType.TargetSaysJustBeenInfectedRemark:
+                case EventType.SetTargetInfectionRemarkedOn:
                     if (target != null)
                     {
                         target.InfectionRemarkedOn = true;
                     }
                     break;
 
-                case EventType.TargetPaysToAvendOffKidnap:
+                case EventType.TakeGoldForHostage:
                     if (actor != null && target != null)
                     {
                         Equipment gold = target.Inventory.GetGold();
@@ -1896,7 +1896,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterSetHangOutMarkerToTargetTile:
+                case EventType.SetHangOutLocation:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         Marker objectMarker = GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Marker;
@@ -1909,7 +1909,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CharacterRemoveDontSimulateSurvivalFromActor:
+                case EventType.StartSimulatingSurvivalFactors:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         if (subjectCharacter != null)
@@ -1920,7 +1920,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.CommunityInvadeCommunity:
+                case EventType.SetCommunityInvasionTarget:
                     {
                         Community community1 = GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Community;
                         Community community2 = GameObjectManager.Instance.GetObjectByUniqueID(e.ObjectHash) as Community;
@@ -1932,7 +1932,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.RegisterForBoxingMatch:
+                case EventType.StartBoxingMatch:
                     {
                         if (actor != null && target != null)
                         {
@@ -1960,7 +1960,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.EndBoxingMatchWithActorLoss:
+                case EventType.LoseBoxingMatch:
                     {
                         if (actor != null && target != null)
                         {
@@ -1972,7 +1972,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.EndBoxingMatchWithActorWin:
+                case EventType.WinBoxingMatch:
                     {
                         if (actor != null && target != null)
                         {
@@ -2006,7 +2006,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetSetKnownBoxer:
+                case EventType.SetKnownBoxer:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         if (subjectCharacter != null)
@@ -2017,7 +2017,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.TargetSetKnownBoxerForTargetCommunity:
+                case EventType.SetFirstCommunityBoxerReadyToFightKnown:
                     {
                         Community subjectCommunity = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Community : actor != null ? actor.Community : null;
                         if (subjectCommunity != null)
@@ -2040,11 +2040,11 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.EnableFollowCommands:
+                case EventType.SetFollowerCommandsEnabled:
                     Session.Instance.FollowerCommandsEnabled = true;
                     break;
 
-                case EventType.TargetCharacterSaysSpeech:
+                case EventType.Speak:
                     {
                         Character subjectCharacter = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Character : actor;
                         Speech speech = e.ObjectHash != 0 ? Instance.GetSpeechByHash(e.ObjectHash) : null;
@@ -2055,15 +2055,15 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case EventType.DontExplore:
+                case EventType.HintDontExplore:
                     Hud.Instance.HintManager.OnDontExplore((int)e.Data);
                     break;
 
-                case EventType.LearnKateBarlowsGender:
+                case EventType.HintKateBarlowGender:
                     Hud.Instance.HintManager.OnKateBarlowGender(target);
                     break;
 
-                case EventType.MembersForgetJuanitaMurderedChildren:
+                case EventType.RealiseJuanitaBacaIsAlive:
                     {
                         Community community = e.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(e.SubjectHash) as Community : actor != null ? actor.Community : null;
                         // This loop does not check community for null, so the subject must resolve
@@ -2397,7 +2397,7 @@ namespace ZombieApocalypse
         /// <summary>
         /// Determines whether any one of the conditions is satisfied for the actor and target.
         /// </summary>
-        public static bool AreAnyConditionsSatisfied(List<Condition> conditions, Character actor, Character target, int param)
+        public static bool AreAnyConditionsSatisfied(List<Condition> conditions, Character actor, Character target, int param = 0)
         {
             // A null or empty list is never satisfied, unlike AreAllConditionsSatisfied.
             if (conditions != null)
@@ -2413,7 +2413,7 @@ namespace ZombieApocalypse
         /// <summary>
         /// Determines whether all conditions are satisfied for the specified actor and target.
         /// </summary>
-        public static bool AreAllConditionsSatisfied(List<Condition> conditions, Character actor, Character target, int param)
+        public static bool AreAllConditionsSatisfied(List<Condition> conditions, Character actor, Character target, int param = 0)
         {
             // A null or empty list is always satisfied.
             if (conditions != null)
@@ -2448,73 +2448,73 @@ namespace ZombieApocalypse
         {
             switch (condition.Type)
             {
-                case ConditionType.GameObjectAlive:
+                case ConditionType.CharacterIsDead:
                     {
                         Character c = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
                         return c == null || !c.Alive;
                     }
 
-                case ConditionType.GameObjectDead:
+                case ConditionType.CharacterIsDeadOrZombie:
                     {
                         Character c = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
                         return c == null || !c.Alive || c.Zombie;
                     }
 
-                case ConditionType.CharacterAsleep:
+                case ConditionType.CharacterIsSleeping:
                     {
                         Character c = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
                         return c != null && c.IsSleeping();
                     }
 
-                case ConditionType.IsPlayerControlledCharacter:
+                case ConditionType.ActorIsControllableByPlayer:
                     return actor != null && actor.IsControllableByPlayer();
 
-                case ConditionType.CommunityHasMinAmountOfFood:
+                case ConditionType.CommunityHasNFoodItems:
                     {
                         Community c = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community;
                         return c != null && c.CountFoodItems() >= condition.Data;
                     }
 
-                case ConditionType.CommunityHasMinAmountOfWater:
+                case ConditionType.CommunityHasNDrinkItems:
                     {
                         Community c = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community;
                         return c != null && c.CountDrinkItems() >= condition.Data;
                     }
 
-                case ConditionType.CommunityHasMinAmountOfItem:
+                case ConditionType.CommunityHasNItemsOfType:
                     {
                         Community c = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community;
                         GameObjectType itemType = (GameObjectType)GameObject.TypeNameHashes.IndexOf(condition.ObjectHash);
                         return c != null && c.CountInventoryItemsOfType(itemType) >= condition.Data;
                     }
 
-                case ConditionType.CommunityHasMinAmountOfBackpacks:
+                case ConditionType.CommunityHasBackpack:
                     {
                         Community c = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community;
                         return c != null && c.CountBackpacks() >= condition.Data;
                     }
 
-                case ConditionType.BuildingOccupiedByCommunity:
+                case ConditionType.BuildingIsOccupiedByCommunity:
                     {
                         Building b = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Building;
                         Community c = GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community;
                         return c != null && b != null && b.GetOccupiedByCommunity() == c;
                     }
 
-                case ConditionType.HasEquipment:
+                case ConditionType.GameObjectHasNItemsOfType:
                     {
                         BasicModelObject bmo = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as BasicModelObject;
                         GameObjectType itemType = (GameObjectType)GameObject.TypeNameHashes.IndexOf(condition.ObjectHash);
                         return bmo != null && bmo.GetInventory().CountItemsOfType(itemType) >= condition.Data;
                     }
 
-                case ConditionType.ActorHasEquipment:
+                case ConditionType.ActorHasNItemsOfType:
                     {
                         GameObjectType itemType = (GameObjectType)GameObject.TypeNameHashes.IndexOf(condition.ObjectHash);
                         return actor != null && actor.Inventory.CountItemsOfType(itemType) >= condition.Data;
                     }
 
-                case ConditionType.TargetCharacterLikesGift:
+                case ConditionType.LikesGift:
                     {
                         if (condition.SubjectHash != 0)
                             actor = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
@@ -2522,84 +2522,84 @@ namespace ZombieApocalypse
                         return actor != null && actor.LikesGift(itemType);
                     }
 
-                case ConditionType.IsActorSpecifiedCharacter:
+                case ConditionType.ActorHasId:
                     return actor != null && actor.GetUniqueID() == condition.SubjectHash;
 
-                case ConditionType.IsTargetSpecifiedCharacter:
+                case ConditionType.TargetHasId:
                     return target != null && target.GetUniqueID() == condition.SubjectHash;
 
-                case ConditionType.TargetNameKnown:
+                case ConditionType.TargetNameIsKnown:
                     return target != null && target.NameKnown;
 
-                case ConditionType.SubjectKnowsOtherCharNameEs:
+                case ConditionType.CharacterNameIsKnown:
                     {
                         Character subjectCharacter = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
                         return subjectCharacter != null && subjectCharacter.NameKnown;
                     }
 
-                case ConditionType.TargetBackgroundKnown:
+                case ConditionType.TargetBackgroundIsKnown:
                     return target != null && target.BackgroundKnown;
 
-                case ConditionType.ActorHasHaveAtLeastNGold:
+                case ConditionType.ActorHasGold:
                     return actor != null && actor.Inventory.GetGoldAmount() >= condition.Data;
 
-                case ConditionType.ActorCanBeGivenBackpack:
+                case ConditionType.ActorHasBackpack:
                     return actor != null && actor.Inventory.GetBestBackpack(actor.GetSkillLevelWithEffects(SkillType.Strength)) != null;
 
-                case ConditionType.SubjectCanBeGivenBackpack:
+                case ConditionType.CharacterHasBackpack:
                     {
                         Character subjectCharacter = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
                         return subjectCharacter != null && subjectCharacter.Inventory.GetBestBackpack(subjectCharacter.GetSkillLevelWithEffects(SkillType.Strength)) != null;
                     }
 
-                case ConditionType.ActorCommunityIs:
+                case ConditionType.ActorIsMemberOf:
                     return actor != null && actor.Community != null && actor.Community.GetUniqueID() == condition.SubjectHash;
 
-                case ConditionType.TargetCommunityIs:
+                case ConditionType.TargetIsMemberOf:
                     return target != null && target.Community != null && target.Community.GetUniqueID() == condition.SubjectHash;
 
-                case ConditionType.CharacterCommunityIs:
+                case ConditionType.CharacterIsMemberOf:
                     {
                         Character character = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
                         Community required = GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community;
                         return character != null && required != null && character.Community == required;
                     }
 
-                case ConditionType.ActorAndTargetCommunityMatch:
+                case ConditionType.ActorAndTargetAreMembersOfSameCommunity:
                     return actor != null && target != null && actor.Community != null && actor.Community == target.Community;
 
-                case ConditionType.IsStoryVariableSpecifiedValue:
+                case ConditionType.VariableEquals:
                     return Instance.GetVariable(condition.SubjectHash) == condition.Data;
 
-                case ConditionType.IsStoryVariableGreaterThanOrEqualTo:
+                case ConditionType.VariableIsGreaterThanOrEqual:
                     return Instance.GetVariable(condition.SubjectHash) >= condition.Data;
 
-                case ConditionType.IsStoryVariableSpecifiedValueOrActorIsNotSpecifiedCharacter:
+                case ConditionType.VariableEqualsOrActorDoesNotHaveId:
                     return Instance.GetVariable(condition.SubjectHash) == condition.Data || actor == null || actor.GetUniqueID() != condition.ObjectHash;
 
-                case ConditionType.IsStoryVariableSpecifiedValueAndTargetCharacterIsDeadOrNonExistent:
+                case ConditionType.VariableEqualsAndCharacterIsDeadOrZombie:
                     {
                         Character characterToTest = GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Character;
                         return Instance.GetVariable(condition.SubjectHash) == condition.Data
                             && (characterToTest == null || !characterToTest.Alive || characterToTest.Zombie);
                     }
 
-                case ConditionType.IsActorAndQuestNotCompleted:
+                case ConditionType.ActorHasIdAndQuestIsActive:
                     return actor != null && actor.GetUniqueID() == condition.SubjectHash && Instance.IsQuestActive(condition.ObjectHash);
 
-                case ConditionType.QuestActive:
+                case ConditionType.QuestIsActive:
                     return Instance.IsQuestActive(condition.SubjectHash);
 
-                case ConditionType.QuestDiscovered:
+                case ConditionType.QuestIsDiscovered:
                     return Instance.IsQuestDiscovered(condition.SubjectHash);
 
-                case ConditionType.QuestCompleted:
+                case ConditionType.QuestIsCompleted:
                     return Instance.IsQuestCompleted(condition.SubjectHash);
 
-                case ConditionType.QuestFailed:
+                case ConditionType.QuestIsFailed:
                     return Instance.IsQuestFailed(condition.SubjectHash);
 
-                case ConditionType.StoryGroupFailed:
+                case ConditionType.QuestGroupIsFailed:
                     foreach (KeyValuePair<int, ActiveQuest> kvp in Instance.DiscoveredQuests)
                     {
                         if (kvp.Value.Quest.GroupHash == condition.SubjectHash)
@@ -2613,22 +2613,22 @@ namespace ZombieApocalypse
                     return false;
 
 
-                case ConditionType.ActorWrinklesAtLeastN:
+                case ConditionType.ActorHasWrinkles:
                     return actor != null && actor.Appearance.Wrinkles >= condition.Data;
 
-                case ConditionType.GameObjectClosed:
+                case ConditionType.GateIsOpen:
                     {
                         Gate gateObject = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Gate;
                         return gateObject == null || gateObject.GateState == GateState.Open;
                     }
 
-                case ConditionType.CommunityHasAtLeastMembersInIt:
+                case ConditionType.CommunityMemberCount:
                     {
                         Community c = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         return c != null && c.GetLivingNonZombieMemberCount() >= condition.Data;
                     }
 
-                case ConditionType.CommunityIsPlayer:
+                case ConditionType.CharacterIsUsable:
                     {
                         Character c = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
                         return c != null && c.AliveAndNotZombie && c.Community != null && c.Community.CommunityType == CommunityType.Player;
@@ -2640,16 +2640,16 @@ namespace ZombieApocalypse
                 case ConditionType.TargetIsDirectControlled:
                     return target != null && target.DirectControlled;
 
-                case ConditionType.IsActorControlledChar:
+                case ConditionType.ActorIsControlledCharacter:
                     return actor != null && actor == Session.Instance.ControlledCharacter;
 
-                case ConditionType.IsTargetControlledChar:
+                case ConditionType.TargetIsControlledCharacter:
                     return target != null && target == Session.Instance.ControlledCharacter;
 
                 case ConditionType.ActorHasUnbandagedInjury:
                     return actor != null && actor.HasUnbandagedInjury(0);
 
-                case ConditionType.ActorHasMorePowerfulUnbandagedInjury:
+                case ConditionType.ActorHasInjuryTargetCanBandage:
                     // The injury only counts if it is beyond what the target can treat, which is
                     // the lower of their Medicine skill and their best bandage level.
                     return actor != null && target != null && actor.HasUnbandagedInjury(Math.Min(target.GetSkillLevelWithEffects(SkillType.Medicine), Math.Max(0, target.Inventory.FindHighestBandageLevel())));
@@ -2657,10 +2657,10 @@ namespace ZombieApocalypse
                 case ConditionType.TargetHasUnbandagedInjury:
                     return target != null && target.HasUnbandagedInjury(0);
 
-                case ConditionType.TargetHasMorePowerfulUnbandagedInjury:
+                case ConditionType.TargetHasInjuryActorCanBandage:
                     return actor != null && target != null && target.HasUnbandagedInjury(Math.Min(actor.GetSkillLevelWithEffects(SkillType.Medicine), actor.Inventory.FindHighestBandageLevel()));
 
-                case ConditionType.ActorHasGoldEnoughToBandageTarget:
+                case ConditionType.ActorCanAffordMedicalAttentionFromTarget:
                     return actor != null && target != null && actor.Inventory.GetGoldAmount() >= target.GetPriceToBandage(actor);
 
                 case ConditionType.ActorHasLegInjury:
@@ -2678,43 +2678,43 @@ namespace ZombieApocalypse
                 case ConditionType.ActorHasInfectedInjury:
                     return actor != null && actor.HasAnyInfectedInjuries();
 
-                case ConditionType.ActorHasGreenInfectedInjury:
+                case ConditionType.ActorHasInfectedInjuryGreenStrain:
                     return actor != null && actor.HasInjuryWithInfectionType(InfectionType.Green);
 
-                case ConditionType.ActorHasBlueInfectedInjury:
+                case ConditionType.ActorHasInfectedInjuryBlueStrain:
                     return actor != null && actor.HasInjuryWithInfectionType(InfectionType.Blue);
 
-                case ConditionType.ActorHasRedInfectedInjury:
+                case ConditionType.ActorHasInfectedInjuryRedStrain:
                     return actor != null && actor.HasInjuryWithInfectionType(InfectionType.Red);
 
-                case ConditionType.ActorHasBlackInfectedInjury:
+                case ConditionType.ActorHasInfectedInjuryWhiteStrain:
                     return actor != null && actor.HasInjuryWithInfectionType(InfectionType.Black);
 
                 case ConditionType.TargetHasInfectedInjury:
                     return target != null && target.HasAnyInfectedInjuries();
 
-                case ConditionType.TargetHasGreenInfectedInjury:
+                case ConditionType.TargetHasInfectedInjuryGreenStrain:
                     return target != null && target.HasInjuryWithInfectionType(InfectionType.Green);
 
-                case ConditionType.TargetHasBlueInfectedInjury:
+                case ConditionType.TargetHasInfectedInjuryBlueStrain:
                     return target != null && target.HasInjuryWithInfectionType(InfectionType.Blue);
 
-                case ConditionType.TargetHasRedInfectedInjury:
+                case ConditionType.TargetHasInfectedInjuryRedStrain:
                     return target != null && target.HasInjuryWithInfectionType(InfectionType.Red);
 
-                case ConditionType.TargetHasTerminalInfectionProgression:
+                case ConditionType.TargetInfectionProgression:
                     return target != null && target.GetInfectionProgression() >= condition.Data;
 
-                case ConditionType.SubjectHasGreenInfectedInjury:
+                case ConditionType.CharacterHasInfectedInjuryGreenStrain:
                     {
                         Character subjectCharacter = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
                         return subjectCharacter != null && subjectCharacter.HasInjuryWithInfectionType(InfectionType.Green);
                     }
 
-                case ConditionType.ActorGotAntigenForInjuriesOnTarget:
+                case ConditionType.ActorHasAntigenForTarget:
                     return actor != null && target != null && actor.Inventory.HasAntigenForInjuries(target);
 
-                case ConditionType.ActorHasGotEquipmentType:
+                case ConditionType.ActorCanAffordItemFromTarget:
                     if (actor != null && target != null)
                     {
                         GameObjectType itemType = (GameObjectType)GameObject.TypeNameHashes.IndexOf(condition.ObjectHash);
@@ -2723,7 +2723,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.IsControlledCharacter:
+                case ConditionType.CharacterIsSelected:
                     {
                         if (condition.SubjectHash != 0)
                             actor = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
@@ -2731,13 +2731,13 @@ namespace ZombieApocalypse
                         return Session.Instance.ControlledCharacter == actor;
                     }
 
-                case ConditionType.HasSquad:
+                case ConditionType.CharacterIsInAGroup:
                     {
                         Character subjectCharacter = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
                         return subjectCharacter != null && (subjectCharacter.SquadLeader != null || (subjectCharacter.Followers != null && subjectCharacter.Followers.Count > 0));
                     }
 
-                case ConditionType.SubjectInACommunity:
+                case ConditionType.CharacterIsInACommunity:
                     {
                         if (condition.SubjectHash != 0)
                             actor = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character;
@@ -2745,7 +2745,7 @@ namespace ZombieApocalypse
                         return actor != null && actor.Community != null;
                     }
 
-                case ConditionType.BuiltTypeAtCommAt:
+                case ConditionType.BuildingOfTypeIsOnMarker:
                     {
                         Marker marker = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Marker;
                         GameObjectType objectType = (GameObjectType)GameObject.TypeNameHashes.IndexOf(condition.ObjectHash);
@@ -2773,7 +2773,7 @@ namespace ZombieApocalypse
                     }
                     return false;
 
-                case ConditionType.BuiltTypeAtComm:
+                case ConditionType.CommunityHasBuildingOfType:
                     {
                         Community community = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community;
                         GameObjectType objectType = (GameObjectType)GameObject.TypeNameHashes.IndexOf(condition.ObjectHash);
@@ -2790,7 +2790,7 @@ namespace ZombieApocalypse
                     }
                     return false;
 
-                case ConditionType.CommunityHasAtLeastNInMaizeMaze:
+                case ConditionType.CommunityHasMaizePatch:
                     {
                         Community communityDestination = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community;
                         if (communityDestination == null)
@@ -2799,7 +2799,7 @@ namespace ZombieApocalypse
                         return Session.Instance.MaizeManager.GetCommunityMaizeCount(communityDestination.Id) >= condition.Data;
                     }
 
-                case ConditionType.CommunitiesHasRelationshipHostileAndCommunityAsSpecified:
+                case ConditionType.CommunityIntroductionHasStarted:
                     {
                         Community community1 = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         // When either community cannot be resolved, this condition counts as met.
@@ -2812,7 +2812,7 @@ namespace ZombieApocalypse
                         return Session.Instance.CommunityManager.GetRelationship(community1, community2) >= CommunityRelationshipType.Introducing;
                     }
 
-                case ConditionType.CommunitiesHasRelationshipIntroducingAndCommunityAsSpecified:
+                case ConditionType.CommunityIsIntroduced:
                     {
                         Community community1 = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community community2 = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community : target != null ? target.Community : null;
@@ -2824,7 +2824,7 @@ namespace ZombieApocalypse
                         return Session.Instance.CommunityManager.GetRelationship(community1, community2) >= CommunityRelationshipType.Known;
                     }
 
-                case ConditionType.CommunitiesHasRelationshipAtWarAndCommunityAsSpecified:
+                case ConditionType.CommunityIsAtWar:
                     {
                         Community community1 = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community community2 = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community : target != null ? target.Community : null;
@@ -2837,7 +2837,7 @@ namespace ZombieApocalypse
                         return Session.Instance.CommunityManager.GetRelationship(community1, community2) == CommunityRelationshipType.Hostile;
                     }
 
-                case ConditionType.CommunitiesHasRelationshipCeasefireAndCommunityAsSpecified:
+                case ConditionType.CommunityHasCeasedFire:
                     {
                         Community community1 = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community community2 = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community : target != null ? target.Community : null;
@@ -2849,7 +2849,7 @@ namespace ZombieApocalypse
                         return Session.Instance.CommunityManager.GetRelationship(community1, community2) == CommunityRelationshipType.Ceasefire;
                     }
 
-                case ConditionType.HasMembersOrReadyToFightOrCeaseFired:
+                case ConditionType.CommunityIsDefeated:
                     {
                         Community community = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         if (community == null)
@@ -2858,7 +2858,7 @@ namespace ZombieApocalypse
                         return community.GetLivingNonZombieMemberCount() == 0 || Session.Instance.CommunityManager.GetRelationship(community, Session.Instance.CommunityManager.PlayerCommunity) == CommunityRelationshipType.Ceasefire;
                     }
 
-                case ConditionType.HasMembersOrReadyToFightOrIsNotAtWar:
+                case ConditionType.CommunityIsAtWarOrDefeated:
                     {
                         Community community = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         if (community == null)
@@ -2867,7 +2867,7 @@ namespace ZombieApocalypse
                         return community.GetLivingNonZombieMemberCount() == 0 || Session.Instance.CommunityManager.GetRelationship(community, Session.Instance.CommunityManager.PlayerCommunity) >= CommunityRelationshipType.Hostile;
                     }
 
-                case ConditionType.CharacterUnknown:
+                case ConditionType.IsLooter:
                     {
                         Character character = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         if (character != null)
@@ -2880,7 +2880,7 @@ namespace ZombieApocalypse
                     }
                     return false;
 
-                case ConditionType.TargetUnknown:
+                case ConditionType.TargetIsLooter:
                     {
                         if (target != null)
                         {
@@ -2892,7 +2892,7 @@ namespace ZombieApocalypse
                     }
                     return false;
 
-                case ConditionType.CharacterFollowedPathOk:
+                case ConditionType.ScriptedMoveHasFinished:
                     {
                         Character subjectCharacter = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         ScriptedGoal subjectGoal = subjectCharacter != null ? subjectCharacter.GetScriptedGoal() : null;
@@ -2905,7 +2905,7 @@ namespace ZombieApocalypse
                         return subjectGoal.IsMoveFinished();
                     }
 
-                case ConditionType.CharacterReachedTarget:
+                case ConditionType.ScriptedMoveHasSucceeded:
                     {
                         Character subjectCharacter = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         TileObject objectMarker = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as TileObject : null;
@@ -2924,27 +2924,27 @@ namespace ZombieApocalypse
                         return false;
                     }
 
-                case ConditionType.DoesNotExist:
+                case ConditionType.BuildingIsDestroyed:
                     return GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) == null;
 
-                case ConditionType.CharacterHasRank:
+                case ConditionType.RankEquals:
                     {
                         Character character = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Rank rank = (Rank)Community.RankNameHashes.IndexOf(condition.ObjectHash);
                         return character != null && character.GetRank() == rank;
                     }
 
-                case ConditionType.CharacterHasRole:
+                case ConditionType.RoleEquals:
                     {
                         Character character = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Role role = (Role)Community.RoleNameHashes.IndexOf(condition.ObjectHash);
                         return character != null && character.GetRole() == role;
                     }
 
-                case ConditionType.TargetVoted:
+                case ConditionType.TargetHasVoted:
                     return target != null && target.Voted != 0;
 
-                case ConditionType.CommunityMembersVoteResult:
+                case ConditionType.VoteMajorityAchieved:
                     {
                         Community community = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community;
                         if (community != null)
@@ -2981,7 +2981,7 @@ namespace ZombieApocalypse
                     }
                     return false;
 
-                case ConditionType.TargetHasTakenRecruitmentEmbargo:
+                case ConditionType.IsEmbargoLifted:
                     {
                         Character character = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         if (character == null)
@@ -2990,13 +2990,13 @@ namespace ZombieApocalypse
                         return character.EmbargoLifted;
                     }
 
-                case ConditionType.TargetCharacterInSquad:
+                case ConditionType.IsControlledCharacterOrFollower:
                     {
                         Character character = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         return character != null && (character == Session.Instance.ControlledCharacter || character.SquadLeader == Session.Instance.ControlledCharacter);
                     }
 
-                case ConditionType.QuestSubQuestsComplete:
+                case ConditionType.AreAllSubquestsCompleteExceptFollowYourHeart:
                     {
                         // Only sub-quests whose metric is measured count. The safflower delivery
                         // metric is skipped.
@@ -3008,7 +3008,7 @@ namespace ZombieApocalypse
                         {
                             for (int i = 0; i < quest.Quest.SubQuests.Count; ++i)
                             {
-                                if (quest.Quest.SubQuests[i].Metric != SubQuestMetric.DeliverAliceIversSafflrowerOil)
+                                if (quest.Quest.SubQuests[i].Metric != SubQuestMetric.FollowYourHeart)
                                 {
                                     int amount;
                                     int full;
@@ -3022,7 +3022,7 @@ namespace ZombieApocalypse
                         return true;
                     }
 
-                case ConditionType.TargetInvitationLikelihoodMatches:
+                case ConditionType.CharacterIsUsableAndApproves:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Character target_ = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Character : target;
@@ -3053,10 +3053,10 @@ namespace ZombieApocalypse
                 case ConditionType.TargetIsFemale:
                     return target != null && target.Appearance.Gender == GenderType.Female;
 
-                case ConditionType.ActorAndTargetGenderMatch:
+                case ConditionType.SameGender:
                     return actor != null && target != null && actor.Appearance.Gender == target.Appearance.Gender;
 
-                case ConditionType.TargetAcceptsActorAsFirstContactUnconditionally:
+                case ConditionType.WantJoinCommunity:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Character target_ = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Character : target;
@@ -3064,7 +3064,7 @@ namespace ZombieApocalypse
                         return subject != null && target_ != null && subject.WantJoinCommunity(target_);
                     }
 
-                case ConditionType.TargetRejectsActorAsFirstContactUnconditionally:
+                case ConditionType.WantLeaveCommunity:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Community required = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community : target != null ? target.Community : null;
@@ -3072,21 +3072,21 @@ namespace ZombieApocalypse
                         return subject != null && required != null && subject.WantLeaveCommunity(required);
                     }
 
-                case ConditionType.ActorBloodLossGreaterOrEqual:
+                case ConditionType.ActorBloodLoss:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
 
                         return subject != null && subject.GetBloodLoss() >= condition.Data;
                     }
 
-                case ConditionType.ActorFatigueGreaterOrEqual:
+                case ConditionType.ActorFatigue:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
 
                         return subject != null && subject.GetFatigue() >= condition.Data;
                     }
 
-                case ConditionType.ActorHungerGreaterOrEqualDays:
+                case ConditionType.ActorHunger:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
 
@@ -3095,7 +3095,7 @@ namespace ZombieApocalypse
                         return subject != null && subject.GetHunger() >= (float)condition.Data * Sun.DayLengthSecs;
                     }
 
-                case ConditionType.ActorThrist:
+                case ConditionType.ActorThirst:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
 
@@ -3116,14 +3116,14 @@ namespace ZombieApocalypse
                         return subject != null && subject.GetBloodSugar() >= (float)condition.Data * Sun.DayLengthSecs;
                     }
 
-                case ConditionType.ActorHasMaxInfectionProgression:
+                case ConditionType.ActorInfectionProgression:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
 
                         return subject != null && subject.GetInfectionProgression() >= condition.Data;
                     }
 
-                case ConditionType.CharactersAreWithinLocation:
+                case ConditionType.ActorDistanceToTargetIsLessThan:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Character subject2 = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Character : target;
@@ -3133,80 +3133,80 @@ namespace ZombieApocalypse
                         return subject != null && subject2 != null && (subject.PosXZ - subject2.PosXZ).LengthSquared() <= condition.Data * condition.Data;
                     }
 
-                case ConditionType.CharacterIsInTriggerZone:
+                case ConditionType.IsCharacterInTriggerZone:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         return subject != null && Instance.IsCharacterInTriggerZone(subject, condition.ObjectHash);
                     }
 
-                case ConditionType.TargetCommunityAmbientCommunity:
+                case ConditionType.TargetIsAmbient:
                     return target != null && target.Community != null && target.Community.IsAmbientCommunity();
 
-                case ConditionType.ActorCommunityUnhygienic:
+                case ConditionType.CommunityIsUnhygienic:
                     return actor != null && actor.Community != null && actor.Community.IsUnhygienic();
 
-                case ConditionType.ActorCommunityFull:
+                case ConditionType.CommunityLacksSpace:
                     return actor != null && actor.Community != null && actor.Community.LacksSpace();
 
-                case ConditionType.ActorAcceptedEffortToEatFood:
+                case ConditionType.HasFood:
                     return actor != null && actor.Inventory.GetFood(actor, actor, false) != null;
 
-                case ConditionType.ActorAcceptedEffortToDrink:
+                case ConditionType.HasDrink:
                     return actor != null && actor.Inventory.GetDrink() != null;
 
-                case ConditionType.ActorHasAcceptedEffortToEquipAGun:
+                case ConditionType.HasGunWithAmmo:
                     return actor != null && actor.Inventory.GetBestGunForIdle(actor) != null;
 
-                case ConditionType.ActorTargetIsConstructed:
+                case ConditionType.IsBuilt:
                     {
                         TileObject obj = GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as TileObject;
                         return obj != null && obj.GetUnderConstructionInfo() == null;
                     }
 
-                case ConditionType.TargetSaidJustBeenInjuredRemark:
+                case ConditionType.ActorInjuryIsRemarkedOn:
                     return actor != null && actor.InjuryRemarkedOn;
 
-                case ConditionType.TargetSaidJustBeenInfectedRemark:
+                case ConditionType.ActorInfectionIsRemarkedOn:
                     return actor != null && actor.InfectionRemarkedOn;
 
-                case ConditionType.ActorSaidJustBeenInjuredRemark:
+                case ConditionType.TargetInjuryIsRemarkedOn:
                     return target != null && target.InjuryRemarkedOn;
 
-                case ConditionType.ActorSaidJustBeenInfectedRemark:
+                case ConditionType.TargetInfectionIsRemarkedOn:
                     return target != null && target.InfectionRemarkedOn;
 
-                case ConditionType.TargetInjuredForNSecs:
+                case ConditionType.TargetUnbandagedInjuryIsOlderThan:
                     return target != null && target.GetNewestUnbandagedInjuryAge() >= TimeSpan.FromSeconds((double)condition.Data);
 
-                case ConditionType.TargetInfectedForNSecs:
+                case ConditionType.TargetInfectedInjuryIsOlderThan:
                     return target != null && target.GetNewestInfectedInjuryAge() >= TimeSpan.FromSeconds((double)condition.Data);
 
-                case ConditionType.IsCursorActionTalkTo:
+                case ConditionType.IsShowingDialogueOptions:
                     return Hud.Instance.Cursor.GetMainAction() == CursorAction.TalkTo;
 
-                case ConditionType.IsTargetZombified:
+                case ConditionType.TargetIsZombie:
                     return target != null && target.Zombie;
 
-                case ConditionType.TargetKitHasBeenAskedAboutWakeman:
+                case ConditionType.TargetHasBeenAskedAboutKitWakeman:
                     {
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : target;
                         return subject != null && subject.AskedAboutKitWakeman;
                     }
 
-                case ConditionType.ActorCanAffordToPayForTarget:
+                case ConditionType.ActorHasGoldForHostage:
                     {
                         Character actor_ = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Character target_ = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Character : target;
                         return actor_ != null && target_ != null && actor_.Inventory.GetGoldAmount() >= target_.GetPriceForHostage(actor_);
                     }
 
-                case ConditionType.ActorIsBoxer:
+                case ConditionType.IsBoxer:
                     {
                         Character actor_ = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         return actor_ != null && actor_.Boxer;
                     }
 
-                case ConditionType.ActorIsBoxerReadyToFight:
+                case ConditionType.IsBoxerReadyToFight:
                     {
                         Character actor_ = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         return actor_ != null && actor_.IsBoxerReadyToFight();
@@ -3218,33 +3218,33 @@ namespace ZombieApocalypse
                 case ConditionType.TargetIsKnownBoxer:
                     return target != null && target.KnownBoxer;
 
-                case ConditionType.ActorIsKnownBoxer:
+                case ConditionType.IsKnownBoxer:
                     {
                         Character actor_ = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         return actor_ != null && actor_.KnownBoxer;
                     }
 
-                case ConditionType.ActorCanAffordToRegisterForABoxingMatchOnTarget:
+                case ConditionType.HasEnoughGoldForBoxerWager:
                     {
                         Character actor_ = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Character target_ = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Character : target;
                         return actor_ != null && target_ != null && actor_.Inventory.GetGoldAmount() >= BoxerWagerAmount[target_.Skillset.Strength];
                     }
 
-                case ConditionType.SubjectCommunityHasAnyBoxersReadyToFight:
+                case ConditionType.CommunityHasAnyBoxersReadyToFight:
                     {
                         Community community = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null; ;
                         return community != null && community.HasAnyBoxersReadyToFight();
                     }
 
-                case ConditionType.IsActorHoldingEquipmentType:
+                case ConditionType.IsEquiped:
                     {
                         Character actor_ = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         GameObjectType itemType = (GameObjectType)GameObject.TypeNameHashes.IndexOf(condition.ObjectHash);
                         return actor_ != null && actor_.EquipedItem != null && actor_.EquipedItem.GetGameObjectType() == itemType;
                     }
 
-                case ConditionType.IsActorsGatheringLocationAndObject:
+                case ConditionType.IsGatheringFrom:
                     {
                         Character actor_ = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Prop prop = GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Prop;
@@ -3261,14 +3261,14 @@ namespace ZombieApocalypse
                     }
                     return false;
 
-                case ConditionType.IsActorGatherersDesiredType:
+                case ConditionType.IsGatheringResourceType:
                     {
                         Character actor_ = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
 
                         return actor_.GetRole() == Role.Gatherer && actor_.GathererResourceType == (GameObjectType)GameObject.TypeNameHashes.IndexOf(condition.ObjectHash);
                     }
 
-                case ConditionType.PlayerWithFarmerRoleExists:
+                case ConditionType.IsAnyoneFarming:
                     {
                         foreach (Character character in Session.Instance.CommunityManager.PlayerCommunity.Members)
                         {
@@ -3280,78 +3280,78 @@ namespace ZombieApocalypse
                     }
                     return false;
 
-                case ConditionType.ActorCanDeclareWarOnTarget:
+                case ConditionType.WantToDeclareWar:
                     return actor != null && target != null && actor.WantToDeclareWar(target);
 
-                case ConditionType.Personality_Compassion:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Compassion);
-                case ConditionType.Personality_Courtesy:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Courtesy);
-                case ConditionType.Personality_Fairness:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Fairness);
-                case ConditionType.Personality_Tolerance:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Tolerance);
-                case ConditionType.Personality_Arrogance:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Arrogance);
-                case ConditionType.Personality_Bravery:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Bravery);
-                case ConditionType.Personality_Cheerfulness:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Cheerfulness);
-                case ConditionType.Personality_Impulsiveness:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Impulsiveness);
-                case ConditionType.Personality_Judgement:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Judgement);
-                case ConditionType.Personality_Sociability:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Sociability);
-                case ConditionType.Personality_Trust:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Trust);
-                case ConditionType.Personality_Bitterness:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Bitterness);
-                case ConditionType.Personality_Greed:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Greed);
-                case ConditionType.Personality_Longing:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Longing);
-                case ConditionType.Personality_Lustfulness:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Lustfulness);
-                case ConditionType.Personality_Manipulation:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Manipulation);
-                case ConditionType.Personality_Sarcasm:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Sarcasm);
-                case ConditionType.Personality_Viciousness:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Viciousness);
-                case ConditionType.Personality_Wanderlust:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Wanderlust);
-                case ConditionType.Personality_Wickedness:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Wickedness);
-                case ConditionType.Personality_Stubbornness:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Stubbornness);
-                case ConditionType.Personality_Honesty:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Honesty);
-                case ConditionType.Personality_Loyalty:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Loyalty);
-                case ConditionType.Personality_Patience:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Patience);
-                case ConditionType.Personality_Curiosity:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Curiosity);
-                case ConditionType.Personality_Humility:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Humility);
-                case ConditionType.Personality_Jealousy:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Jealousy);
-                case ConditionType.Personality_Laziness:
-                    return HasPersonality(ref condition, actor, target, PersonalityType.Laziness);
+                case ConditionType.Compassionate:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Compassionate);
+                case ConditionType.Detatched:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Detatched);
+                case ConditionType.Idealistic:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Idealistic);
+                case ConditionType.Cynical:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Cynical);
+                case ConditionType.Intelligent:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Intelligent);
+                case ConditionType.Thick:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Thick);
+                case ConditionType.Friendly:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Friendly);
+                case ConditionType.Withdrawn:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Withdrawn);
+                case ConditionType.Loyal:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Loyal);
+                case ConditionType.Fickle:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Fickle);
+                case ConditionType.Bully:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Bully);
+                case ConditionType.Dominant:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Dominant);
+                case ConditionType.Submissive:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Submissive);
+                case ConditionType.Bold:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Bold);
+                case ConditionType.Nervous:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Nervous);
+                case ConditionType.Sociopathic:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Sociopathic);
+                case ConditionType.Enthusiastic:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Enthusiastic);
+                case ConditionType.Pretentious:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Pretentious);
+                case ConditionType.Weird:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Weird);
+                case ConditionType.Gay:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Gay);
+                case ConditionType.Religious:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Religious);
+                case ConditionType.Nerd:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Nerd);
+                case ConditionType.Joker:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Joker);
+                case ConditionType.Smoker:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Smoker);
+                case ConditionType.Alcoholic:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Alcoholic);
+                case ConditionType.Chocoholic:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Chocoholic);
+                case ConditionType.SexAddict:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.SexAddict);
+                case ConditionType.Homophobic:
+                    return HasPersonality(ref condition, actor, target, PersonalityType.Homophobic);
 
-                case ConditionType.CharacterSkill_Strength:
+                case ConditionType.Strength:
                     return HasSkill(ref condition, actor, target, SkillType.Strength);
-                case ConditionType.CharacterSkill_Firearms:
+                case ConditionType.Firearms:
                     return HasSkill(ref condition, actor, target, SkillType.Firearms);
-                case ConditionType.CharacterSkill_Construction:
+                case ConditionType.Construction:
                     return HasSkill(ref condition, actor, target, SkillType.Construction);
-                case ConditionType.CharacterSkill_Farming:
+                case ConditionType.Farming:
                     return HasSkill(ref condition, actor, target, SkillType.Farming);
-                case ConditionType.CharacterSkill_Medicine:
+                case ConditionType.Medicine:
                     return HasSkill(ref condition, actor, target, SkillType.Medicine);
 
-                case ConditionType.CharactersApprovalExceeds:
+                case ConditionType.Approval:
                     {
                         Character subject = GetObjectParam(0, condition.SubjectHash, actor, target) as Character;
                         Character object_ = GetObjectParam(1, condition.ObjectHash, actor, target) as Character;
@@ -3366,7 +3366,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.CharactersRespectExceeds:
+                case ConditionType.Respect:
                     {
                         Character subject = GetObjectParam(0, condition.SubjectHash, actor, target) as Character;
                         Character object_ = GetObjectParam(1, condition.ObjectHash, actor, target) as Character;
@@ -3381,7 +3381,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.ApprovalCategoryIs:
+                case ConditionType.ApprovalRespectAngleBetween:
                     {
                         Character subject = GetObjectParam(0, condition.SubjectHash, actor, target) as Character;
                         Character object_ = GetObjectParam(1, condition.ObjectHash, actor, target) as Character;
@@ -3398,7 +3398,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.ApprovalMagnitudeIs:
+                case ConditionType.ApprovalRespectAmountBetween:
                     {
                         Character subject = GetObjectParam(0, condition.SubjectHash, actor, target) as Character;
                         Character object_ = GetObjectParam(1, condition.ObjectHash, actor, target) as Character;
@@ -3415,7 +3415,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.AbsoluteApprovalMagnitudeGreater:
+                case ConditionType.ApprovalRespectAbsoluteSum:
                     {
                         Character actor_ = GetObjectParam(0, condition.SubjectHash, actor, target) as Character;
                         Character object_ = GetObjectParam(1, condition.ObjectHash, actor, target) as Character;
@@ -3428,7 +3428,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.Comm2ApprovalCategoryIs:
+                case ConditionType.CommunityApproval:
                     {
                         Community subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community object_ = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community : target != null ? target.Community : null;
@@ -3442,7 +3442,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.Comm2RespectCategoryIs:
+                case ConditionType.CommunityRespect:
                     {
                         Community subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community object_ = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community : target != null ? target.Community : null;
@@ -3456,7 +3456,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.Comm2CommApprovalCategoryIs:
+                case ConditionType.CommunityApprovalRespectAngleBetween:
                     {
                         Community subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community object_ = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community : target != null ? target.Community : null;
@@ -3471,7 +3471,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.Comm2CommApprovalMagnitudeIs:
+                case ConditionType.CommunityApprovalRespectAmountBetween:
                     {
                         Community subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Community : actor != null ? actor.Community : null;
                         Community object_ = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Community : target != null ? target.Community : null;
@@ -3486,7 +3486,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.MemoryXTypeMatches:
+                case ConditionType.MemoryType:
                     if (actor != null)
                     {
                         // param selects which memory to test, and an index past the end fails.
@@ -3495,7 +3495,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.MemoryXObjectMatchesActor:
+                case ConditionType.MemoryObjectIsMe:
                     if (actor != null)
                     {
                         if (param < actor.Memories.Count)
@@ -3503,7 +3503,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.MemoryXApprovalContributionIs:
+                case ConditionType.MemoryApprovalBetween:
                     if (actor != null)
                     {
                         if (param < actor.Memories.Count)
@@ -3511,7 +3511,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.MemoryXRespectContributionIs:
+                case ConditionType.MemoryRespectBetween:
                     if (actor != null)
                     {
                         if (param < actor.Memories.Count)
@@ -3519,7 +3519,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.MemoryXQuantityIs:
+                case ConditionType.MemoryQuantityFactorBetween:
                     if (actor != null)
                     {
                         if (param < actor.Memories.Count)
@@ -3527,7 +3527,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case ConditionType.MemoryXIsNewerThan:
+                case ConditionType.MemoryIsRecent:
                     if (actor != null)
                     {
                         if (param < actor.Memories.Count)
@@ -3548,7 +3548,7 @@ namespace ZombieApocalypse
 
             switch (metric)
             {
-                case SubQuestMetric.PlayerHasFullSetOfBuildings:
+                case SubQuestMetric.Buildings:
                     {
                         const int maxWatchTowers = 4;
                         int numWatchTowers = 0;
@@ -3563,7 +3563,7 @@ namespace ZombieApocalypse
                         {
                             foreach (Prop b in playerCommunity.Buildings)
                             {
-                                if (b.GetUnderConstructionInfo() == null && !b.Destroyed)
+                                if (b.GetUnderConstructionInfo() == null && !b.IsDestroyed())
                                 {
                                     switch (b.GetGameObjectType())
                                     {
@@ -3603,13 +3603,13 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case SubQuestMetric.PlayerHasAllBuildingsWithNRoomForOthers:
+                case SubQuestMetric.PlantCrops:
                     Community community = Session.Instance.CommunityManager.PlayerCommunity;
                     amount = community.GetCurrentMaizeCropCount();
                     full = community.GetDesiredMaizeCropCount(true);
                     break;
 
-                case SubQuestMetric.AtLeastNMembersOfCommKnowGivenSkill:
+                case SubQuestMetric.SkillLevels:
                     {
                         int numFirearms = 0;
                         int numStrength = 0;
@@ -3645,7 +3645,7 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case SubQuestMetric.ConvinceCommunities:
+                case SubQuestMetric.RegionalThreats:
                     CommunityManager cm = Session.Instance.CommunityManager;
 
                     Community playerCommunity_ = cm.PlayerCommunity;
@@ -3678,7 +3678,7 @@ namespace ZombieApocalypse
                                         if (addQuestMarkers)
                                         {
                                             foreach (Character character in otherCommunity.Members)
-                                                Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(character, HideDestMarkerCondition.SubquestProgressIncrementedByOne));
+                                                Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(character, HideDestMarkerCondition.None));
                                             addQuestMarkers = false;
                                         }
                                     }
@@ -3698,7 +3698,7 @@ namespace ZombieApocalypse
                                         if (addQuestMarkers && relationship == CommunityRelationshipType.Hostile)
                                         {
                                             foreach (Character character in otherCommunity.Members)
-                                                Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(character, HideDestMarkerCondition.SubquestProgressIncrementedByOne));
+                                                Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(character, HideDestMarkerCondition.None));
 
                                             addQuestMarkers = false;
                                         }
@@ -3720,11 +3720,11 @@ namespace ZombieApocalypse
                                             if (relationship == CommunityRelationshipType.Hostile)
                                             {
                                                 foreach (Character character in otherCommunity.Members)
-                                                    Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(character, HideDestMarkerCondition.SubquestProgressIncrementedByOne));
+                                                    Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(character, HideDestMarkerCondition.None));
                                             }
                                             else if (relationship == CommunityRelationshipType.Ceasefire && Instance.GetVariable(VAR_FemaSurrendered) == 0 && otherCommunity.Leader != null && otherCommunity.Leader.AliveAndNotZombie)
                                             {
-                                                Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(otherCommunity.Leader, HideDestMarkerCondition.SubQuestProgressAndActorAndTargetIs));
+                                                Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(otherCommunity.Leader, HideDestMarkerCondition.FEMASurrendered));
                                             }
 
                                             addQuestMarkers = false;
@@ -3743,7 +3743,7 @@ namespace ZombieApocalypse
                                         if (addQuestMarkers)
                                         {
                                             foreach (Character character in otherCommunity.Members)
-                                                Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(character, HideDestMarkerCondition.SubquestProgressIncrementedByOne));
+                                                Instance.CurrentQuestDestinationMarkers.Add(QuestDestination.Spawn(character, HideDestMarkerCondition.None));
                                             addQuestMarkers = false;
                                         }
                                     }
@@ -3754,12 +3754,12 @@ namespace ZombieApocalypse
                     }
                     break;
 
-                case SubQuestMetric.CollectNBloodMoney:
+                case SubQuestMetric.CollectGold:
                     amount = Session.Instance.CommunityManager.PlayerCommunity.CountInventoryItemsOfType(GameObjectType.Gold);
                     full = 100000;
                     break;
 
-                case SubQuestMetric.ConvinceNCommunities_CasablancaCasino:
+                case SubQuestMetric.Convince:
                     cm = Session.Instance.CommunityManager;
 
                     amount = cm.PlayerCommunity.GetLivingNonZombieMemberCount();
@@ -3783,7 +3783,7 @@ namespace ZombieApocalypse
                     full = full * PercentConvince / 100;
                     break;
 
-                case SubQuestMetric.DeliverAliceIversSafflrowerOil:
+                case SubQuestMetric.FollowYourHeart:
                     amount = (int)Instance.GetVariable(VAR_AliceIversProgress);
                     full = 5;
                     break;
@@ -3829,7 +3829,7 @@ namespace ZombieApocalypse
 
                     switch (term.Type)
                     {
-                        case PriorityTermType.CharacterIs:
+                        case PriorityTermType.ActorHasId:
                             // continue skips this term only, and the remaining terms are still
                             // summed.
                             if (speaker == null || speaker.GetUniqueID() != term.SubjectHash)
@@ -3838,158 +3838,158 @@ namespace ZombieApocalypse
                             priority += addPriority;
                             break;
 
-                        case PriorityTermType.CharacterInSameCommunityAs:
+                        case PriorityTermType.ActorAndTargetAreMembersOfSameCommunity:
                             if (speaker == null || target == null || speaker.Community == null || speaker.Community != target.Community)
                                 continue;
 
                             priority += addPriority;
                             break;
 
-                        case PriorityTermType.QuestNotCompleted:
+                        case PriorityTermType.ActorHasIdAndQuestIsNotCompleted:
                             if (speaker == null || speaker.GetUniqueID() != term.SubjectHash || Instance.IsQuestCompleted(term.ObjectHash))
                                 continue;
 
                             priority += addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityCompassion:
+                        case PriorityTermType.Compassionate:
                             // The personality value is multiplied by the factor. This dereferences
                             // speaker, so speaker must not be null here, unlike the CharacterIs
                             // terms.
-                            priority += (float)speaker.GetPersonality(PersonalityType.Compassion) * addPriority;
+                            priority += (float)speaker.GetPersonality(PersonalityType.Compassionate) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityCourtesy:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Courtesy) * addPriority;
+                        case PriorityTermType.Detatched:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Detatched) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityFairness:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Fairness) * addPriority;
+                        case PriorityTermType.Idealistic:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Idealistic) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityTolerance:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Tolerance) * addPriority;
+                        case PriorityTermType.Cynical:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Cynical) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityArrogance:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Arrogance) * addPriority;
+                        case PriorityTermType.Intelligent:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Intelligent) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityBravery:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Bravery) * addPriority;
+                        case PriorityTermType.Thick:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Thick) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityCheerfulness:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Cheerfulness) * addPriority;
+                        case PriorityTermType.Friendly:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Friendly) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityImpulsiveness:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Impulsiveness) * addPriority;
+                        case PriorityTermType.Withdrawn:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Withdrawn) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityJudgement:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Judgement) * addPriority;
+                        case PriorityTermType.Loyal:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Loyal) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalitySociability:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Sociability) * addPriority;
+                        case PriorityTermType.Fickle:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Fickle) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityTrust:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Trust) * addPriority;
+                        case PriorityTermType.Bully:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Bully) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityBitterness:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Bitterness) * addPriority;
+                        case PriorityTermType.Dominant:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Dominant) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityGreed:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Greed) * addPriority;
+                        case PriorityTermType.Submissive:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Submissive) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityLonging:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Longing) * addPriority;
+                        case PriorityTermType.Bold:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Bold) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityLustfulness:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Lustfulness) * addPriority;
+                        case PriorityTermType.Nervous:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Nervous) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityManipulation:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Manipulation) * addPriority;
+                        case PriorityTermType.Sociopathic:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Sociopathic) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalitySarcasm:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Sarcasm) * addPriority;
+                        case PriorityTermType.Enthusiastic:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Enthusiastic) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityViciousness:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Viciousness) * addPriority;
+                        case PriorityTermType.Pretentious:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Pretentious) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityWanderlust:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Wanderlust) * addPriority;
+                        case PriorityTermType.Weird:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Weird) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityWickedness:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Wickedness) * addPriority;
+                        case PriorityTermType.Gay:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Gay) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityStubbornness:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Stubbornness) * addPriority;
+                        case PriorityTermType.Religious:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Religious) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityHonesty:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Honesty) * addPriority;
+                        case PriorityTermType.Nerd:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Nerd) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityLoyalty:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Loyalty) * addPriority;
+                        case PriorityTermType.Joker:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Joker) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityPatience:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Patience) * addPriority;
+                        case PriorityTermType.Smoker:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Smoker) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityCuriosity:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Curiosity) * addPriority;
+                        case PriorityTermType.Alcoholic:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Alcoholic) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityHumility:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Humility) * addPriority;
+                        case PriorityTermType.Chocoholic:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Chocoholic) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityJealousy:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Jealousy) * addPriority;
+                        case PriorityTermType.SexAddict:
+                            priority += (float)speaker.GetPersonality(PersonalityType.SexAddict) * addPriority;
                             break;
 
-                        case PriorityTermType.PersonalityLaziness:
-                            priority += (float)speaker.GetPersonality(PersonalityType.Laziness) * addPriority;
+                        case PriorityTermType.Homophobic:
+                            priority += (float)speaker.GetPersonality(PersonalityType.Homophobic) * addPriority;
                             break;
 
-                        case PriorityTermType.SkillStrength:
+                        case PriorityTermType.Strength:
                             // The skill level is divided by 5 and then weighted. For example,
                             // level 3 with a factor of 10 adds 6.
                             priority += (float)speaker.GetSkillLevelWithEffects(SkillType.Strength) / 5.0f * addPriority;
                             break;
 
-                        case PriorityTermType.SkillFirearms:
+                        case PriorityTermType.Firearms:
                             priority += (float)speaker.GetSkillLevelWithEffects(SkillType.Firearms) / 5.0f * addPriority;
                             break;
 
-                        case PriorityTermType.SkillConstruction:
+                        case PriorityTermType.Construction:
                             priority += (float)speaker.GetSkillLevelWithEffects(SkillType.Construction) / 5.0f * addPriority;
                             break;
 
-                        case PriorityTermType.SkillFarming:
+                        case PriorityTermType.Farming:
                             priority += (float)speaker.GetSkillLevelWithEffects(SkillType.Farming) / 5.0f * addPriority;
                             break;
 
-                        case PriorityTermType.SkillMedicine:
+                        case PriorityTermType.Medicine:
                             priority += (float)speaker.GetSkillLevelWithEffects(SkillType.Medicine) / 5.0f * addPriority;
                             break;
 
-                        case PriorityTermType.AcceptedEffect:
+                        case PriorityTermType.Approval:
                             {
                                 float verticalOffset = 0.0f, horizontalOffset = 0.0f;
                                 speaker.CalcApprovalRating(target, out verticalOffset, out horizontalOffset);
@@ -4000,7 +4000,7 @@ namespace ZombieApocalypse
                             }
                             break;
 
-                        case PriorityTermType.RejectedEffect:
+                        case PriorityTermType.Respect:
                             {
                                 float verticalOffset = 0.0f, horizontalOffset = 0.0f;
                                 speaker.CalcApprovalRating(target, out verticalOffset, out horizontalOffset);
@@ -4015,7 +4015,7 @@ namespace ZombieApocalypse
                             priority += speaker.Appearance.Wrinkles * addPriority;
                             break;
 
-                        case PriorityTermType.PityTarget:
+                        case PriorityTermType.Const:
                             // This adds its factor without any test.
                             priority += addPriority;
                             break;
@@ -4183,13 +4183,13 @@ namespace ZombieApocalypse
              || target.GetUniqueID() == Character.UNIQUEID_BridgetCassidy && !Instance.IsQuestDiscovered(ActiveQuest.QUEST_TakeBridgetHome)
              || target.GetUniqueID() == Character.UNIQUEID_WillardWilliams && !Instance.IsQuestDiscovered(ActiveQuest.QUEST_KillGrandArmy))
             {
-                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.HowAreYou], 0, false);
+                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Opener], 0, false);
                 return;
             }
 
             if (target.GetUniqueID() == Character.UNIQUEID_TomCatt && !Instance.IsQuestCompleted(ActiveQuest.QUEST_ReturnToButch) && target.HasAnyInfectedInjuries())
             {
-                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AmbushScenario], 0, true);
+                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Threat], 0, true);
                 return;
             }
 
@@ -4197,15 +4197,15 @@ namespace ZombieApocalypse
             if ((target.IsControllableByPlayer() && Session.Instance.FollowerCommandsEnabled) || target.CanFollowPlayer)
             {
                 bool inSameSquad = speaker.IsInSameSquad(target);
-                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)(inSameSquad ? SpeechSituation.LeaderFormation : SpeechSituation.LeaderOrders)], 0, false);
+                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)(inSameSquad ? SpeechSituation.StayHere : SpeechSituation.FollowMe)], 0, false);
             }
 
             // The dinner-scene groups are evaluated for every target that reaches this point.
             // Their own conditions decide whether they show.
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.ActorBanditsAttackDuringDinnerScene], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.TargetBanditsAttackDuringDinnerScene], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.RaidersAttackDuringDinnerScene], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.BackupAttackDuringDinnerScene], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.QuestInfo], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Attacking], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.TakingCover], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Fleeing], 0, false);
 
             // A player-controllable target gets a short menu, and the general menu below is never
             // added for it.
@@ -4213,22 +4213,22 @@ namespace ZombieApocalypse
             {
                 if (speaker.GetUniqueID() == Character.UNIQUEID_JoeWheeler)
                 {
-                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AcceptEffortToLeave], 0, false);
-                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.HowAreYou], 0, false);
-                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.TellTone], 0, false);
-                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AmbushScenario], 0, true);
-                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.RecruitmentIntro], 0, true);
-                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AlsoWouldLikeStuffFor], 0, false);
-                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.HostessDinnerQuestion], 0, false);
+                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.LeaveCommunity], 0, false);
+                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Opener], 0, false);
+                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AskName], 0, false);
+                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Threat], 0, true);
+                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AskToJoinCommunity], 0, true);
+                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Swap], 0, false);
+                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.QuestTopic], 0, false);
 
                     if (Session.Instance.FollowerCommandsEnabled)
                     {
-                        EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.HatFieldsBackup], 0, false);
+                        EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Racing], 0, false);
                     }
                 }
                 else
                 {
-                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AcceptEffortToLeave], 0, false);
+                    EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.LeaveCommunity], 0, false);
                 }
 
                 return;
@@ -4242,24 +4242,24 @@ namespace ZombieApocalypse
             shouldSayThirsty |= speaker.GetThirst() >= Character.ThirstCriticalTime;
 
             if (shouldSayHungry)
-                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.DesperatelyHungry], 0, false);              
+                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AskForFood], 0, false);              
 
             if (shouldSayThirsty)
-                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.DesperatelyThirsty], 0, false);
+                EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AskForDrink], 0, false);
 
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.HowAreYou], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.TellTone], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.SenseOfHumour], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Opener], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AskName], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Memory], 0, false);
 
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AmbushScenario], 0, true);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.TradeIntro], 0, true);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AskAboutOthers], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AskAboutSelf], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.RecruitmentIntro], 0, true);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AlsoWouldLikeStuffFor], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.HostessDinnerQuestion], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Goodbye], 0, false);
-            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.CallIn], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Threat], 0, true);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Trade], 0, true);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Gossip], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AskBackground], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.AskToJoinCommunity], 0, true);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Swap], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.QuestTopic], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.Moving], 0, false);
+            EvaluateSpeechOptions(speaker, target, speechOptions, Story.SpeechesBySituation[(int)SpeechSituation.LookingForWork], 0, false);
         }
 
         public static TimeSpan GetSpeechTime(string text)

@@ -16,6 +16,9 @@ namespace ZombieApocalypse
 		public const int DefaultSize = 1024;
 		public const int LookupSquareBlockLevel = 3;
 		public const int LookupSquareSize = 8;
+		// Renderers cache and draw the terrain in square blocks of this many tiles, one lookup square each.
+		public const int TileSize = LookupSquareSize;
+		public const int NumTerrainTexTypes = (int)TerrainTex.Count;
 		const float TexHeightScale = 30.0f;
 		
 		int _size;
@@ -456,7 +459,7 @@ namespace ZombieApocalypse
 		}
 
 		//! Returns whether or not the given tile is impassable.
-		public bool IsImpassable(int x, int y, int options, Character requester, TileObject ignore)
+		public bool IsImpassable(int x, int y, int options = 0, Character requester = null, TileObject ignore = null)
 		{
 			return IsImpassable(x, y, options, requester, ignore, CompressedTerrainCoord.Invalid);
 		}
@@ -546,7 +549,7 @@ namespace ZombieApocalypse
 						else
 						{
 							Gate gate = o as Gate;
-							if (gate != null && gate.GetFenceType() == fenceType && tile.IsWithinBounds(gate.MinTile, gate.MaxTile) && BaseFence.CalcLevel(gate.Tile) == level)
+							if (gate != null && gate.GetFenceType() == fenceType && tile.IsWithinBounds(gate.GetMinTile(), gate.GetMaxTile()) && BaseFence.CalcLevel(gate.Tile) == level)
 							{
 								if (vert)
 									return gate.Orientation == Prop.OrientationType.Deg0 || gate.Orientation == Prop.OrientationType.Deg180;
@@ -588,7 +591,7 @@ namespace ZombieApocalypse
 				foreach (TileObject o in objects)
 				{
 					Prop prop = o as Prop;
-					if (prop != null && tile.IsWithinBounds(prop.MinTile, prop.MaxTile))
+					if (prop != null && tile.IsWithinBounds(prop.GetMinTile(), prop.GetMaxTile()))
 						return prop;
 				}
 			}
@@ -605,7 +608,7 @@ namespace ZombieApocalypse
 				foreach (TileObject o in objects)
 				{
 					Building building = o as Building;
-					if (building != null && tile.IsWithinBounds(building.MinTile, building.MaxTile))
+					if (building != null && tile.IsWithinBounds(building.GetMinTile(), building.GetMaxTile()))
 						return building;
 				}
 			}
@@ -2250,14 +2253,11 @@ namespace ZombieApocalypse
 			return _isPassableTracer.Passable;
 		}
 
-		/// <summary>
-		/// This method sets options on _isPassableTracer, not on _collisionTracer.
-		/// </summary>
 		public Vector3 TraceCollisions(Ray ray, float length, int options, Character requester, TileObject ignore)
 		{
-			_isPassableTracer.Options = options;
-			_isPassableTracer.Requester = requester;
-			_isPassableTracer.Ignore = ignore;
+			_collisionTracer.Options = options;
+			_collisionTracer.Requester = requester;
+			_collisionTracer.Ignore = ignore;
 			_collisionTracer.TraceLine(ray, length);
 			return _collisionTracer.Result;
 		}

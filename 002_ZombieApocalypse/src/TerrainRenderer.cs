@@ -80,7 +80,7 @@ namespace ZombieApocalypse
 		private List<Character> _visibleCharacters = new List<Character>();
 		public List<Character> VisibleCharacters { get { return _visibleCharacters; } }
 
-		private List<SpecialEffect>[] _visibleSpecialEffects = new List<SpecialEffect>[ (int)SpecialEffectPriorities.NumPriorities ];
+		private List<SpecialEffect>[] _visibleSpecialEffects = new List<SpecialEffect>[ (int)SpecialEffectPriority.Count ];
 
 		private struct ObjectWithTransparentStuff
 		{
@@ -664,7 +664,7 @@ namespace ZombieApocalypse
         {
             Session session = Session.Instance;
 
-            DrawParams.ViewType = _mainView ? ViewType.Main : ViewType.Weapon;
+            DrawParams.ViewType = _mainView ? ViewType.Main : ViewType.Pip;
             DrawParams.MeshId = 0;
             DrawParams.SetPassId();
 

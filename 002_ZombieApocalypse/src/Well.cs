@@ -66,8 +66,8 @@ namespace ZombieApocalypse
 			if (FogOfWar.DebugFogOfWarEnabled == false)
 				return true;
 
-			TerrainCoord minTile = MinTile;
-			TerrainCoord maxTile = MaxTile;
+			TerrainCoord minTile = GetMinTile();
+			TerrainCoord maxTile = GetMaxTile();
 
 			// One explored tile inside the footprint is enough; the well need not be fully
 			// revealed.

@@ -35,7 +35,7 @@ namespace ZombieApocalypse
         /// <summary>
         /// Default overload that still follows the current input device.
         /// </summary>
-        public static void DrawIcon(InputFunction inputFunction, SpriteBatch spriteBatch, Rectangle rect, Color col, bool outlined )
+        public static void DrawIcon(InputFunction inputFunction, SpriteBatch spriteBatch, Rectangle rect, Color col, bool outlined = false)
         {
             DrawIcon(inputFunction, spriteBatch, rect, col, outlined, false);
         }

@@ -248,28 +248,28 @@ namespace ZombieApocalypse
             {
                 // Directions are tried in the order up, down, left, right, with a 0.1 dead zone. A
                 // held direction that cannot move falls through to the next one.
-                if (input.GetAnalogueState(InputFunction.Menu_Up, onlyKeyHasValue: true) > 0.1f && CursorUp())
+                if (input.GetAnalogueState(InputFunction.Menu_Up, rejectPerpendicularInputs: true) > 0.1f && CursorUp())
                 {
                     UsingMouse = false;
                     LeftStickTime = now;
                     LeftStickHeldDown++;
                     return true;
                 }
-                else if (input.GetAnalogueState(InputFunction.Menu_Down, onlyKeyHasValue: true) > 0.1f && CursorDown())
+                else if (input.GetAnalogueState(InputFunction.Menu_Down, rejectPerpendicularInputs: true) > 0.1f && CursorDown())
                 {
                     UsingMouse = false;
                     LeftStickTime = now;
                     LeftStickHeldDown++;
                     return true;
                 }
-                else if (input.GetAnalogueState(InputFunction.Menu_Left, onlyKeyHasValue: true) > 0.1f && CursorLeft())
+                else if (input.GetAnalogueState(InputFunction.Menu_Left, rejectPerpendicularInputs: true) > 0.1f && CursorLeft())
                 {
                     UsingMouse = false;
                     LeftStickTime = now;
                     LeftStickHeldDown++;
                     return true;
                 }
-                else if (input.GetAnalogueState(InputFunction.Menu_Right, onlyKeyHasValue: true) > 0.1f && CursorRight())
+                else if (input.GetAnalogueState(InputFunction.Menu_Right, rejectPerpendicularInputs: true) > 0.1f && CursorRight())
                 {
                     UsingMouse = false;
                     LeftStickTime = now;
@@ -284,10 +284,10 @@ namespace ZombieApocalypse
             }
             else
             {
-                if (input.GetAnalogueState(InputFunction.Menu_Up, onlyKeyHasValue: true) <= 0.1f &&
-                    input.GetAnalogueState(InputFunction.Menu_Down, onlyKeyHasValue: true) <= 0.1f &&
-                    input.GetAnalogueState(InputFunction.Menu_Left, onlyKeyHasValue: true) <= 0.1f &&
-                    input.GetAnalogueState(InputFunction.Menu_Right, onlyKeyHasValue: true) <= 0.1f)
+                if (input.GetAnalogueState(InputFunction.Menu_Up, rejectPerpendicularInputs: true) <= 0.1f &&
+                    input.GetAnalogueState(InputFunction.Menu_Down, rejectPerpendicularInputs: true) <= 0.1f &&
+                    input.GetAnalogueState(InputFunction.Menu_Left, rejectPerpendicularInputs: true) <= 0.1f &&
+                    input.GetAnalogueState(InputFunction.Menu_Right, rejectPerpendicularInputs: true) <= 0.1f)
                 {
                     // Letting go of every direction clears the timer, so the next press moves at
                     // once instead of waiting out the delay.

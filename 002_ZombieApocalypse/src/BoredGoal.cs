@@ -1,0 +1,46 @@
+using System;
+
+namespace ZombieApocalypse
+{
+	/// <summary>
+	/// What a survivor does when nothing else needs doing: goes back to its hang-out location
+	/// when it is away from it, otherwise idles there for a few seconds at a time.
+	/// </summary>
+	public class BoredGoal : StateMachineGoal
+	{
+		/// <summary>
+		/// Further than this (world units) from the hang-out location the survivor walks back.
+		/// </summary>
+		static float HangOutRadius = 4.0f;
+
+		public BoredGoal()
+		{
+		}
+
+		public override GoalType GetGoalType()
+		{
+			return GoalType.BoredGoal;
+		}
+
+		public override void OnActivate(Character character, Goal parent)
+		{
+			base.OnActivate(character, parent);
+			SetSubGoal(character, parent, CalcNextStep(character));
+		}
+
+		protected override Goal GetNextSubGoal(Character character, Goal parent)
+		{
+			return CalcNextStep(character);
+		}
+
+		Goal CalcNextStep(Character character)
+		{
+			TerrainCoord hangOut = character.HangOutLocation;
+			if (!(this.SubGoal is MoveTo) && hangOut != TerrainCoord.Invalid && character.InTerrain && character.InsideBuilding == null
+				&& !character.DontWander && character.CanBreakOutOfDirectControlForMinorAI()
+				&& (character.PosXZ - Terrain.Instance.GetTileCentreXZ(hangOut)).Length() > HangOutRadius)
+				return new MoveAsCloseAsPossibleTo(MovementType.Walk, hangOut);
+			return new Wait(TimeSpan.FromSeconds(2 + 4 * MathUtil.RandomFloat()));
+		}
+	}
+}

@@ -1,0 +1,577 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace ZombieApocalypse
+{
+	/// <summary>
+	/// The in-game input the HUD handles: notifications and the info screen first, then the keys
+	/// that open info pages, switch control and toggle command mode, then the target under the
+	/// cursor (or in front of the controlled character) and the cursor's chosen actions, which
+	/// are carried out here when MainAction, AlternateAction or a held AlternateAction is pressed.
+	/// </summary>
+	public partial class Hud
+	{
+		/// <summary>
+		/// Seconds AlternateAction must be held for its hold action.
+		/// </summary>
+		const float HoldAlternateActionTime = 0.75f;
+		/// <summary>
+		/// How far ahead of a directly controlled character a target is looked for, in tiles.
+		/// </summary>
+		const float DirectControlTargetRange = 20f;
+
+		float _alternateActionHeldTime;
+		bool _holdAlternateActionDone;
+
+		/// <summary>
+		/// Returns true when the input was used and nothing else should see it.
+		/// </summary>
+		public bool HandleInput(Input input)
+		{
+			Session session = Session.Instance;
+
+			if (this.NotificationManager.HandleInput(input)) {
+				return true;
+			}
+
+			if (this.InfoScreen.Active) {
+				// The page keys close the screen again.
+				if (this.InfoScreen.DialogStack.Count == 0 && (input.IsJustPressed(InputFunction.Inventory) || input.IsJustPressed(InputFunction.Community) || input.IsJustPressed(InputFunction.Quests) || input.IsJustPressed(InputFunction.Map))) {
+					SoundManager.PlayMenuSound(SoundManager.HudOffSound);
+					this.InfoScreen.WantClose = true;
+					return true;
+				}
+				return this.InfoScreen.HandleInput(input);
+			}
+
+			if (this.HandleInfoPageKeys(input)) {
+				return true;
+			}
+
+			if (input.IsJustPressed(InputFunction.CommandMode)) {
+				session.GameCamera.SetFlyCamMode(!session.GameCamera.FlyCam, false);
+				return true;
+			}
+
+			if (this.HandleSwitchControl(input)) {
+				return true;
+			}
+
+			if (this.Minimap != null) {
+				this.Minimap.HandleInput(input);
+			}
+
+			this.UpdateTargets(input);
+			this.Cursor.HandleInput(input);
+			return this.HandleCursorActions(input);
+		}
+
+		/// <summary>
+		/// Inventory, Community, Quests and Map open the info screen on the controlled character
+		/// at that page.
+		/// </summary>
+		bool HandleInfoPageKeys(Input input)
+		{
+			Type pageType = null;
+			if (input.IsJustPressed(InputFunction.Inventory)) {
+				pageType = CharacterPage.Type;
+			} else if (input.IsJustPressed(InputFunction.Community)) {
+				pageType = typeof(CommunityPage);
+			} else if (input.IsJustPressed(InputFunction.Quests)) {
+				pageType = typeof(QuestPage);
+			} else if (input.IsJustPressed(InputFunction.Map) || input.IsJustPressed(InputFunction.CommandMode_Map)) {
+				pageType = typeof(MapPage);
+			}
+			if (pageType == null) {
+				return false;
+			}
+			Character controlled = Session.Instance.ControlledCharacter;
+			if (controlled == null) {
+				return true;
+			}
+			this.OpenInfoScreen(controlled, pageType);
+			return true;
+		}
+
+		/// <summary>
+		/// Opens the info screen on obj at the given page; a character in a building has the
+		/// building's file beneath its own.
+		/// </summary>
+		public void OpenInfoScreen(BasicModelObject obj, Type pageType)
+		{
+			this.InfoScreen.OnActivate();
+			this.InfoScreen.ClearDialogStack();
+			this.InfoScreen.ClearStack();
+			Character character = obj as Character;
+			if (character != null && character.InsideBuilding != null) {
+				this.InfoScreen.Push(InfoFile.Create(character.InsideBuilding, null));
+			}
+			this.InfoScreen.Push(InfoFile.Create(obj, pageType));
+		}
+
+		/// <summary>
+		/// ControlPrevious/Next step through the player community, ControlFollowers* through the
+		/// controlled character's squad, and ControlPipCharacter takes the character in the Pip.
+		/// </summary>
+		bool HandleSwitchControl(Input input)
+		{
+			Session session = Session.Instance;
+			Character controlled = session.ControlledCharacter;
+			Community player = session.CommunityManager.PlayerCommunity;
+			Character next = null;
+
+			if (input.IsJustPressed(InputFunction.ControlNext) || input.IsJustPressed(InputFunction.ControlPrevious)) {
+				if (player == null) {
+					return true;
+				}
+				next = player.GetNextLivingMember(controlled, input.IsJustPressed(InputFunction.ControlNext, false) || !input.IsJustPressed(InputFunction.ControlPrevious, false));
+			} else if (input.IsJustPressed(InputFunction.ControlFollowersNext) || input.IsJustPressed(InputFunction.ControlFollowersPrevious)) {
+				next = this.GetNextSquadMember(controlled, input.IsJustPressed(InputFunction.ControlFollowersNext, false));
+			} else if (input.IsJustPressed(InputFunction.ControlPipCharacter)) {
+				next = this.Pip.FocusObject as Character;
+			} else {
+				return false;
+			}
+
+			this.TakeControl(next);
+			return true;
+		}
+
+		/// <summary>
+		/// The squad is its leader and the leader's followers, in that order.
+		/// </summary>
+		Character GetNextSquadMember(Character controlled, bool forwards)
+		{
+			if (controlled == null) {
+				return null;
+			}
+			Character leader = controlled.SquadLeader ?? controlled;
+			List<Character> squad = new List<Character>();
+			squad.Add(leader);
+			if (leader.Followers != null) {
+				foreach (Character follower in leader.Followers) {
+					if (follower.IsControllableByPlayer()) {
+						squad.Add(follower);
+					}
+				}
+			}
+			if (squad.Count < 2) {
+				return null;
+			}
+			int index = squad.IndexOf(controlled);
+			index = (index + (forwards ? 1 : squad.Count - 1)) % squad.Count;
+			return squad[index];
+		}
+
+		/// <summary>
+		/// The player controls c from now on; the camera and the HUD follow it.
+		/// </summary>
+		public void TakeControl(Character c)
+		{
+			Session session = Session.Instance;
+			if (c == null || c == session.ControlledCharacter || !c.IsControllableByPlayer()) {
+				SoundManager.PlayMenuSound(SoundManager.DenySelectSound);
+				return;
+			}
+			SoundManager.PlayMenuSound(SoundManager.SelectSound);
+			session.ControlledCharacter = c;
+			this.TargetObject = null;
+			this.LockedTargetObject = null;
+			this.ShowFocusedCharacterHud();
+			StoryManager.Instance.SetConditionsDirty();
+		}
+
+		/// <summary>
+		/// Aiming locks on to a target; in command mode the target is what the cursor is over, in
+		/// direct control the best object in front of the controlled character.
+		/// </summary>
+		void UpdateTargets(Input input)
+		{
+			Session session = Session.Instance;
+			Character controlled = session.ControlledCharacter;
+			Vector2 cursorPos = input.CursorPos - new Vector2(Session.MainViewport.X, Session.MainViewport.Y);
+			this.CursorRayCastResult = session.RayCastFromPointOnScreen(cursorPos.X, cursorPos.Y, (int)(RayCastFlags.CharacterBoundingBoxes | RayCastFlags.BuildingBoundingBoxes | RayCastFlags.FenceBoundingBoxes));
+
+			if (session.GameCamera.FlyCam || controlled == null) {
+				this.WantLockOnTarget = false;
+				this.WantBlock = false;
+				this.LockedTargetObject = null;
+				this.TargetObject = this.CursorRayCastResult.HitObject as TileObject;
+				if (this.TargetObject is Terrain) {
+					this.TargetObject = null;
+				}
+				return;
+			}
+
+			this.WantLockOnTarget = input.IsPressed(InputFunction.Aim);
+			bool melee = !(controlled.EquipedItem is Gun);
+			this.WantBlock = this.WantLockOnTarget && melee && input.IsPressed(InputFunction.AlternateAction);
+
+			if (this.WantLockOnTarget && this.LockedTargetObject != null && this.LockedTargetObject.IsTargetable()) {
+				this.TargetObject = this.LockedTargetObject;
+			} else {
+				this.TargetObject = this.FindTargetInFront(controlled);
+				this.LockedTargetObject = this.WantLockOnTarget ? this.TargetObject : null;
+			}
+
+			// Aiming for a body part needs the skill for it.
+			if (this.WantLockOnTarget) {
+				if (input.IsJustPressed(InputFunction.TargetHead)) {
+					this.TargetBodyLocationToAimFor = (this.TargetBodyLocationToAimFor == TargettableBodyLocation.Head) ? TargettableBodyLocation.Torso : TargettableBodyLocation.Head;
+				} else if (input.IsJustPressed(InputFunction.TargetLegs)) {
+					this.TargetBodyLocationToAimFor = (this.TargetBodyLocationToAimFor == TargettableBodyLocation.Legs) ? TargettableBodyLocation.Torso : TargettableBodyLocation.Legs;
+				}
+				if (controlled.GetSkillLevelWithEffects(SkillType.Firearms) < GetSkillRequiredToTargetBodyLocation(this.TargetBodyLocationToAimFor)) {
+					this.TargetBodyLocationToAimFor = TargettableBodyLocation.Torso;
+				}
+			} else {
+				this.TargetBodyLocationToAimFor = TargettableBodyLocation.Torso;
+			}
+
+			// The Pip shows who the controlled character is dealing with.
+			Character pipCharacter = this.TargetObject as Character;
+			if (pipCharacter == null || !pipCharacter.Alive) {
+				pipCharacter = StoryManager.Instance.GetMostInterestingSpeaker();
+			}
+			this.Pip.FocusObject = pipCharacter;
+		}
+
+		/// <summary>
+		/// The targetable object nearest to straight ahead of c, within range; being close and in
+		/// line both count.
+		/// </summary>
+		TileObject FindTargetInFront(Character c)
+		{
+			int range = (int)Math.Ceiling(DirectControlTargetRange);
+			TerrainCoord tile = c.Tile;
+			Terrain.Instance.GetObjectsInRect(tile - new TerrainCoord(range, range), tile + new TerrainCoord(range, range), _potentialTargets);
+			Vector2 forward = MathUtil.ToXZ(c.Forward);
+			TileObject best = null;
+			float bestScore = float.MinValue;
+			foreach (TileObject candidate in _potentialTargets) {
+				if (candidate == c || !candidate.IsTargetable()) {
+					continue;
+				}
+				Vector2 delta = candidate.PosXZ - c.PosXZ;
+				float dist = delta.Length();
+				if (dist > DirectControlTargetRange || dist < 0.001f) {
+					continue;
+				}
+				float dot = Vector2.Dot(delta / dist, forward);
+				// Only what is within 60 degrees either side of straight ahead.
+				if (dot < 0.5f) {
+					continue;
+				}
+				float score = dot * 2f - dist / DirectControlTargetRange;
+				if (c.IsEnemy(candidate)) {
+					score += 0.5f;
+				}
+				if (score > bestScore) {
+					bestScore = score;
+					best = candidate;
+				}
+			}
+			_potentialTargets.Clear();
+			return best;
+		}
+
+		/// <summary>
+		/// MainAction (or a click in command mode) carries out the cursor's main action,
+		/// AlternateAction its alternate one, and AlternateAction held its hold action.
+		/// </summary>
+		bool HandleCursorActions(Input input)
+		{
+			Session session = Session.Instance;
+			bool flyCam = session.GameCamera.FlyCam;
+			InputFunction main = flyCam ? InputFunction.CommandMode_MouseSelect : InputFunction.MainAction;
+			InputFunction alternate = flyCam ? InputFunction.CommandMode_ContextMenu : InputFunction.AlternateAction;
+
+			CursorAction mainAction = this.Cursor.GetMainAction();
+			if (mainAction == CursorAction.Kick) {
+				main = InputFunction.Kick;
+			}
+			CursorAction alternateAction = this.Cursor.GetAlternateAction();
+			if (alternateAction == CursorAction.Reload) {
+				alternate = InputFunction.Reload;
+			}
+
+			if (mainAction != CursorAction.None && input.IsJustPressed(main, false)) {
+				if (this.Cursor.IsMainActionDisabled()) {
+					SoundManager.PlayMenuSound(SoundManager.DenySelectSound);
+				} else {
+					input.Capture(main, Input.Captured.UntilReleased);
+					this.ExecuteCursorAction(mainAction);
+				}
+				return true;
+			}
+
+			CursorAction holdAction = this.Cursor.GetHoldAlternateAction();
+			if (input.IsPressed(alternate, false) && holdAction != CursorAction.None) {
+				this._alternateActionHeldTime += GameImpl.FrameTime;
+				if (!this._holdAlternateActionDone && this._alternateActionHeldTime >= HoldAlternateActionTime) {
+					this._holdAlternateActionDone = true;
+					this.ExecuteCursorAction(holdAction);
+				}
+				return true;
+			}
+			bool released = this._alternateActionHeldTime > 0f && !input.IsPressed(alternate, false);
+			bool heldLongEnough = this._holdAlternateActionDone;
+			if (released || (holdAction == CursorAction.None && input.IsJustPressed(alternate, false))) {
+				this._alternateActionHeldTime = 0f;
+				this._holdAlternateActionDone = false;
+				if (!heldLongEnough && alternateAction != CursorAction.None) {
+					if (this.Cursor.IsAlternateActionDisabled()) {
+						SoundManager.PlayMenuSound(SoundManager.DenySelectSound);
+					} else {
+						this.ExecuteCursorAction(alternateAction);
+					}
+					return true;
+				}
+			}
+			return false;
+		}
+
+		static Character FindInhabitantToTalkTo(Building building, Character speaker)
+		{
+			foreach (Character inhabitant in building.Inhabitants) {
+				if (inhabitant != null && !speaker.IsEnemy(inhabitant)) {
+					return inhabitant;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The building's inhabitants who can follow the leader start or stop following.
+		/// </summary>
+		static void SetInhabitantsFollowing(Building building, Character leader, bool follow)
+		{
+			foreach (Character inhabitant in building.Inhabitants) {
+				if (inhabitant != null && inhabitant != leader && (inhabitant.IsControllableByPlayer() || inhabitant.CanFollowPlayer)) {
+					inhabitant.Follow(follow ? leader : null);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Carries out a cursor action on the current target, through the controlled character.
+		/// </summary>
+		public void ExecuteCursorAction(CursorAction action)
+		{
+			Session session = Session.Instance;
+			Character controlled = session.ControlledCharacter;
+			TileObject target = this.TargetObject;
+			Character targetCharacter = target as Character;
+			Building targetBuilding = target as Building;
+			Prop targetProp = target as Prop;
+			if (controlled == null && action != CursorAction.Control) {
+				return;
+			}
+
+			switch (action) {
+				case CursorAction.Control:
+					this.TakeControl(targetCharacter);
+					break;
+
+				case CursorAction.GoTo:
+					controlled.SetLeaderCommand(new MoveTo(MovementType.Run, this.CursorRayCastResult.Tile), null, true);
+					break;
+
+				case CursorAction.Attack:
+					if (targetCharacter != null) {
+						controlled.SetLeaderCommand(new Attack(controlled, targetCharacter, true), targetCharacter, true);
+					}
+					break;
+
+				case CursorAction.Kick:
+					controlled.DirectControlledKick();
+					break;
+
+				case CursorAction.Reload:
+					controlled.DirectControlledReload();
+					break;
+
+				case CursorAction.Escape:
+					controlled.TryEscapeZombieBite();
+					break;
+
+				case CursorAction.TalkTo:
+				case CursorAction.TalkToInhabitant:
+					if (this.Cursor.IsSelectedSpeechOptionEnabled() || action == CursorAction.TalkToInhabitant) {
+						Character listener = targetCharacter ?? (targetBuilding != null ? FindInhabitantToTalkTo(targetBuilding, controlled) : null);
+						controlled.PushQueuedSpeech(this.Cursor.GetSelectedSpeechOption().Speech, listener);
+						SoundManager.PlayMenuSound(SoundManager.SelectSound);
+					}
+					break;
+
+				case CursorAction.SkipConversation:
+					controlled.SkipSpeech(false);
+					if (targetCharacter != null) {
+						targetCharacter.SkipSpeech(false);
+					}
+					break;
+
+				case CursorAction.FollowMe:
+					if (targetCharacter != null) {
+						targetCharacter.Follow(controlled);
+					} else if (targetBuilding != null) {
+						SetInhabitantsFollowing(targetBuilding, controlled, true);
+					}
+					this.ShowFocusedCharacterHud();
+					break;
+
+				case CursorAction.StopFollowingMe:
+					if (targetCharacter != null) {
+						targetCharacter.Follow(null);
+					} else if (targetBuilding != null) {
+						SetInhabitantsFollowing(targetBuilding, controlled, false);
+					}
+					this.ShowFocusedCharacterHud();
+					break;
+
+				case CursorAction.EnterBuilding:
+					if (targetBuilding != null) {
+						controlled.SetLeaderCommand(new MoveToAndEnterBuilding(controlled, targetBuilding), targetBuilding, true);
+					}
+					break;
+
+				case CursorAction.ExitBuilding:
+					if (controlled.InsideBuilding != null) {
+						controlled.OnLeaveBuilding(false, false);
+					}
+					break;
+
+				case CursorAction.Guard:
+					controlled.SetRole(Role.Guard);
+					controlled.GuardTowerLocation = target.Tile;
+					break;
+
+				case CursorAction.Gather:
+					controlled.SetRole(Role.Gatherer);
+					controlled.GathererGatherTarget = target.Tile;
+					break;
+
+				case CursorAction.SetGatherTarget:
+					controlled.GathererGatherDepot = target.Tile;
+					break;
+
+				case CursorAction.Farm:
+					controlled.SetRole(Role.Farmer);
+					controlled.HangOutLocation = target.Tile;
+					break;
+
+				case CursorAction.CancelGuarding:
+				case CursorAction.CancelGathering:
+				case CursorAction.CancelFarming:
+					controlled.SetRole(Role.None);
+					controlled.HangOutLocation = controlled.Tile;
+					break;
+
+				case CursorAction.Repair:
+				case CursorAction.TakeOver:
+					controlled.HangOutLocation = target.Tile;
+					controlled.SetRole(action == CursorAction.Repair ? Role.Repairing : Role.Capturing);
+					break;
+
+				case CursorAction.Build:
+					this.Cursor.SetBuildableIndex(this.Cursor.GetBuildableIndex());
+					break;
+
+				case CursorAction.BuildHere: {
+					TileObject placed = this.Cursor.PlaceGhostBuilding();
+					controlled.SetRole(Role.Builder);
+					controlled.SetLeaderCommand(null, placed, true);
+					break;
+				}
+
+				case CursorAction.ResumeBuilding:
+					controlled.SetRole(Role.Builder);
+					controlled.SetLeaderCommand(null, target, true);
+					break;
+
+				case CursorAction.StopBuilding:
+					controlled.SetRole(Role.None);
+					break;
+
+				case CursorAction.Demolish:
+					if (targetProp != null) {
+						targetProp.OnDestroyed(false, targetProp.GetBoundingBoxCentre(), Vector3.Zero);
+					}
+					break;
+
+				case CursorAction.Open:
+				case CursorAction.Close:
+				case CursorAction.Lock:
+				case CursorAction.Unlock: {
+					Gate gate = target as Gate;
+					if (gate != null) {
+						if (action == CursorAction.Open) {
+							gate.Open(controlled);
+						} else if (action == CursorAction.Close) {
+							gate.Close(controlled);
+						} else if (action == CursorAction.Lock) {
+							gate.Lock(controlled);
+						} else {
+							gate.Unlock(controlled);
+						}
+					}
+					break;
+				}
+
+				case CursorAction.BrainScan:
+					if (targetCharacter != null) {
+						this.InfoScreen.OnActivate();
+						this.InfoScreen.ClearDialogStack();
+						this.InfoScreen.ClearStack();
+						this.InfoScreen.Push(InfoFile.CreateBrainScan(targetCharacter));
+					}
+					break;
+
+				case CursorAction.Take:
+				case CursorAction.TakeEmpty:
+					if (target is BasicModelObject) {
+						this.InfoScreen.OnActivate();
+						this.InfoScreen.ClearDialogStack();
+						this.InfoScreen.ClearStack();
+						this.InfoScreen.Push(InfoFile.CreateTake((BasicModelObject)target, controlled));
+					}
+					break;
+
+				case CursorAction.Plant:
+					controlled.SetLeaderCommand(new PlantCropsAnim(controlled.Tile), null, true);
+					break;
+
+				case CursorAction.WaterCrops: {
+					WateringCan wateringCan = controlled.EquipedItem as WateringCan;
+					if (wateringCan != null && target != null) {
+						controlled.SetLeaderCommand(new WaterPlant(target.Tile, wateringCan), target, true);
+					}
+					break;
+				}
+
+				case CursorAction.FillWateringCan: {
+					WateringCan wateringCan = controlled.EquipedItem as WateringCan;
+					if (wateringCan != null && target is Well) {
+						controlled.SetLeaderCommand(new FillWateringCan(controlled, (Well)target, wateringCan), target, true);
+					}
+					break;
+				}
+
+				case CursorAction.FillWaterBottle:
+					if (target is Well) {
+						controlled.SetLeaderCommand(new FillWaterBottle(controlled, (Well)target, false, 1), target, true);
+					}
+					break;
+
+				case CursorAction.Harvest:
+				case CursorAction.StealCrops:
+					if (target is Maize) {
+						controlled.SetLeaderCommand(new HarvestCrops((Maize)target), target, true);
+					}
+					break;
+			}
+		}
+	}
+}

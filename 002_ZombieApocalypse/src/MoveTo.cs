@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+
+namespace ZombieApocalypse
+{
+	/// <summary>
+	/// Walks the character onto DestTile: asks the path finder for a route (StartAStarRequest),
+	/// follows it, and when the route ends checks HasReachedDestination. Success tells the parent
+	/// whether the destination was reached. Subclasses change the request and the arrival test.
+	/// </summary>
+	public class MoveTo : Goal
+	{
+		/// <summary>
+		/// A route that ends short of the destination (something moved into the way) is searched
+		/// again this many times before the goal gives up.
+		/// </summary>
+		static int MaxRetries = 2;
+
+		enum State
+		{
+			Start,
+			WaitingForRoute,
+			Moving,
+		}
+
+		public TerrainCoord DestTile = TerrainCoord.Invalid;
+		public AStarPriority AStarPriority = AStarPriority.Medium;
+		protected bool _dontOpenOurGates;
+		protected MovementType _movementType = MovementType.Walk;
+		public bool Success;
+		State _state = State.Start;
+		int _retries;
+
+		public MoveTo()
+		{
+		}
+
+		public MoveTo(MovementType movementType, TerrainCoord destTile)
+		{
+			_movementType = movementType;
+			this.DestTile = destTile;
+		}
+
+		public override GoalType GetGoalType()
+		{
+			return GoalType.MoveTo;
+		}
+
+		public override void Reflect(Reflector reflector, Character character)
+		{
+			base.Reflect(reflector, character);
+			reflector.Add(ref this.DestTile);
+			reflector.Add(ref this.AStarPriority);
+			reflector.Add(ref _dontOpenOurGates);
+			reflector.Add(ref _movementType);
+			reflector.Add(ref this.Success);
+			reflector.Add(ref _state);
+			reflector.Add(ref _retries);
+		}
+
+		public override void OnActivate(Character character, Goal parent)
+		{
+			base.OnActivate(character, parent);
+			this.Success = false;
+			_state = State.Start;
+			_retries = 0;
+		}
+
+		public override void OnDeactivate(Character character, Goal parent)
+		{
+			character.AStarRequester.Cancel();
+			if (_state == State.Moving)
+				character.HaltMovement();
+			base.OnDeactivate(character, parent);
+		}
+
+		public override MovementType GetMovementType()
+		{
+			return _movementType;
+		}
+
+		/// <summary>
+		/// Changes the pace, also of a walk already under way.
+		/// </summary>
+		public void SetMovementType(Character character, MovementType movementType)
+		{
+			_movementType = movementType;
+			if (_state == State.Moving)
+				character.SetMovementType(movementType);
+		}
+
+		/// <summary>
+		/// True while the character follows its route (as opposed to waiting for one).
+		/// </summary>
+		protected bool IsMoving()
+		{
+			return _state == State.Moving;
+		}
+
+		/// <summary>
+		/// Throws away the current route and searches again from where the character stands, for
+		/// example when the destination moved.
+		/// </summary>
+		protected void Restart(Character character)
+		{
+			character.AStarRequester.Cancel();
+			_state = State.Start;
+		}
+
+		public override void Update(Character character, Goal parent)
+		{
+			base.Update(character, parent);
+
+			switch (_state)
+			{
+				case State.Start:
+					if (HasReachedDestination(character, parent) == MoveToResult.Success)
+					{
+						this.Success = true;
+						this.Finished = true;
+						return;
+					}
+					StartAStarRequest(character, parent);
+					_state = State.WaitingForRoute;
+					break;
+
+				case State.WaitingForRoute:
+					switch (character.AStarRequester.Result)
+					{
+						case AStarResult.Success:
+							character.MoveTo(_movementType, new List<TerrainCoord>(character.AStarRequester.Route));
+							_state = State.Moving;
+							break;
+						case AStarResult.Fail:
+							// No way there.
+							this.Finished = true;
+							break;
+						case AStarResult.None:
+							// The request was dropped (for example by loading a save): ask again.
+							_state = State.Start;
+							break;
+					}
+					break;
+
+				case State.Moving:
+					if (character.IsFinishedRoute())
+					{
+						if (HasReachedDestination(character, parent) == MoveToResult.Success)
+						{
+							this.Success = true;
+							this.Finished = true;
+						}
+						else if (_retries < MaxRetries)
+						{
+							_retries++;
+							_state = State.Start;
+						}
+						else
+						{
+							this.Finished = true;
+						}
+					}
+					break;
+			}
+		}
+
+		/// <summary>
+		/// A closed gate in the way: open it if the character may, otherwise look for another way.
+		/// </summary>
+		public override void OnEncounterGate(Character character, Goal parent, Gate gate)
+		{
+			if (gate.GateState != GateState.Open && !gate.CanOpenMe(character, false))
+				Restart(character);
+		}
+
+		public virtual void StartAStarRequest(Character character, Goal parent)
+		{
+			character.AStarRequester.StartRequest(character.Tile, this.DestTile, character, null, this.AStarPriority, _dontOpenOurGates);
+		}
+
+		public virtual MoveToResult HasReachedDestination(Character character, Goal parent)
+		{
+			return character.Tile == this.DestTile ? MoveToResult.Success : MoveToResult.Fail;
+		}
+	}
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+
+namespace ZombieApocalypse
+{
+	/// <summary>
+	/// Keeps a fixed list of candidate sub goals, each with a base priority, and every update runs
+	/// the possible one with the highest CalcPriority. Goals raise their own priority while active
+	/// to avoid flip-flopping. It never finishes on its own.
+	/// </summary>
+	public abstract class PrioritiserGoal : StateMachineGoal
+	{
+		public List<Goal> SubGoals = new List<Goal>();
+
+		public void AddSubGoal(Goal goal, float priority)
+		{
+			goal.SetBasePriority(priority);
+			this.SubGoals.Add(goal);
+		}
+
+		public Goal FindSubGoalByType(GoalType type)
+		{
+			for (int i = 0; i < this.SubGoals.Count; i++)
+			{
+				if (this.SubGoals[i].GetGoalType() == type)
+					return this.SubGoals[i];
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The candidate list is saved in full and the running goal as its index (-1 for none), so
+		/// after loading SubGoal is the same object as the list entry.
+		/// </summary>
+		protected override void ReflectSubGoal(Reflector reflector, Character character)
+		{
+			int count = this.SubGoals.Count;
+			reflector.Add(ref count);
+			if (reflector.IsDeserialising)
+			{
+				this.SubGoals.Clear();
+				for (int i = 0; i < count; i++)
+				{
+					Goal goal = null;
+					reflector.Add(ref goal, character);
+					this.SubGoals.Add(goal);
+				}
+			}
+			else
+			{
+				for (int i = 0; i < count; i++)
+				{
+					Goal goal = this.SubGoals[i];
+					reflector.Add(ref goal, character);
+				}
+			}
+
+			int index = this.SubGoal != null ? this.SubGoals.IndexOf(this.SubGoal) : -1;
+			reflector.Add(ref index);
+			if (reflector.IsDeserialising)
+				this.SubGoal = index >= 0 && index < this.SubGoals.Count ? this.SubGoals[index] : null;
+		}
+
+		/// <summary>
+		/// Subclasses add their candidates before calling this (see ZombieGoal).
+		/// </summary>
+		public override void OnActivate(Character character, Goal parent)
+		{
+			base.OnActivate(character, parent);
+			SetSubGoal(character, parent, SelectBestSubGoal(character));
+		}
+
+		/// <summary>
+		/// The candidates are dropped: OnActivate adds them again.
+		/// </summary>
+		public override void OnDeactivate(Character character, Goal parent)
+		{
+			base.OnDeactivate(character, parent);
+			this.SubGoals.Clear();
+		}
+
+		public override void Update(Character character, Goal parent)
+		{
+			Goal best = SelectBestSubGoal(character);
+			// A different winner replaces the running goal; a finished winner is started again.
+			if (best != null && (best != this.SubGoal || best.Finished))
+				SetSubGoal(character, parent, best);
+			else if (best == null && this.SubGoal != null && this.SubGoal.Finished)
+				SetSubGoal(character, parent, null);
+
+			if (this.SubGoal != null && !this.SubGoal.Finished)
+				this.SubGoal.Update(character, this);
+		}
+
+		/// <summary>
+		/// The possible candidate with the highest priority; a priority of zero or less never runs.
+		/// On a tie the running goal stays, otherwise the one added first wins.
+		/// </summary>
+		Goal SelectBestSubGoal(Character character)
+		{
+			Goal best = null;
+			float bestPriority = 0.0f;
+			for (int i = 0; i < this.SubGoals.Count; i++)
+			{
+				Goal goal = this.SubGoals[i];
+				if (!goal.IsPossible(character, this))
+					continue;
+				float priority = goal.CalcPriority(character, this);
+				if (priority > bestPriority || (priority == bestPriority && priority > 0.0f && goal == this.SubGoal))
+				{
+					best = goal;
+					bestPriority = priority;
+				}
+			}
+			return best;
+		}
+
+		protected override Goal GetNextSubGoal(Character character, Goal parent)
+		{
+			return SelectBestSubGoal(character);
+		}
+
+		/// <summary>
+		/// Being spoken to also reaches a conversation candidate that is not running, so it can
+		/// start listening and replying.
+		/// </summary>
+		public override void OnSpokenToStarted(Character character, Goal parent, Character speaker, CoreLib.Speech speech)
+		{
+			base.OnSpokenToStarted(character, parent, speaker, speech);
+			for (int i = 0; i < this.SubGoals.Count; i++)
+			{
+				if (this.SubGoals[i] is Conversation && this.SubGoals[i] != this.SubGoal)
+					this.SubGoals[i].OnSpokenToStarted(character, this, speaker, speech);
+			}
+		}
+
+		public override bool OnSpokenToFinished(Character character, Goal parent, Character speaker, CoreLib.Speech speech, bool interrupted, CoreLib.Speech cont)
+		{
+			bool willReply = base.OnSpokenToFinished(character, parent, speaker, speech, interrupted, cont);
+			for (int i = 0; i < this.SubGoals.Count; i++)
+			{
+				if (this.SubGoals[i] is Conversation && this.SubGoals[i] != this.SubGoal)
+					willReply |= this.SubGoals[i].OnSpokenToFinished(character, this, speaker, speech, interrupted, cont);
+			}
+			return willReply;
+		}
+
+		public override ObeyLeaderGoal GetObeyLeaderGoal()
+		{
+			for (int i = 0; i < this.SubGoals.Count; i++)
+			{
+				ObeyLeaderGoal obeyLeader = this.SubGoals[i] as ObeyLeaderGoal;
+				if (obeyLeader != null)
+					return obeyLeader;
+			}
+			return null;
+		}
+
+		public override FollowGoal GetFollowGoal()
+		{
+			for (int i = 0; i < this.SubGoals.Count; i++)
+			{
+				FollowGoal followGoal = this.SubGoals[i] as FollowGoal;
+				if (followGoal != null)
+					return followGoal;
+			}
+			return null;
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using CoreLib;
+
+namespace ZombieApocalypse
+{
+	/// <summary>
+	/// Lets a text key be hashed in place: "QUEST_RescueLou".JenkinsHash(). (The gap inventory
+	/// lists this as class StringExtensions_Unknown.)
+	/// </summary>
+	public static class StringExtensions
+	{
+		/// <summary>
+		/// The same hash as StringUtil.JenkinsHash, which keys translations, story entries and
+		/// unique ids.
+		/// </summary>
+		public static int JenkinsHash(this string key)
+		{
+			return StringUtil.JenkinsHash(key);
+		}
+	}
+}
