@@ -8,8 +8,10 @@ namespace ZombieApocalypse.Tests
 	/// <summary>
 	/// The community relationship rules, driven through the story's own events and conditions.
 	/// Only the managers the rules use are put in place; the session, HUD and cursor are bare
-	/// objects (no graphics).
+	/// objects (no graphics). In the "GameObjectManager" collection because the tests set the
+	/// managers' singletons.
 	/// </summary>
+	[Collection("GameObjectManager")]
 	public class CommunityTests
 	{
 		static int HashA = StringUtil.JenkinsHash("COMMUNITY_TestA");
@@ -66,13 +68,13 @@ namespace ZombieApocalypse.Tests
 			MakeCommunity(HashA);
 			MakeCommunity(HashB);
 
-			Fire(EventType.WarPlayer, HashA, HashB, null);
-			Assert.True(Holds(ConditionType.CommunitiesHasRelationshipAtWarAndCommunityAsSpecified, HashB, HashA));
-			Assert.False(Holds(ConditionType.CommunitiesHasRelationshipCeasefireAndCommunityAsSpecified, HashA, HashB));
+			Fire(EventType.DeclareWar, HashA, HashB, null);
+			Assert.True(Holds(ConditionType.CommunityIsAtWar, HashB, HashA));
+			Assert.False(Holds(ConditionType.CommunityHasCeasedFire, HashA, HashB));
 
-			Fire(EventType.CallCeaseFire, HashB, HashA, null);
-			Assert.True(Holds(ConditionType.CommunitiesHasRelationshipCeasefireAndCommunityAsSpecified, HashA, HashB));
-			Assert.False(Holds(ConditionType.CommunitiesHasRelationshipAtWarAndCommunityAsSpecified, HashA, HashB));
+			Fire(EventType.CeaseFire, HashB, HashA, null);
+			Assert.True(Holds(ConditionType.CommunityHasCeasedFire, HashA, HashB));
+			Assert.False(Holds(ConditionType.CommunityIsAtWar, HashA, HashB));
 		}
 
 		[Fact]
@@ -83,18 +85,18 @@ namespace ZombieApocalypse.Tests
 			Community b = MakeCommunity(HashB);
 			CommunityManager manager = Session.Instance.CommunityManager;
 
-			Assert.False(Holds(ConditionType.CommunitiesHasRelationshipIntroducingAndCommunityAsSpecified, HashA, HashB));
-			Fire(EventType.CommunityBecomeAcquaintedWithTargetCommunity, HashA, HashB, null);
+			Assert.False(Holds(ConditionType.CommunityIsIntroduced, HashA, HashB));
+			Fire(EventType.Introduce, HashA, HashB, null);
 			Assert.Equal(CommunityRelationshipType.Known, manager.GetRelationship(b, a));
-			Assert.True(Holds(ConditionType.CommunitiesHasRelationshipIntroducingAndCommunityAsSpecified, HashA, HashB));
+			Assert.True(Holds(ConditionType.CommunityIsIntroduced, HashA, HashB));
 
 			manager.SetRelationship(a, b, CommunityRelationshipType.Hostile);
-			Fire(EventType.CommunityBecomeAcquaintedWithTargetCommunity, HashA, HashB, null);
-			Fire(EventType.CommunityForgetAbout, HashA, HashB, null);
+			Fire(EventType.Introduce, HashA, HashB, null);
+			Fire(EventType.IntroductionFinished, HashA, HashB, null);
 			Assert.Equal(CommunityRelationshipType.Hostile, manager.GetRelationship(a, b));
 
 			manager.SetRelationship(a, b, CommunityRelationshipType.Introducing);
-			Fire(EventType.CommunityForgetAbout, HashA, HashB, null);
+			Fire(EventType.IntroductionFinished, HashA, HashB, null);
 			Assert.Equal(CommunityRelationshipType.Unknown, manager.GetRelationship(a, b));
 		}
 
@@ -107,14 +109,14 @@ namespace ZombieApocalypse.Tests
 			Character c = Bare<Character>();
 			c.Alive = true;
 			a.AddMember(c);
-			Assert.True(Holds(ConditionType.CommunityHasAtLeastMembersInIt, HashA, 0));
+			Assert.True(Holds(ConditionType.CommunityMemberCount, HashA, 0));
 
-			Fire(EventType.TargetCommunityJoin, HashB, 0, c);
+			Fire(EventType.ActorJoinCommunity, HashB, 0, c);
 
 			Assert.Same(b, c.Community);
 			Assert.DoesNotContain(c, a.Members);
-			Assert.False(Holds(ConditionType.CommunityHasAtLeastMembersInIt, HashA, 0));
-			Assert.True(Holds(ConditionType.CommunityHasAtLeastMembersInIt, HashB, 0));
+			Assert.False(Holds(ConditionType.CommunityMemberCount, HashA, 0));
+			Assert.True(Holds(ConditionType.CommunityMemberCount, HashB, 0));
 		}
 
 		[Fact]

@@ -1,6 +1,10 @@
 using CoreLib;
 using Xunit;
 
+// The game's classes keep singletons (GameImpl, Session, Terrain, GameObjectManager), so the tests
+// run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ZombieApocalypse.Tests
 {
 	public class CoreLibTests

@@ -49,6 +49,23 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
+		public void NearestTileIsClampedIntoTheObjectAndCaptureCompletesAtOne()
+		{
+			QuestDestination marker = new QuestDestination();
+			marker.MinTile = new TerrainCoord(10, 20);
+			marker.MaxTile = new TerrainCoord(14, 22);
+
+			Assert.Equal(new TerrainCoord(10, 22), marker.GetNearestTileTo(new TerrainCoord(3, 40)));
+			Assert.Equal(new TerrainCoord(12, 21), marker.GetNearestTileTo(new TerrainCoord(12, 21)));
+			Assert.Equal(new TerrainCoord(12, 21), marker.GetCentreTile());
+
+			Assert.False(marker.CaptureBuilding(0.6f, null));
+			Assert.Equal(0.6f, marker.GetCaptureFraction(), 3);
+			Assert.True(marker.CaptureBuilding(0.4f, null));
+			Assert.Equal(0f, marker.GetCaptureFraction());
+		}
+
+		[Fact]
 		public void SavedObjectsLoadWithTheirTypesIdsAndFields()
 		{
 			GameObjectManager saved = new GameObjectManager();

@@ -8,6 +8,11 @@ using Xunit;
 
 namespace ZombieApocalypse.Tests
 {
+	/// <summary>
+	/// Terrain.Instance is global (the path finder is reached through it), so tests that make a
+	/// Terrain run one at a time in this collection.
+	/// </summary>
+	[Collection("Terrain.Instance")]
 	public class TerrainTests
 	{
 		const int Size = 16;

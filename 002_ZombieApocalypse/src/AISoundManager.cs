@@ -47,14 +47,5 @@ namespace ZombieApocalypse
 			}
 			_delivering.Clear();
 		}
-
-		/// <summary>
-		/// Forgets the sounds not handed out yet, for example when the session ends.
-		/// </summary>
-		public void Clear()
-		{
-			lock (_sounds)
-				_sounds.Clear();
-		}
 	}
 }

@@ -16,7 +16,7 @@ namespace ZombieApocalypse
 	{
 		// a search gives up (or, for AsCloseAsPossible, settles for the nearest tile found) after
 		// expanding this many tiles, so one unreachable goal can't hold the thread for long
-		const int MaxExpandedTiles = 250000;
+		const int MaxExpandedTiles = 60000;
 		const float DiagonalCost = 1.41421356f;
 		// OpenSetIndex values of a tile that is not in the open set
 		const int NotOpened = -1;

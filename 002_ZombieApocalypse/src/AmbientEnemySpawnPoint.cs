@@ -54,11 +54,6 @@ namespace ZombieApocalypse
 			reflector.Add(ref _nextSpawnTime);
 		}
 
-		public Community GetSpawnedCommunity()
-		{
-			return _community;
-		}
-
 		public void Update(TimeSpan dt)
 		{
 			Session session = Session.Instance;

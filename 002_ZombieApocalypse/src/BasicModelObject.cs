@@ -38,7 +38,7 @@ public abstract class BasicModelObject : MultiTileObject
     }
 
     /// <summary>
-    /// Only moves from NoDelete. Repeated calls don't queue the object twice, and an already
+    /// Only moves from None. Repeated calls don't queue the object twice, and an already
     /// deleted object isn't revived.
     /// </summary>
     public void MarkForDeletion()

@@ -4,7 +4,8 @@ namespace ZombieApocalypse
 {
 	/// <summary>
 	/// What a survivor does when nothing else needs doing: goes back to its hang-out location
-	/// when it is away from it, otherwise idles there for a few seconds at a time.
+	/// when it is away from it (not while the player steers it), otherwise idles for a few
+	/// seconds at a time.
 	/// </summary>
 	public class BoredGoal : StateMachineGoal
 	{
@@ -37,7 +38,7 @@ namespace ZombieApocalypse
 		{
 			TerrainCoord hangOut = character.HangOutLocation;
 			if (!(this.SubGoal is MoveTo) && hangOut != TerrainCoord.Invalid && character.InTerrain && character.InsideBuilding == null
-				&& !character.DontWander && character.CanBreakOutOfDirectControlForMinorAI()
+				&& !character.DontWander && !character.DirectControlledMajorAIDisabled
 				&& (character.PosXZ - Terrain.Instance.GetTileCentreXZ(hangOut)).Length() > HangOutRadius)
 				return new MoveAsCloseAsPossibleTo(MovementType.Walk, hangOut);
 			return new Wait(TimeSpan.FromSeconds(2 + 4 * MathUtil.RandomFloat()));

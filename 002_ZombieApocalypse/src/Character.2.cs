@@ -902,7 +902,7 @@ namespace ZombieApocalypse
 
 
         /// <summary>
-        /// Only zombies limp; everyone else always gets WalkForward. Only Physical damage on the
+        /// Only zombies limp; everyone else always gets WalkForward. Only Bullet damage on the
         /// legs counts. For example, a Blue zombie with 0.03 on each leg totals 0.06, which passes
         /// the 0.05 threshold, and ties favour the left leg.
         /// </summary>

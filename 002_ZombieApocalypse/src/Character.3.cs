@@ -632,7 +632,7 @@ namespace ZombieApocalypse
                 {
                     bool witnessed = true;
                     // In combat, a stray hit from a non-enemy aimed at someone else is recorded as
-                    // Attacked rather than WasAttacked.
+                    // AccidentallyHurt rather than IntentionallyHurt.
                     if (InCombat && intendedTarget != this && !source.IsEnemy(this)) witnessed = false;
                     Memory.OnMemorableEvent(witnessed ? MemoryType.IntentionallyHurt : MemoryType.AccidentallyHurt, source, this, damage, secret);
 

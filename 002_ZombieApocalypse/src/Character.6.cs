@@ -987,7 +987,7 @@ namespace ZombieApocalypse
 
         public void UpdateVisibleTilesCache()
         {
-            // Only non-zombie members of an Abandoned community reveal map tiles. The dead keep
+            // Only non-zombie members of the Player community reveal map tiles. The dead keep
             // revealing for LoseFogOfWarAfterDeathTime after death.
             bool wantCache = Community != null && Community.CommunityType == CommunityType.Player && !Zombie
                 && (Alive || (Session.Instance.Time - TimeOfDeath) < LoseFogOfWarAfterDeathTime);

@@ -710,7 +710,7 @@ namespace ZombieApocalypse
                 FaceBaseVertexBuffer.SetData<VertexPositionIndicesWeightNormalTextureTangent>( source );
 
                 // The indices are 16-bit, so the combined head must stay within 32767 vertices.
-                FaceIndexBuffer = new IndexBuffer( graphicsDevice, typeof( short ), indices.Length, BufferUsage.WriteOnly );
+                FaceIndexBuffer = new IndexBuffer( graphicsDevice, IndexElementSize.SixteenBits, indices.Length, BufferUsage.WriteOnly );
 
                 FaceIndexBuffer.SetData<short>( indices );
 

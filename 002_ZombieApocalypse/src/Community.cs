@@ -606,11 +606,6 @@ namespace ZombieApocalypse
 					c.HangOutLocation = destination;
 			}
 		}
-
-		public Community GetInvasionTarget()
-		{
-			return _invasionTarget;
-		}
 		#endregion
 
 		#region Opinion

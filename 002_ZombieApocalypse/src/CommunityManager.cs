@@ -173,7 +173,7 @@ namespace ZombieApocalypse
 		/// Sends a squad out of the town towards the prey: zombies of the town's strain, or armed
 		/// looters. The squad's leader heads for the prey's tile and the rest follow.
 		/// </summary>
-		public Community SpawnHunters(Town town, CommunityType type, Character prey)
+		Community SpawnHunters(Town town, CommunityType type, Character prey)
 		{
 			Community hunters = CreateCommunity(type);
 			DeclareAmbientHostilities(hunters);

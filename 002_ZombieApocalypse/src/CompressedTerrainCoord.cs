@@ -25,10 +25,5 @@ namespace ZombieApocalypse
 		{
 			return new TerrainCoord(this.X, this.Y);
 		}
-
-		public bool IsValid()
-		{
-			return this.X != Invalid.X || this.Y != Invalid.Y;
-		}
 	}
 }

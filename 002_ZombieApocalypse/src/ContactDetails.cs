@@ -32,17 +32,17 @@ namespace ZombieApocalypse {
         /// </summary>
         public void OnEmail() {
             SoundManager.PlayMenuSound( SoundManager.SelectSound );
-            Process.Start( "mailto:feedback@studio.example" );
+            Process.Start( new ProcessStartInfo( "mailto:feedback@studio.example" ) { UseShellExecute = true } );
         }
 
         public void OnBlog() {
             SoundManager.PlayMenuSound( SoundManager.SelectSound );
-            Process.Start( "http://www.devblog.example" );
+            Process.Start( new ProcessStartInfo( "http://www.devblog.example" ) { UseShellExecute = true } );
         }
 
         public void OnIndieDB() {
             SoundManager.PlayMenuSound( SoundManager.SelectSound );
-            Process.Start( "http://www.indiedb.com/games/survivalist" );
+            Process.Start( new ProcessStartInfo( "http://www.indiedb.com/games/survivalist" ) { UseShellExecute = true } );
         }
 
 

@@ -8,8 +8,8 @@ namespace ZombieApocalypse
 	/// speeches queued for it (Character.PushQueuedSpeech, from story events, replies and the
 	/// player's choices): it walks up to the listener when out of range, speaks (SpeakToTarget)
 	/// and waits for the listener's reply (WaitForTargetToReply). Spoken to, it faces the speaker
-	/// and queues its reply, or, for a player character, waits for the player to pick one
-	/// (PlayerChooseReply). The goal's target is the conversation partner.
+	/// and queues its reply, or, for the character the player controls, waits for the player to
+	/// pick one (PlayerChooseReply; the HUD queues the choice). The goal's target is the conversation partner.
 	/// </summary>
 	public class Conversation : StateMachineGoal
 	{
@@ -111,8 +111,8 @@ namespace ZombieApocalypse
 		{
 			if (!character.Alive)
 				return false;
-			// A conversation under way goes on.
-			if (this.Active && this.SubGoal != null && !this.SubGoal.Finished)
+			// A conversation under way goes on (also between two of its steps).
+			if (this.Active && !this.Finished && this.SubGoal != null)
 				return true;
 			if (_listeningTo != null || _playerReplyTo != null)
 				return true;
@@ -189,6 +189,10 @@ namespace ZombieApocalypse
 
 		public override void Update(Character character, Goal parent)
 		{
+			// The speaker fell silent (or died) without finishing to us.
+			if (_listeningTo != null && (_listeningTo.Speaking == null || !_listeningTo.Alive))
+				_listeningTo = null;
+
 			// The player picked a reply (queued for us): stop waiting for the choice.
 			if (this.SubGoal is PlayerChooseReply && !this.SubGoal.Finished)
 			{
@@ -284,7 +288,8 @@ namespace ZombieApocalypse
 			if (interrupted || cont != null || speech.Replies == null || speech.Replies.Count == 0)
 				return false;
 
-			if (character.IsControllableByPlayer() && !speaker.IsControllableByPlayer())
+			// The character the player controls answers with the player's choice (see Cursor).
+			if (character == Session.Instance.ControlledCharacter && !speaker.IsControllableByPlayer())
 			{
 				_playerReplyTo = speech;
 				_playerReplyToSpeaker = speaker;

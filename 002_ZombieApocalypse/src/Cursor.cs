@@ -1187,7 +1187,7 @@ namespace ZombieApocalypse
                     {
                         bool successful = true;
                         Condition marker = new Condition();
-                        // Opinion, respect and join conditions are kept as the marker to draw;
+                        // Approval, respect and join conditions are kept as the marker to draw;
                         // every other condition must already hold. If a reply has several marker
                         // conditions, the last one wins. A reply with none adds a default
                         // Condition, which draws nothing.

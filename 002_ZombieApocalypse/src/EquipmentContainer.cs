@@ -123,7 +123,8 @@ namespace ZombieApocalypse
 		}
 
 		/// <summary>
-		/// Takes the item out. A character holding it in hand lets go of it.
+		/// Takes the item out. A character holding it in hand lets go of it, and stops wanting to
+		/// hold that type when none is left.
 		/// </summary>
 		public void Remove(BasicModelObject owner, Equipment item)
 		{
@@ -131,7 +132,11 @@ namespace ZombieApocalypse
 
 			Character character = owner as Character;
 			if (character != null && character.EquipedItem == item)
+			{
 				character.EquipedItem = null;
+				if (character.DesiredEquipedWeaponType == item.GetGameObjectType() && FindItemOfType(item.GetGameObjectType()) == null)
+					character.DesiredEquipedWeaponType = GameObjectType.Invalid;
+			}
 
 			OnContentsChanged(owner);
 		}

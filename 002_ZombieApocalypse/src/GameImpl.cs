@@ -1940,7 +1940,7 @@ namespace ZombieApocalypse
 				string saveMessage = this.ExceptionToHandle.ToString();
 				saveMessage = saveMessage.Replace("&", "");
 				saveMessage = saveMessage.Replace("\n", "%0A");
-				System.Diagnostics.Process.Start("mailto:bugreports@studio.example?subject=Crash%20Report&body=v" + ReleaseVersion + " " + saveMessage);
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mailto:bugreports@studio.example?subject=Crash%20Report&body=v" + ReleaseVersion + " " + saveMessage) { UseShellExecute = true });
 
 				// Looks like the mail client can't deal with an out of memory error, so exiting the game instead
 				if (this.ExceptionToHandle as System.OutOfMemoryException != null) {

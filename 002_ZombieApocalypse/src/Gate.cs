@@ -33,11 +33,6 @@ namespace ZombieApocalypse
 			get { return 2.0f; }
 		}
 
-		public override bool CanEncloseAnArea()
-		{
-			return true;
-		}
-
 		/// <summary>
 		/// Whether the character may open (or close) this gate. The living members of another
 		/// community keep their gates shut to outsiders; a locked gate opens only for its own

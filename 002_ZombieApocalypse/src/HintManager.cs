@@ -944,7 +944,7 @@ namespace ZombieApocalypse
 							ClearCurrentHint();
 						break;
 					case Hint.FastForwarded:
-						// Stays only while play speed is SuperFast or higher, going by the
+						// Stays only while play speed is FastForwardx2 or higher, going by the
 						// PlaySpeed order.
 						if( Session.Instance.PlaySpeed < PlaySpeed.FastForwardx2 || Session.Instance.Time - CurrentHintStartTime >= HintShowTime )
 							ClearCurrentHint();

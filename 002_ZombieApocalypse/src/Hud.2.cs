@@ -285,8 +285,8 @@ namespace ZombieApocalypse
 		{
 			Session session = Session.Instance;
 			bool flyCam = session.GameCamera.FlyCam;
-			InputFunction main = flyCam ? InputFunction.CommandMode_MouseSelect : InputFunction.MainAction;
-			InputFunction alternate = flyCam ? InputFunction.CommandMode_ContextMenu : InputFunction.AlternateAction;
+			InputFunction main = flyCam ? InputFunction.CommandMode_MainAction : InputFunction.MainAction;
+			InputFunction alternate = flyCam ? InputFunction.CommandMode_AlternateAction : InputFunction.AlternateAction;
 
 			CursorAction mainAction = this.Cursor.GetMainAction();
 			if (mainAction == CursorAction.Kick) {
@@ -449,8 +449,13 @@ namespace ZombieApocalypse
 					break;
 
 				case CursorAction.Gather:
-					controlled.SetRole(Role.Gatherer);
-					controlled.GathererGatherTarget = target.Tile;
+					// The gather page chooses what to gather and sets the role.
+					if (targetProp != null) {
+						this.InfoScreen.OnActivate();
+						this.InfoScreen.ClearDialogStack();
+						this.InfoScreen.ClearStack();
+						this.InfoScreen.Push(InfoFile.CreateGather(targetProp, controlled));
+					}
 					break;
 
 				case CursorAction.SetGatherTarget:

@@ -18,15 +18,6 @@ namespace ZombieApocalypse
 			return GameObjectType.Marker;
 		}
 
-		public static Marker Spawn(TerrainCoord tile, int uniqueID)
-		{
-			Marker marker = new Marker();
-			marker._tile = tile;
-			marker._uniqueID = uniqueID;
-			marker.Init();
-			return marker;
-		}
-
 		public override float GetHeight()
 		{
 			return 1f;

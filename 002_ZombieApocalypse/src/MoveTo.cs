@@ -120,6 +120,9 @@ namespace ZombieApocalypse
 						this.Finished = true;
 						return;
 					}
+					// A character inside a building steps out of it first.
+					if (character.InsideBuilding != null)
+						character.InsideBuilding.OnCharacterLeave(character, false, false);
 					StartAStarRequest(character, parent);
 					_state = State.WaitingForRoute;
 					break;
@@ -169,7 +172,7 @@ namespace ZombieApocalypse
 		/// </summary>
 		public override void OnEncounterGate(Character character, Goal parent, Gate gate)
 		{
-			if (gate.GateState != GateState.Open && !gate.CanOpenMe(character, false))
+			if (_dontOpenOurGates || !gate.Open(character))
 				Restart(character);
 		}
 

@@ -46,6 +46,9 @@ namespace ZombieApocalypse
 		{
 			if (this.Active && this.SubGoal != null)
 				SetSubGoal(c, parent, null);
+			// The old command lets go of its target.
+			if (_command != null && _command != command)
+				_command.SetTarget(c, this, null);
 			_command = command;
 			_fromPlayer = fromPlayer;
 			if (command != null)
@@ -98,7 +101,9 @@ namespace ZombieApocalypse
 
 		protected override Goal GetNextSubGoal(Character character, Goal parent)
 		{
-			// The command is done.
+			// The command is done: its target is no longer needed.
+			if (_command != null && _command.Finished)
+				_command.SetTarget(character, this, null);
 			return null;
 		}
 

@@ -6,7 +6,9 @@ namespace ZombieApocalypse
 	/// <summary>
 	/// Keeps a fixed list of candidate sub goals, each with a base priority, and every update runs
 	/// the possible one with the highest CalcPriority. Goals raise their own priority while active
-	/// to avoid flip-flopping. It never finishes on its own.
+	/// to avoid flip-flopping. It never finishes on its own. Subclasses add their candidates in
+	/// OnActivate (see ZombieGoal); the first update picks the goal to run, so activating (for
+	/// example at the start of a new game) asks nothing of the candidates yet.
 	/// </summary>
 	public abstract class PrioritiserGoal : StateMachineGoal
 	{
@@ -59,15 +61,6 @@ namespace ZombieApocalypse
 			reflector.Add(ref index);
 			if (reflector.IsDeserialising)
 				this.SubGoal = index >= 0 && index < this.SubGoals.Count ? this.SubGoals[index] : null;
-		}
-
-		/// <summary>
-		/// Subclasses add their candidates before calling this (see ZombieGoal).
-		/// </summary>
-		public override void OnActivate(Character character, Goal parent)
-		{
-			base.OnActivate(character, parent);
-			SetSubGoal(character, parent, SelectBestSubGoal(character));
 		}
 
 		/// <summary>

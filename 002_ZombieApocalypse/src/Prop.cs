@@ -589,6 +589,14 @@ namespace ZombieApocalypse
 			return model.Raycast(ray, ref _modelWorld, false, ref normal);
 		}
 
+		/// <summary>
+		/// Props are solid, so like fences and cacti they close off an area.
+		/// </summary>
+		public override bool CanEncloseAnArea()
+		{
+			return true;
+		}
+
 		#endregion
 
 		#region Drawing

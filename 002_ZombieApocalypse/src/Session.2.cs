@@ -218,6 +218,10 @@ namespace ZombieApocalypse
 				this.Hud.SpeechBubbleManager.DrawWorldSpeechBubbles(graphicsDevice, camera);
 				this.Hud.Draw(graphicsDevice);
 
+				// GameImpl leaves awardment popups to the session while it runs, so they fade
+				// with it.
+				Awardments.Instance.Draw(GameImpl.Instance.SpriteBatch);
+
 				if (this.CheatMenu != null)
 				{
 					SpriteBatch spriteBatch = GameImpl.Instance.SpriteBatch;

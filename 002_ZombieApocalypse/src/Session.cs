@@ -361,19 +361,22 @@ namespace ZombieApocalypse
 
 		/// <summary>
 		/// The running state is entered (after the intro, or back from the pause menu): the
-		/// picture fades in again.
+		/// picture fades in again. Input clips the mouse again by itself while the game runs.
 		/// </summary>
 		public void OnStartRunning()
 		{
 			this.Transition = 0;
-			GameImpl.Instance.Input.SetCursorClip(true);
 		}
 
 		/// <summary>
-		/// The running state is left (pause or end menus): the mouse is let go.
+		/// The running state is left for a menu: the cheat menu closes (putting the camera back
+		/// the way it was) and the mouse is let go at once, so the menu can use it.
 		/// </summary>
 		public void OnStopRunning()
 		{
+			if (this.CheatMenu != null)
+				this.ForceCloseCheatMenu();
+
 			GameImpl.Instance.Input.SetCursorClip(false);
 		}
 

@@ -132,8 +132,10 @@ namespace ZombieApocalypse
 					return;
 			}
 
+			// The listener is always told, so it stops listening even when the speech was cut off.
 			Character listener = GetTargetCharacter();
-			this.ListenerWillReply = !interrupted && listener != null && listener.OnSpokenToFinished(character, speech, interrupted, null);
+			bool willReply = listener != null && listener.OnSpokenToFinished(character, speech, interrupted, null);
+			this.ListenerWillReply = !interrupted && willReply;
 			this.Finished = true;
 		}
 

@@ -119,7 +119,7 @@ namespace ZombieApocalypse
         }
 
         /// <summary>
-        /// Existing markers are deleted before the list is cleared. The ConvinceCommunities pass
+        /// Existing markers are deleted before the list is cleared. The RegionalThreats pass
         /// below adds its own markers again through CalcSubquestMetric.
         /// </summary>
         public void RefreshQuestMarkers()
@@ -701,8 +701,8 @@ namespace ZombieApocalypse
 
                 case EventType.FailQuest:
                     {
-                        // QuestFail creates the quest if it was never discovered, so it ends up
-                        // recorded as failed. QuestFailIfDiscovered leaves undiscovered quests
+                        // FailQuest creates the quest if it was never discovered, so it ends up
+                        // recorded as failed. FailQuestIfItIsDiscovered leaves undiscovered quests
                         // alone.
                         ActiveQuest quest = Instance.GetOrCreateActiveQuest(Story.QuestsByDescriptionHash[e.SubjectHash]);
                         quest.Fail();
@@ -1573,7 +1573,7 @@ namespace ZombieApocalypse
                 case EventType.SetVoted:
                     if (actor != null)
                     {
-                        // Data holds the vote. CommunityMembersVoteResult counts 1 as yes and 2 as
+                        // Data holds the vote. VoteMajorityAchieved counts 1 as yes and 2 as
                         // no.
                         actor.Voted = (int)e.Data;
                         Instance.SetConditionsDirty();
@@ -3854,7 +3854,7 @@ namespace ZombieApocalypse
 
                         case PriorityTermType.Compassionate:
                             // The personality value is multiplied by the factor. This dereferences
-                            // speaker, so speaker must not be null here, unlike the CharacterIs
+                            // speaker, so speaker must not be null here, unlike the ActorHasId
                             // terms.
                             priority += (float)speaker.GetPersonality(PersonalityType.Compassionate) * addPriority;
                             break;

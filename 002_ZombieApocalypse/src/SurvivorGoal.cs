@@ -62,8 +62,19 @@ namespace ZombieApocalypse
 				scriptedGoal.SetMarker(character, this, marker, movementType, disableWhenReachedMarker, priorityOverride);
 		}
 
+		/// <summary>
+		/// A command without a goal but with a construction site as target (the player placing or
+		/// resuming a building) queues the site for the builder role.
+		/// </summary>
 		public override void SetLeaderCommand(Character character, Goal parent, Goal command, TileObject target, bool fromPlayer)
 		{
+			if (command == null && target != null && target.GetUnderConstructionInfo() != null)
+			{
+				BuildGoal buildGoal = FindSubGoalByType(GoalType.BuildGoal) as BuildGoal;
+				if (buildGoal != null)
+					buildGoal.AddBuilding(character, target);
+			}
+
 			ObeyLeaderGoal obeyLeader = GetObeyLeaderGoal();
 			if (obeyLeader != null)
 				obeyLeader.SetCommand(character, this, command, target, fromPlayer);

@@ -75,6 +75,11 @@ namespace ZombieApocalypse
                 MenuItem cheats_item = new MenuItem(GameImpl.Translate("MENU_Cheats"), OnCheats);
                 cheats_item.Col = Color.HotPink;
                 Items.Add(cheats_item);
+                if (!IsPauseMenu)
+                {
+                    Items.Add(new MenuItem(GameImpl.Translate("MENU_Editor"), OnEditor));
+                    Items.Add(new MenuItem(GameImpl.Translate("MENU_BlankEditor"), OnBlankEditor));
+                }
             }
 
 

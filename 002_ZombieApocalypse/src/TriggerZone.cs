@@ -32,16 +32,6 @@ namespace ZombieApocalypse
 			return GameObjectType.TriggerZone;
 		}
 
-		public static TriggerZone Spawn(TerrainCoord min, TerrainCoord max, int triggerHash)
-		{
-			TriggerZone zone = new TriggerZone();
-			zone._zoneMin = min;
-			zone._zoneMax = max;
-			zone._triggerHash = triggerHash;
-			zone.Init();
-			return zone;
-		}
-
 		public override void Init()
 		{
 			base.Init();

@@ -1,0 +1,105 @@
+using System;
+using System.Text;
+using Microsoft.Xna.Framework;
+
+namespace ZombieApocalypse
+{
+	/// <summary>
+	/// The gather file's only page: what a place holds, from which the player picks the kind of
+	/// item a gatherer is to fetch from it. Picking one makes the character a gatherer of that
+	/// item at that place and closes the screen.
+	/// </summary>
+	public class GatherPage : InfoPage
+	{
+		readonly Prop _from;
+		readonly Character _gatherer;
+		EquipmentContainerWidget _inventoryWidget;
+
+		public GatherPage(Prop from, Character gatherer)
+		{
+			this._from = from;
+			this._gatherer = gatherer;
+			this.SinglePage = true;
+		}
+
+		public override void BuildDisplayName(StringBuilder sb)
+		{
+			this._from.BuildDisplayName(sb, true);
+		}
+
+		public override bool HasInventory()
+		{
+			return true;
+		}
+
+		public override void Activate()
+		{
+			base.Activate();
+			this.Populate();
+		}
+
+		public override void Populate()
+		{
+			Widget[] oldChildren = new Widget[this.Children.Count];
+			this.Children.CopyTo(oldChildren);
+			this.DeleteAllChildren();
+			this.CalcSize();
+
+			float x = this.Size.X * 0.5f - EquipmentContainerWidget.Width * 0.5f;
+			float y = Widget.DefaultBorderWidth * 2f;
+			InventoryTitleWidget title = InventoryTitleWidget.CreateOrRefresh(oldChildren, this._from.GetDisplayNameString(),
+				this._from.Inventory.GetWeight(), this._from.GetMaxInventoryWeight());
+			title.LocalOffset = new Vector2(x, y);
+			this.AddChild(title);
+			y += title.Size.Y + Widget.DefaultSpacing;
+
+			this._inventoryWidget = EquipmentContainerWidget.CreateOrRefresh(oldChildren, this._from.Inventory, this._from,
+				this.Size.Y - y - Widget.DefaultBorderWidth * 2f, null);
+			this._inventoryWidget.LocalOffset = new Vector2(x, y);
+			this.AddChild(this._inventoryWidget);
+		}
+
+		/// <summary>
+		/// An item of the place can be chosen if the place lets it go and the gatherer can carry
+		/// at least one of it.
+		/// </summary>
+		public override bool CanGather()
+		{
+			EquipmentWidget w = this.Selected as EquipmentWidget;
+			return w != null && w.Carrier == this._from &&
+				this._from.CanTransferEquipmentAway(w.Equipment) == CantTransferReason.CanTransfer &&
+				w.Equipment.GetWeight() <= this._gatherer.GetMaxInventoryWeight();
+		}
+
+		void Gather(EquipmentWidget w)
+		{
+			SoundManager.PlayMenuSound(SoundManager.SelectSound);
+			this._gatherer.SetRole(Role.Gatherer);
+			this._gatherer.GathererGatherTarget = this._from.Tile;
+			this._gatherer.GathererResourceType = w.Equipment.GetGameObjectType();
+			Hud.Instance.InfoScreen.WantClose = true;
+		}
+
+		protected override bool OnMainAction(EquipmentWidget w)
+		{
+			if (!this.CanGather()) {
+				return false;
+			}
+			this.Gather(w);
+			return true;
+		}
+
+		/// <summary>
+		/// Clicking an item with the mouse chooses it too; the item dialog offers no gathering.
+		/// </summary>
+		public override void Click()
+		{
+			EquipmentWidget w = this.Selected as EquipmentWidget;
+			if (w != null && this.CanGather()) {
+				this.Gather(w);
+				return;
+			}
+			base.Click();
+		}
+	}
+}
