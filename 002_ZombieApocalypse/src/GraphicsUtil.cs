@@ -75,15 +75,18 @@ namespace ZombieApocalypse
 		/// </summary>
 		public static void DrawQuad(GraphicsDevice graphicsDevice, Vector2 min, Vector2 max)
 		{
-			DrawQuad(graphicsDevice, min, new Vector2(max.X, min.Y), max, new Vector2(min.X, max.Y));
+			DrawQuad(graphicsDevice, min, new Vector2(max.X, min.Y), max, new Vector2(min.X, max.Y), new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(1f, 0f), new Vector2(0f, 0f));
 		}
 
 		/// <summary>
-		/// A quad in clip space from its four corners, bottom left, bottom right, top right, top left.
+		/// A quad in clip space from four corners that GameImpl names bottom left, bottom right, top
+		/// right and top left of its pixel-from-centre coordinates; in clip space (y up) they are
+		/// the top right, bottom right, bottom left and top left corners, and the texture is mapped
+		/// upright on them. The corners may be turned (the screen shake).
 		/// </summary>
 		public static void DrawQuad(GraphicsDevice graphicsDevice, Vector2 bl, Vector2 br, Vector2 tr, Vector2 tl)
 		{
-			DrawQuad(graphicsDevice, bl, br, tr, tl, new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(1f, 0f), new Vector2(0f, 0f));
+			DrawQuad(graphicsDevice, bl, br, tr, tl, new Vector2(1f, 0f), new Vector2(1f, 1f), new Vector2(0f, 1f), new Vector2(0f, 0f));
 		}
 
 		/// <summary>
