@@ -43,7 +43,10 @@ namespace ZombieApocalypse
 		{
 			base.Init();
 
-			Terrain.Instance.AddSingleTileObject(_tile.X, _tile.Y, this);
+			lock (Terrain.Instance)
+			{
+				Terrain.Instance.AddSingleTileObject(_tile.X, _tile.Y, this);
+			}
 			InTerrain = true;
 		}
 
@@ -51,7 +54,10 @@ namespace ZombieApocalypse
 		{
 			if (InTerrain)
 			{
-				Terrain.Instance.RemoveSingleTileObject(_tile.X, _tile.Y, this);
+				lock (Terrain.Instance)
+				{
+					Terrain.Instance.RemoveSingleTileObject(_tile.X, _tile.Y, this);
+				}
 				InTerrain = false;
 			}
 

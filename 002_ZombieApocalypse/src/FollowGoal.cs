@@ -46,7 +46,13 @@ namespace ZombieApocalypse
 		public override bool IsPossible(Character character, Goal parent)
 		{
 			Character leader = character.SquadLeader;
-			if (leader == null || !leader.Alive || leader.Deleted || !character.InTerrain)
+			if (leader == null || !leader.Alive || leader.Deleted)
+				return false;
+			// Inside a building a follower stays while the leader is in there too (or inside
+			// anywhere); once the leader is out, the walk starts by leaving (see MoveTo).
+			if (character.InsideBuilding != null && (leader.InsideBuilding != null || !leader.InTerrain))
+				return false;
+			if (!character.InTerrain && character.InsideBuilding == null)
 				return false;
 			if (!character.CanBreakOutOfDirectControlForMinorAI())
 				return false;

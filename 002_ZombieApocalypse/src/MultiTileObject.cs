@@ -71,10 +71,15 @@ namespace ZombieApocalypse
 
 			if (InTerrain)
 			{
-				terrain.RemoveMultiTileObject(MinTile, MaxTile, this);
-				MinTile = minTile;
-				MaxTile = maxTile;
-				terrain.AddMultiTileObject(MinTile, MaxTile, this);
+				// The path finder and the threaded queries read the lookup squares under the
+				// terrain's lock.
+				lock (terrain)
+				{
+					terrain.RemoveMultiTileObject(MinTile, MaxTile, this);
+					MinTile = minTile;
+					MaxTile = maxTile;
+					terrain.AddMultiTileObject(MinTile, MaxTile, this);
+				}
 			}
 			else
 			{
@@ -88,7 +93,10 @@ namespace ZombieApocalypse
 			if (InTerrain)
 				return;
 
-			Terrain.Instance.AddMultiTileObject(MinTile, MaxTile, this);
+			lock (Terrain.Instance)
+			{
+				Terrain.Instance.AddMultiTileObject(MinTile, MaxTile, this);
+			}
 			InTerrain = true;
 		}
 
@@ -97,7 +105,10 @@ namespace ZombieApocalypse
 			if (!InTerrain)
 				return;
 
-			Terrain.Instance.RemoveMultiTileObject(MinTile, MaxTile, this);
+			lock (Terrain.Instance)
+			{
+				Terrain.Instance.RemoveMultiTileObject(MinTile, MaxTile, this);
+			}
 			InTerrain = false;
 		}
 

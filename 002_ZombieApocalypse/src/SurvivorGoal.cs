@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace ZombieApocalypse
 {
 	/// <summary>
@@ -7,8 +9,59 @@ namespace ZombieApocalypse
 	/// </summary>
 	public class SurvivorGoal : PrioritiserGoal
 	{
+		/// <summary>
+		/// The role seen at the last update, to notice a new repair or capture order.
+		/// </summary>
+		Role _lastRole = Role.None;
+
+		static List<TileObject> _objectsAtTile = new List<TileObject>();
+
 		public SurvivorGoal()
 		{
+		}
+
+		public override void Reflect(Reflector reflector, Character character)
+		{
+			base.Reflect(reflector, character);
+			reflector.Add(ref _lastRole);
+		}
+
+		/// <summary>
+		/// A character newly told to repair or capture works on the building at its hang-out
+		/// location (where the order pointed).
+		/// </summary>
+		public override void Update(Character character, Goal parent)
+		{
+			if (character.Role != _lastRole)
+			{
+				_lastRole = character.Role;
+				if (_lastRole == Role.Repairing || _lastRole == Role.Capturing)
+				{
+					RepairGoal repairGoal = FindSubGoalByType(GoalType.RepairGoal) as RepairGoal;
+					TileObject building = FindBuildingAt(character.HangOutLocation);
+					if (repairGoal != null && building != null)
+						repairGoal.SetBuilding(character, this, building, _lastRole == Role.Capturing);
+				}
+			}
+			base.Update(character, parent);
+		}
+
+		static TileObject FindBuildingAt(TerrainCoord tile)
+		{
+			if (tile == TerrainCoord.Invalid)
+				return null;
+			TileObject found = null;
+			Terrain.Instance.GetObjectsInRect(tile, tile, _objectsAtTile);
+			foreach (TileObject obj in _objectsAtTile)
+			{
+				if (!(obj is Character) && !(obj is Maize))
+				{
+					found = obj;
+					break;
+				}
+			}
+			_objectsAtTile.Clear();
+			return found;
 		}
 
 		public override GoalType GetGoalType()

@@ -121,6 +121,13 @@ namespace WorldBuilder
 			this.GraphicsDeviceManager.IsFullScreen = false;
 			this.GraphicsDeviceManager.PreferredBackBufferWidth = 1280;
 			this.GraphicsDeviceManager.PreferredBackBufferHeight = 720;
+
+			// Graphics resources made on the loading thread wait for the game loop to make them on
+			// its own thread, one batch a frame; frames as fast as they come (no fixed 60 Hz step,
+			// no vsync) cut that wait from minutes to seconds. Nothing here is played, so the
+			// timing does not matter otherwise.
+			this.IsFixedTimeStep = false;
+			this.GraphicsDeviceManager.SynchronizeWithVerticalRetrace = false;
 		}
 
 		protected override void Update(GameTime gameTime)
