@@ -89,6 +89,33 @@ namespace ZombieApocalypse
 				this.InputMoveHoriz = input.GetAnalogueState(InputFunction.MoveRight) - input.GetAnalogueState(InputFunction.MoveLeft);
 				this.InputMoveVert = input.GetAnalogueState(InputFunction.MoveForward) - input.GetAnalogueState(InputFunction.MoveBackward);
 				this._moveFast = input.IsPressed(InputFunction.CommandMode_MoveFast);
+
+				// With the mouse, the cursor at an edge of the screen scrolls the view that way
+				// (the cursor shows it with its Move* arrows).
+				CursorState edge = CursorState.Invalid;
+				if (!input.IsUsingPad && input.CursorInWindow && Cursor.GetScreenEdgeCursorState(input, ref edge)) {
+					Vector2 scroll = GetScreenEdgeScroll(edge);
+					this.InputMoveHoriz += scroll.X;
+					this.InputMoveVert += scroll.Y;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The fly-cam movement (right, forward) for a screen-edge cursor state.
+		/// </summary>
+		static Vector2 GetScreenEdgeScroll(CursorState edge)
+		{
+			switch (edge) {
+				case CursorState.MoveLeft: return new Vector2(-1f, 0f);
+				case CursorState.MoveRight: return new Vector2(1f, 0f);
+				case CursorState.MoveUp: return new Vector2(0f, 1f);
+				case CursorState.MoveDown: return new Vector2(0f, -1f);
+				case CursorState.MoveUpLeft: return new Vector2(-1f, 1f);
+				case CursorState.MoveUpRight: return new Vector2(1f, 1f);
+				case CursorState.MoveDownLeft: return new Vector2(-1f, -1f);
+				case CursorState.MoveDownRight: return new Vector2(1f, -1f);
+				default: return Vector2.Zero;
 			}
 		}
 

@@ -121,14 +121,17 @@ namespace ZombieApocalypse
 			Character controlled = session.ControlledCharacter;
 			Community player = session.CommunityManager.PlayerCommunity;
 			Character next = null;
+			// Read once: a key that is just pressed is captured, and then reads as not pressed.
+			bool controlNext = input.IsJustPressed(InputFunction.ControlNext);
+			bool followersNext = input.IsJustPressed(InputFunction.ControlFollowersNext);
 
-			if (input.IsJustPressed(InputFunction.ControlNext) || input.IsJustPressed(InputFunction.ControlPrevious)) {
+			if (controlNext || input.IsJustPressed(InputFunction.ControlPrevious)) {
 				if (player == null) {
 					return true;
 				}
-				next = player.GetNextLivingMember(controlled, input.IsJustPressed(InputFunction.ControlNext, false) || !input.IsJustPressed(InputFunction.ControlPrevious, false));
-			} else if (input.IsJustPressed(InputFunction.ControlFollowersNext) || input.IsJustPressed(InputFunction.ControlFollowersPrevious)) {
-				next = this.GetNextSquadMember(controlled, input.IsJustPressed(InputFunction.ControlFollowersNext, false));
+				next = player.GetNextLivingMember(controlled, controlNext);
+			} else if (followersNext || input.IsJustPressed(InputFunction.ControlFollowersPrevious)) {
+				next = this.GetNextSquadMember(controlled, followersNext);
 			} else if (input.IsJustPressed(InputFunction.ControlPipCharacter)) {
 				next = this.Pip.FocusObject as Character;
 			} else {

@@ -244,10 +244,9 @@ namespace ZombieApocalypse
 
 			this.InfoScreen.Draw(graphicsDevice, spriteBatch);
 
+			// The cursor begins and ends its own sprite batch.
 			if (!this.InfoScreen.Active) {
-				spriteBatch.Begin();
 				this.Cursor.Draw(graphicsDevice, spriteBatch);
-				spriteBatch.End();
 			}
 
 			this.ButtonPromptBar.Draw(spriteBatch);

@@ -10,7 +10,12 @@ namespace WorldBuilder
 {
 	public static class NewWorld
 	{
-		/// <summary>Seed of the random looks, names and personalities, so every build makes the same world.</summary>
+		/// <summary>
+		/// Seed of the game's shared random numbers (MathUtil.Rand) while the world is made, so
+		/// surnames, personalities and skills come out the same in every build. Looks, and with
+		/// them gender and so the first name, come from the character models' own random source
+		/// and still vary.
+		/// </summary>
 		private const int Seed = 20101;
 
 		/// <summary>
@@ -19,10 +24,10 @@ namespace WorldBuilder
 		/// flags from FixedTerrain.map (Terrain.Reflect), which is flat as well, at the same size.
 		/// Around the middle of the map:
 		/// - the player community: its leader (the controlled character) with a pistol and ammo, a
-		///   toolbox, a brain scanner, food, water and bandages; a farmer with a watering can and
-		///   seeds; a third member with what Molotov cocktails and bandages are made of;
-		/// - its house, holding building materials, food and water; a well; four maize crops from
-		///   just planted to ripe; a wire fence with a gate;
+		///   toolbox, food, water and a bandage; a farmer with a watering can and seeds; a third
+		///   member with what Molotov cocktails and bandages are made of;
+		/// - its house, holding building materials, a brain scanner, food, bandages and water; a
+		///   well; four maize crops from just planted to ripe; a wire fence with a gate;
 		/// - an unowned crate to search, and an abandoned house with supplies to scavenge or take over;
 		/// - a neighbouring community with a shack, a trader (gold and goods) and an armed member;
 		/// - far away (outside the area FixedTerrain.map keeps free of spawns), a zombie spawn point.
@@ -53,8 +58,9 @@ namespace WorldBuilder
 			Character leader = Survivor(player, At(0, 2), Rank.Leader, true);
 			leader.SetFirearms(2);
 			leader.SetConstruction(1);
-			Give(leader, Item<Pistol>(1), Item<PistolAmmo>(24), Item<Toolbox>(1), Item<BrainScanner>(1),
-				Item<CannedFood>(2), Item<WaterBottle>(1), Item<Bandages>(3));
+			// About 18 kg: under the 20 kg that even the weakest character carries unencumbered.
+			Give(leader, Item<Pistol>(1), Item<PistolAmmo>(24), Item<Toolbox>(1), Item<CannedFood>(2),
+				Item<WaterBottle>(1), Item<Bandages>(1));
 			session.ControlledCharacter = leader;
 
 			Character farmer = Survivor(player, At(3, 4), Rank.None, true);
@@ -69,7 +75,7 @@ namespace WorldBuilder
 			House1 house = House1.Spawn(At(12, 0), Prop.OrientationType.Deg0);
 			house.SetCommunity(player);
 			Store(house, Item<WoodPlanks>(12), Item<Cement>(4), Item<ChickenWire>(4), Item<CorrugatedIron>(2),
-				Item<CannedFood>(4), Item<WaterBottle>(1), Item<ClassicNovel>(1));
+				Item<BrainScanner>(1), Item<CannedFood>(4), Item<Bandages>(2), Item<WaterBottle>(1), Item<ClassicNovel>(1));
 
 			Well well = Place(new Well(), At(-8, -6));
 			well.SetCommunity(player);
@@ -137,9 +143,10 @@ namespace WorldBuilder
 		/// <summary>
 		/// Loads the file as GameImpl's new game does (Session.Load(reader, true), which also gives
 		/// every character its starting goal and queues the story's start events) and checks that
-		/// the controlled character is the living leader of the player community.
+		/// the controlled character is the living leader of the player community. Returns what was
+		/// loaded, in a line.
 		/// </summary>
-		public static void CheckLoadsAsNewGame(string path)
+		public static string CheckLoadsAsNewGame(string path)
 		{
 			Session session = new Session(false);
 			using (Stream stream = File.OpenRead(path))
@@ -161,10 +168,16 @@ namespace WorldBuilder
 				problem = "the controlled character is not the living leader of the player community";
 			else if (player.GetLivingNonZombieMemberCount() < 3)
 				problem = "the player community has " + player.GetLivingNonZombieMemberCount() + " living members";
+			string summary = session.CommunityManager.Communities.Count + " communities, "
+				+ session.CharacterManager.Characters.Count + " characters, "
+				+ session.BuildingManager.Buildings.Count + " buildings and props, "
+				+ GameObjectManager.Instance.GameObjects.Count + " game objects in all; controlled: "
+				+ (controlled != null ? controlled.GetDisplayNameString() : "none");
 			session.Unload();
 
 			if (problem != null)
 				throw new InvalidDataException(path + " does not load as a new game: " + problem);
+			return summary;
 		}
 
 		/// <summary>A tile relative to the middle of the map.</summary>

@@ -119,13 +119,14 @@ namespace WorldBuilder
 			// Windowed, so the init steps run on the game's loading thread whether or not the
 			// window has the focus (full screen runs them only while the window is active).
 			this.GraphicsDeviceManager.IsFullScreen = false;
-			this.GraphicsDeviceManager.PreferredBackBufferWidth = 1280;
-			this.GraphicsDeviceManager.PreferredBackBufferHeight = 720;
 
-			// Graphics resources made on the loading thread wait for the game loop to make them on
-			// its own thread, one batch a frame; frames as fast as they come (no fixed 60 Hz step,
-			// no vsync) cut that wait from minutes to seconds. Nothing here is played, so the
-			// timing does not matter otherwise.
+			// Each graphics resource made on the loading thread waits for the game loop to make it
+			// on the loop's thread, which takes one frame, and the init steps make thousands of
+			// them. A small window (cheap loading-screen frames under a software renderer) and
+			// frames as fast as they come (no fixed 60 Hz step, no vsync) cut the load from
+			// minutes to seconds. Nothing is shown or played, so neither matters otherwise.
+			this.GraphicsDeviceManager.PreferredBackBufferWidth = 320;
+			this.GraphicsDeviceManager.PreferredBackBufferHeight = 180;
 			this.IsFixedTimeStep = false;
 			this.GraphicsDeviceManager.SynchronizeWithVerticalRetrace = false;
 		}
@@ -150,7 +151,7 @@ namespace WorldBuilder
 				{
 					NewWorld.Build(this._output);
 					Console.WriteLine("Written after " + (int)this._clock.Elapsed.TotalSeconds + " s; loading it back as a new game");
-					NewWorld.CheckLoadsAsNewGame(this._output);
+					Console.WriteLine("Loaded back: " + NewWorld.CheckLoadsAsNewGame(this._output));
 				}
 				catch (Exception e)
 				{
