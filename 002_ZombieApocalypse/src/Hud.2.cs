@@ -201,10 +201,8 @@ namespace ZombieApocalypse
 				this.WantLockOnTarget = false;
 				this.WantBlock = false;
 				this.LockedTargetObject = null;
+				// A ground hit is the terrain, which is no tile object: no target.
 				this.TargetObject = this.CursorRayCastResult.HitObject as TileObject;
-				if (this.TargetObject is Terrain) {
-					this.TargetObject = null;
-				}
 				return;
 			}
 
