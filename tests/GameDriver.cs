@@ -14,8 +14,8 @@ using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
 
-// The running program loads content into static fields that other test classes expect empty, so
-// its tests go last.
+// The running program fills singletons and static content that other test classes expect bare,
+// so its tests go last (see GameLast).
 [assembly: TestCollectionOrderer("ZombieApocalypse.Tests.GameLast", "Tests")]
 
 namespace ZombieApocalypse.Tests
@@ -27,12 +27,17 @@ namespace ZombieApocalypse.Tests
 	/// can't be used, because it only returns through UnloadContent, which ends the process.
 	/// Everything touching the game runs on one thread of its own, as the GL context belongs to
 	/// the thread that made it. Keys are pressed through MonoGame's own key list, which
-	/// Keyboard.GetState reads and the game's Input picks up in its Update.
+	/// Keyboard.GetState reads and the game's Input picks up in its Update. The window shows on
+	/// Xvfb and gets the focus, so the program is active as on a desktop: it preloads one init
+	/// step per frame in full screen and takes input.
 	/// </summary>
 	public sealed class GameDriver
 	{
 		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 		static readonly Assembly MonoGame = typeof(Game).Assembly;
+		static readonly MethodInfo PumpEvents = MonoGame.GetType("Microsoft.Xna.Framework.SdlGamePlatform").GetMethod("SdlRunLoop", Any);
+		static readonly MethodInfo RunMainThreadWork = MonoGame.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", Any);
+		static readonly MethodInfo DisposeContexts = typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetMethod("DisposeContexts", Any);
 
 		// One program per process (MonoGame allows one Game): every driver shares it.
 		static readonly object Lock = new object();
@@ -43,6 +48,7 @@ namespace ZombieApocalypse.Tests
 		static GameImpl _program;
 		static string _storageRoot;
 		static bool _exitRequested;
+		static bool _stuck;
 
 		public GameImpl Game { get { return _program; } }
 		/// <summary>The folder the storage stand-in keeps settings and saves in for this run.</summary>
@@ -121,24 +127,30 @@ namespace ZombieApocalypse.Tests
 			});
 		}
 
-		/// <summary>Runs the action on the game's thread (at once when already on it) and waits for it.</summary>
+		/// <summary>
+		/// Runs the action on the game's thread (at once when already on it) and waits for it. A
+		/// program that hangs fails this test and every later one at once, instead of the run.
+		/// </summary>
 		public void Run(Action action)
 		{
 			if (Thread.CurrentThread == _thread) {
 				action();
 				return;
 			}
+			Assert.False(_stuck, "the program's thread hung in an earlier test");
 			Exception error = null;
-			using (ManualResetEventSlim done = new ManualResetEventSlim()) {
-				_work.Add(() => {
-					try {
-						action();
-					} catch (Exception e) {
-						error = e;
-					}
-					done.Set();
-				});
-				done.Wait();
+			ManualResetEventSlim done = new ManualResetEventSlim();
+			_work.Add(() => {
+				try {
+					action();
+				} catch (Exception e) {
+					error = e;
+				}
+				done.Set();
+			});
+			if (!done.Wait(TimeSpan.FromMinutes(5))) {
+				_stuck = true;
+				Assert.Fail("the program's thread did not finish within 5 minutes (state " + _program.GetState() + ")");
 			}
 			if (error != null) {
 				throw new TargetInvocationException(error);
@@ -155,10 +167,10 @@ namespace ZombieApocalypse.Tests
 		/// <summary>One pass of the desktop run loop.</summary>
 		void Step()
 		{
-			_platform.GetType().GetMethod("SdlRunLoop", Any).Invoke(_platform, null);
+			PumpEvents.Invoke(_platform, null);
 			_program.Tick();
-			MonoGame.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", Any).Invoke(null, null);
-			typeof(Microsoft.Xna.Framework.Graphics.GraphicsDevice).GetMethod("DisposeContexts", Any).Invoke(null, null);
+			RunMainThreadWork.Invoke(null, null);
+			DisposeContexts.Invoke(null, null);
 		}
 
 		public void Frames(int count)
@@ -184,11 +196,11 @@ namespace ZombieApocalypse.Tests
 			});
 		}
 
-		/// <summary>Holds the key bound to the function for one frame, then lets it go for one.</summary>
+		/// <summary>Holds the key the program binds to the function for one frame, then lets it go for one.</summary>
 		public void Press(InputFunction function)
 		{
 			this.Run(() => {
-				Keys key = Input.Instance.InputMappings[(int)function].Key;
+				Keys key = _program.Input.InputMappings[(int)function].Key;
 				_keys.Add(key);
 				this.Step();
 				_keys.Remove(key);
@@ -236,10 +248,10 @@ namespace ZombieApocalypse.Tests
 
 		/// <summary>
 		/// On the menu now shown, moves the selection with the menu keys to the item whose caption
-		/// is the text key's translation, and chooses it. The mouse is first put in the window's
-		/// corner, away from the items, so that a hover does not pick one.
+		/// is the text key's translation (or starts with it and a space, as "Awardments (3/40)"). The mouse is first put in the window's corner, away from
+		/// the items, so that a hover does not pick one.
 		/// </summary>
-		public void Choose(string textKey)
+		public void Select(string textKey)
 		{
 			this.Run(() => {
 				Mouse.SetPosition(0, 0);
@@ -248,7 +260,7 @@ namespace ZombieApocalypse.Tests
 			BaseMenu menu = this.ActiveMenu;
 			string caption = this.Get(() => GameImpl.Translate(textKey));
 			List<MenuItem> items = this.Get(() => (List<MenuItem>)Field(menu, typeof(BaseMenu), "Items"));
-			int target = this.Get(() => items.FindIndex(i => i.Caption == caption));
+			int target = this.Get(() => items.FindIndex(i => i.Caption == caption || i.Caption.StartsWith(caption + " ")));
 			Assert.True(target >= 0, caption + " is not on " + menu.GetType().Name);
 			for (int i = 0; i < 2 * items.Count; i++) {
 				int selected = this.Get(() => items.IndexOf(menu.SelectedMenuItem));
@@ -257,7 +269,13 @@ namespace ZombieApocalypse.Tests
 				}
 				this.Press(selected < target ? InputFunction.Menu_Down : InputFunction.Menu_Up);
 			}
-			Assert.Equal(caption, this.Get(() => menu.SelectedMenuItem.Caption));
+			Assert.Equal(items[target].Caption, this.Get(() => menu.SelectedMenuItem.Caption));
+		}
+
+		/// <summary>Selects the item (see Select) and chooses it with the menu's main action.</summary>
+		public void Choose(string textKey)
+		{
+			this.Select(textKey);
 			this.Press(InputFunction.Menu_MainAction);
 		}
 

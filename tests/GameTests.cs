@@ -85,6 +85,18 @@ namespace ZombieApocalypse.Tests
 			using (Stream s = File.OpenRead(file)) {
 				Assert.Equal(Language.Spanish, ((SettingsData)new XmlSerializer(typeof(SettingsData)).Deserialize(s)).Language);
 			}
+
+			// Back to English for the tests after this one.
+			this._game.Choose("MENU_Settings");
+			this._game.WaitForMenu("SettingsMenu");
+			this._game.Choose("MENU_Language");
+			this._game.WaitForMenu("LanguageSettings");
+			this._game.Choose("MENU_English");
+			Assert.Equal(Language.English, this._game.Get(() => this._game.Game.Language));
+			this._game.Press(InputFunction.Menu_Back);
+			this._game.WaitForMenu("SettingsMenu");
+			this._game.Press(InputFunction.Menu_Back);
+			this._game.WaitForMenu("TitleMenu");
 			this.AssertNoError();
 		}
 
@@ -100,6 +112,61 @@ namespace ZombieApocalypse.Tests
 
 			this._game.Press(InputFunction.Menu_Back);
 			this._game.WaitForMenu("SettingsMenu");
+			this._game.Press(InputFunction.Menu_Back);
+			this._game.WaitForMenu("TitleMenu");
+			this.AssertNoError();
+		}
+
+		[Fact]
+		public void SoundVolumesStepDownAndUpWithLeftAndRight()
+		{
+			this.ReachTitleMenu();
+			GameImpl game = this._game.Game;
+			int volume = this._game.Get(() => game.SoundFXVolume);
+			this._game.Choose("MENU_Settings");
+			this._game.WaitForMenu("SettingsMenu");
+			this._game.Choose("MENU_SoundSettings");
+			this._game.WaitForMenu("SoundSettings");
+			this._game.Select("MENU_SoundFXVolume");
+
+			this._game.Press(InputFunction.Menu_Left);
+			Assert.Equal(volume - 1, this._game.Get(() => game.SoundFXVolume));
+			this._game.Press(InputFunction.Menu_Right);
+			Assert.Equal(volume, this._game.Get(() => game.SoundFXVolume));
+
+			this._game.Press(InputFunction.Menu_Back);
+			this._game.WaitForMenu("SettingsMenu");
+			this._game.Press(InputFunction.Menu_Back);
+			this._game.WaitForMenu("TitleMenu");
+			this.AssertNoError();
+		}
+
+		[Fact]
+		public void UpdateNotesAndContactDetailsShowAndBackCloses()
+		{
+			this.ReachTitleMenu();
+			this._game.Choose("MENU_Settings");
+			this._game.WaitForMenu("SettingsMenu");
+			foreach (string page in new[] { "UpdateNotes", "ContactDetails" }) {
+				this._game.Choose("MENU_" + page);
+				this._game.WaitForMenu(page);
+				this._game.Frames(10);
+				this._game.Press(InputFunction.Menu_Back);
+				this._game.WaitForMenu("SettingsMenu");
+			}
+			this._game.Press(InputFunction.Menu_Back);
+			this._game.WaitForMenu("TitleMenu");
+			this.AssertNoError();
+		}
+
+		[Fact]
+		public void AwardmentsShowAndBackReturnsToTheTitleMenu()
+		{
+			this.ReachTitleMenu();
+			this._game.Choose("MENU_Awardments");
+			this._game.WaitForMenu("AwardmentsMenu");
+			this._game.Frames(10);
+
 			this._game.Press(InputFunction.Menu_Back);
 			this._game.WaitForMenu("TitleMenu");
 			this.AssertNoError();

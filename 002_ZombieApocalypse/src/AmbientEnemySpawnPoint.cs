@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 using CoreLib;
 using Microsoft.Xna.Framework;
 using Color = Microsoft.Xna.Framework.Color;
@@ -26,14 +27,33 @@ namespace ZombieApocalypse
 		/// <summary>
 		/// The type of the community a group from here belongs to.
 		/// </summary>
-		protected abstract CommunityType GetCommunityType();
+		private readonly CommunityType _communityType;
 
-		protected abstract int GetGroupSize();
+		/// <summary>
+		/// A group has from _minGroupSize to _maxGroupSize members.
+		/// </summary>
+		private readonly int _minGroupSize;
+		private readonly int _maxGroupSize;
+
+		protected AmbientEnemySpawnPoint(CommunityType communityType, int minGroupSize, int maxGroupSize)
+		{
+			_communityType = communityType;
+			_minGroupSize = minGroupSize;
+			_maxGroupSize = maxGroupSize;
+		}
 
 		/// <summary>
 		/// Creates and sets up one member of a group at the tile.
 		/// </summary>
 		protected abstract Character SpawnCharacter(TerrainCoord tile);
+
+		/// <summary>
+		/// Shown in the editor under its class name.
+		/// </summary>
+		public override void BuildDisplayName(StringBuilder sb, bool noStrangers)
+		{
+			sb.Append(GetType().Name);
+		}
 
 		public override void Init()
 		{
@@ -79,12 +99,12 @@ namespace ZombieApocalypse
 			CommunityManager communityManager = Session.Instance.CommunityManager;
 			if (_community == null || !communityManager.Communities.Contains(_community))
 			{
-				_community = communityManager.CreateCommunity(GetCommunityType());
+				_community = communityManager.CreateCommunity(_communityType);
 				_community.SpawnPoint = this;
 			}
 			communityManager.DeclareAmbientHostilities(_community);
 
-			int count = GetGroupSize();
+			int count = MathUtil.Rand.Next(_minGroupSize, _maxGroupSize + 1);
 			List<Character> group = new List<Character>(count);
 			for (int i = 0; i < count; ++i)
 			{

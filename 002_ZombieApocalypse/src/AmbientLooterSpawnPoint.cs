@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using CoreLib;
 using Microsoft.Xna.Framework;
 using Color = Microsoft.Xna.Framework.Color;
@@ -16,6 +15,11 @@ namespace ZombieApocalypse
 		const float GunChance = 0.25f;
 		const int MaxAmmo = 5;
 
+		public AmbientLooterSpawnPoint()
+			: base(CommunityType.AmbientLooter, MinGroupSize, MaxGroupSize)
+		{
+		}
+
 		public override GameObjectType GetGameObjectType()
 		{
 			return GameObjectType.AmbientLooterSpawnPoint;
@@ -24,21 +28,6 @@ namespace ZombieApocalypse
 		public override Color GetColor()
 		{
 			return Color.Yellow;
-		}
-
-		public override void BuildDisplayName(StringBuilder sb, bool noStrangers)
-		{
-			sb.Append("AmbientLooterSpawnPoint");
-		}
-
-		protected override CommunityType GetCommunityType()
-		{
-			return CommunityType.AmbientLooter;
-		}
-
-		protected override int GetGroupSize()
-		{
-			return MathUtil.Rand.Next(MinGroupSize, MaxGroupSize + 1);
 		}
 
 		protected override Character SpawnCharacter(TerrainCoord tile)

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using CoreLib;
 using Microsoft.Xna.Framework;
 using Color = Microsoft.Xna.Framework.Color;
@@ -14,6 +13,11 @@ namespace ZombieApocalypse
 		const int MinGroupSize = 2;
 		const int MaxGroupSize = 5;
 
+		public AmbientZombieSpawnPoint()
+			: base(CommunityType.AmbientZombie, MinGroupSize, MaxGroupSize)
+		{
+		}
+
 		public override GameObjectType GetGameObjectType()
 		{
 			return GameObjectType.AmbientZombieSpawnPoint;
@@ -22,21 +26,6 @@ namespace ZombieApocalypse
 		public override Color GetColor()
 		{
 			return Color.Red;
-		}
-
-		public override void BuildDisplayName(StringBuilder sb, bool noStrangers)
-		{
-			sb.Append("AmbientZombieSpawnPoint");
-		}
-
-		protected override CommunityType GetCommunityType()
-		{
-			return CommunityType.AmbientZombie;
-		}
-
-		protected override int GetGroupSize()
-		{
-			return MathUtil.Rand.Next(MinGroupSize, MaxGroupSize + 1);
 		}
 
 		protected override Character SpawnCharacter(TerrainCoord tile)

@@ -990,6 +990,19 @@ namespace ZombieApocalypse
                                     newActionDisabled = !targetAsGate.CanOpenMe(controlledCharacter, false);
                                     break;
                             }
+
+                            // The gate's own community locks a shut gate and unlocks a locked one.
+                            if (targetAsGate.Community != null && targetAsGate.Community == controlledCharacter.Community)
+                            {
+                                if (targetAsGate.GateState == GateState.Closed)
+                                {
+                                    newAlternateAction = CursorAction.Lock;
+                                }
+                                else if (targetAsGate.GateState == GateState.Locked)
+                                {
+                                    newAlternateAction = CursorAction.Unlock;
+                                }
+                            }
                         }
                         else if (targetAsCharacter != null && !targetAsCharacter.Alive)
                         {

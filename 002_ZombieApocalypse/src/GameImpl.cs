@@ -1246,13 +1246,11 @@ namespace ZombieApocalypse
 
 			switch (this._state) {
 				case GameState.Loading:
-				// In full screen no loading thread is made. The init steps then run one per Update
-				// on the main thread, and _loadingThread stays null. Update, DrawCursor and
-				// DeviceResetting all branch on that null.
-				if (!this.GraphicsDeviceManager.IsFullScreen) {
-					this._loadingThread = new Thread(this.LoadThreaded);
-					this._loadingThread.Start();
-				}
+				// No loading thread is made, in a window either: MonoGame runs each graphics call
+				// of another thread on the main thread, one per frame, so a loading thread takes
+				// minutes. The init steps run one per Update on the main thread, and
+				// _loadingThread stays null. Update, DrawCursor and DeviceResetting all branch on
+				// that null.
 				break;
 
 				case GameState.StartScreen:

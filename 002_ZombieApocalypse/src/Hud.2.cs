@@ -21,6 +21,10 @@ namespace ZombieApocalypse
 		/// How far ahead of a directly controlled character a target is looked for, in tiles.
 		/// </summary>
 		const float DirectControlTargetRange = 20f;
+		/// <summary>
+		/// How near a directly controlled character must be to a structure to act on it, in tiles.
+		/// </summary>
+		const float DirectControlInteractRange = 2.5f;
 
 		float _alternateActionHeldTime;
 		bool _holdAlternateActionDone;
@@ -51,7 +55,7 @@ namespace ZombieApocalypse
 			}
 
 			if (input.IsJustPressed(InputFunction.CommandMode)) {
-				session.GameCamera.SetFlyCamMode(!session.GameCamera.FlyCam, false);
+				this.SetCommandMode(!session.GameCamera.FlyCam);
 				return true;
 			}
 
@@ -66,6 +70,24 @@ namespace ZombieApocalypse
 			this.UpdateTargets(input);
 			this.Cursor.HandleInput(input);
 			return this.HandleCursorActions(input);
+		}
+
+		/// <summary>
+		/// Command mode (the fly-cam) on or off. In command mode the controlled character is no
+		/// longer steered by the keys, so its goals (orders, building) move it again.
+		/// </summary>
+		public void SetCommandMode(bool on)
+		{
+			Session session = Session.Instance;
+			session.GameCamera.SetFlyCamMode(on, false);
+			Character controlled = session.ControlledCharacter;
+			if (controlled != null) {
+				if (on) {
+					controlled.OnStopDirectControl();
+				} else {
+					controlled.OnStartDirectControl();
+				}
+			}
 		}
 
 		/// <summary>
@@ -179,6 +201,9 @@ namespace ZombieApocalypse
 				return;
 			}
 			SoundManager.PlayMenuSound(SoundManager.SelectSound);
+			if (session.ControlledCharacter != null) {
+				session.ControlledCharacter.OnStopDirectControl();
+			}
 			session.ControlledCharacter = c;
 			this.TargetObject = null;
 			this.LockedTargetObject = null;
@@ -240,6 +265,18 @@ namespace ZombieApocalypse
 		}
 
 		/// <summary>
+		/// Tiles from the tile to the nearest tile of the object's footprint (0 on it).
+		/// </summary>
+		static float GetTileDistance(TerrainCoord tile, TileObject obj)
+		{
+			TerrainCoord min = obj.GetMinTile();
+			TerrainCoord max = obj.GetMaxTile();
+			int dx = Math.Max(0, Math.Max(min.X - tile.X, tile.X - max.X));
+			int dy = Math.Max(0, Math.Max(min.Y - tile.Y, tile.Y - max.Y));
+			return (float)Math.Sqrt(dx * dx + dy * dy);
+		}
+
+		/// <summary>
 		/// The targetable object nearest to straight ahead of c, within range; being close and in
 		/// line both count.
 		/// </summary>
@@ -252,11 +289,20 @@ namespace ZombieApocalypse
 			TileObject best = null;
 			float bestScore = float.MinValue;
 			foreach (TileObject candidate in _potentialTargets) {
-				if (candidate == c || !candidate.IsTargetable()) {
+				if (candidate == c) {
 					continue;
 				}
 				Vector2 delta = candidate.PosXZ - c.PosXZ;
 				float dist = delta.Length();
+				if (!candidate.IsTargetable()) {
+					// Structures (buildings, gates, crates, fences) are not aimed at, but the one
+					// the character stands at is what the actions work on: repair, take over,
+					// demolish, open, search. Its nearest tile is what counts.
+					if (this.WantLockOnTarget || !(candidate is Prop || candidate is BaseFence) || GetTileDistance(tile, candidate) > DirectControlInteractRange) {
+						continue;
+					}
+					dist = Math.Max(GetTileDistance(tile, candidate), 0.5f);
+				}
 				if (dist > DirectControlTargetRange || dist < 0.001f) {
 					continue;
 				}
@@ -313,7 +359,12 @@ namespace ZombieApocalypse
 				this._alternateActionHeldTime += GameImpl.FrameTime;
 				if (!this._holdAlternateActionDone && this._alternateActionHeldTime >= HoldAlternateActionTime) {
 					this._holdAlternateActionDone = true;
-					this.ExecuteCursorAction(holdAction);
+					if (this.Cursor.IsHoldAlternateActionDisabled()) {
+						SoundManager.PlayMenuSound(SoundManager.DenySelectSound);
+						this.ShowWhyHoldActionIsDisabled(holdAction);
+					} else {
+						this.ExecuteCursorAction(holdAction);
+					}
 				}
 				return true;
 			}
@@ -332,6 +383,24 @@ namespace ZombieApocalypse
 				}
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// A structure that still holds items or people can't be demolished: the hint says which.
+		/// </summary>
+		void ShowWhyHoldActionIsDisabled(CursorAction holdAction)
+		{
+			Character controlled = Session.Instance.ControlledCharacter;
+			if (holdAction != CursorAction.Demolish || controlled == null) {
+				return;
+			}
+			Building building = this.TargetObject as Building;
+			Prop prop = this.TargetObject as Prop;
+			if (building != null && building.GetInhabitantCount() > 0) {
+				this.HintManager.OnCantDemolishOccupied(controlled);
+			} else if (prop != null && prop.Inventory.Count > 0) {
+				this.HintManager.OnCantDemolishEquipment(controlled);
+			}
 		}
 
 		static Character FindInhabitantToTalkTo(Building building, Character speaker)
@@ -440,7 +509,7 @@ namespace ZombieApocalypse
 
 				case CursorAction.ExitBuilding:
 					if (controlled.InsideBuilding != null) {
-						controlled.OnLeaveBuilding(false, false);
+						controlled.InsideBuilding.OnCharacterLeave(controlled, false, false);
 					}
 					break;
 
@@ -481,9 +550,18 @@ namespace ZombieApocalypse
 					controlled.SetRole(action == CursorAction.Repair ? Role.Repairing : Role.Capturing);
 					break;
 
-				case CursorAction.Build:
-					this.Cursor.SetBuildableIndex(this.Cursor.GetBuildableIndex());
+				case CursorAction.Build: {
+					// Placement starts on the last chosen buildable, or the next one the builder
+					// can build, and runs in command mode, where the cursor carries the ghost.
+					int index = this.Cursor.GetBuildableIndex();
+					if (!controlled.CanBuild(Buildable.Buildables[index])) {
+						bool found;
+						index = this.Cursor.GetNextValidBuildableIndex(0, 1, out found);
+					}
+					this.Cursor.SetBuildableIndex(index);
+					this.SetCommandMode(true);
 					break;
+				}
 
 				case CursorAction.BuildHere: {
 					TileObject placed = this.Cursor.PlaceGhostBuilding();
@@ -501,10 +579,29 @@ namespace ZombieApocalypse
 					controlled.SetRole(Role.None);
 					break;
 
-				case CursorAction.Demolish:
+				case CursorAction.Demolish: {
+					// A building sinks away in a cloud of dust; a fence is taken down at once and
+					// its neighbours close up their ends.
+					BaseFence fence = target as BaseFence;
 					if (targetProp != null) {
 						targetProp.OnDestroyed(false, targetProp.GetBoundingBoxCentre(), Vector3.Zero);
+					} else if (fence != null) {
+						DemolitionSmokeEffect.Spawn(fence.GetBoundingBoxCentre());
+						fence.Delete();
+						fence.RecalcNeighbours();
 					}
+					break;
+				}
+
+				case CursorAction.Abandon:
+					// An owned structure that can't be dismantled is given up: it belongs to no
+					// community any more, and may be taken over again.
+					if (targetProp != null) {
+						targetProp.SetCommunity(null);
+					} else if (target is BaseFence) {
+						((BaseFence)target).SetCommunity(null);
+					}
+					StoryManager.Instance.SetConditionsDirty();
 					break;
 
 				case CursorAction.Open:

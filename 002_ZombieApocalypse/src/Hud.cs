@@ -105,6 +105,8 @@ namespace ZombieApocalypse
 			SpeechBubble.LoadContent(graphicsDevice, content);
 			DynamicGeometry.LoadContent(graphicsDevice, content);
 			InfoScreen.LoadContent(graphicsDevice, content);
+			// The Pip's targets; made again after a device reset (GameImpl.CheckDeviceReset).
+			Pip.SetupRenderTargets(graphicsDevice);
 
 			HealthBars = content.Load<Texture2D>("Textures\\HUD\\HealthBars");
 			Biohazard = content.Load<Texture2D>("Textures\\HUD\\Biohazard");

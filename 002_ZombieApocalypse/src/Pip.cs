@@ -76,6 +76,12 @@ namespace ZombieApocalypse
 			if (_copyEffect == null) {
 				_copyEffect = new CopyEffectWrapper();
 			}
+			// Made here and not at the first draw: Terrain.InvalidateCachedTilesInRenderersContaining
+			// needs them as soon as the world changes (a building placed before the Pip ever drew).
+			if (TerrainRenderer == null) {
+				TerrainRenderer = new TerrainRenderer(graphicsDevice, GameImpl.Instance.Content, CachedTileBlocks, MaxGrass, true, false);
+				ShadowMapTerrainRenderer = new ShadowMapTerrainRenderer(graphicsDevice, GameImpl.Instance.Content, CachedTileBlocks, MaxGrass, false);
+			}
 		}
 
 		/// <summary>
@@ -122,10 +128,6 @@ namespace ZombieApocalypse
 		/// </summary>
 		static void DrawWorld(GraphicsDevice graphicsDevice, Camera camera)
 		{
-			if (TerrainRenderer == null) {
-				TerrainRenderer = new TerrainRenderer(graphicsDevice, GameImpl.Instance.Content, CachedTileBlocks, MaxGrass, true, false);
-				ShadowMapTerrainRenderer = new ShadowMapTerrainRenderer(graphicsDevice, GameImpl.Instance.Content, CachedTileBlocks, MaxGrass, false);
-			}
 			Camera sunCamera = Character._statelessSunCam;
 			sunCamera.LookAt(camera.Pos + new Vector3(1f, 2f, 0.5f), camera.Pos, Vector3.Up);
 			TerrainRenderer.Reset();

@@ -61,52 +61,7 @@ namespace ZombieApocalypse
 			this.AddBytes(MemoryMarshal.CreateSpan(ref Unsafe.As<T, byte>(ref v), Unsafe.SizeOf<T>()));
 		}
 
-		#region Plain values
-		public void Add(ref bool v)
-		{
-			this.AddRaw(ref v);
-		}
-
-		public void Add(ref byte v)
-		{
-			this.AddRaw(ref v);
-		}
-
-		public void Add(ref int v)
-		{
-			this.AddRaw(ref v);
-		}
-
-		public void Add(ref float v)
-		{
-			this.AddRaw(ref v);
-		}
-
-		public void Add(ref TimeSpan v)
-		{
-			this.AddRaw(ref v);
-		}
-
-		public void Add(ref Vector2 v)
-		{
-			this.AddRaw(ref v);
-		}
-
-		public void Add(ref Vector3 v)
-		{
-			this.AddRaw(ref v);
-		}
-
-		public void Add(ref Matrix v)
-		{
-			this.AddRaw(ref v);
-		}
-
-		public void Add(ref TerrainCoord v)
-		{
-			this.AddRaw(ref v);
-		}
-
+		#region Strings
 		public void Add(ref string v)
 		{
 			int length = (v != null) ? Encoding.UTF8.GetByteCount(v) : -1;
@@ -133,12 +88,7 @@ namespace ZombieApocalypse
 			int hash = (v != null) ? v.Hash : 0;
 			this.Add(ref hash);
 			if (this.IsDeserialising)
-			{
-				Speech speech = null;
-				if (hash != 0)
-					StoryManager.Story.SpeechesByHash.TryGetValue(hash, out speech);
-				v = speech;
-			}
+				v = (hash != 0) ? StoryManager.Story.SpeechesByHash.GetValueOrDefault(hash) : null;
 		}
 
 		/// <summary>
@@ -149,12 +99,7 @@ namespace ZombieApocalypse
 			int hash = (v != null) ? v.Hash : 0;
 			this.Add(ref hash);
 			if (this.IsDeserialising)
-			{
-				Quest quest = null;
-				if (hash != 0)
-					StoryManager.Story.QuestsByDescriptionHash.TryGetValue(hash, out quest);
-				v = quest;
-			}
+				v = (hash != 0) ? StoryManager.Story.QuestsByDescriptionHash.GetValueOrDefault(hash) : null;
 		}
 
 		/// <summary>
@@ -210,20 +155,7 @@ namespace ZombieApocalypse
 		/// </summary>
 		public void AddEventBucketList(ref List<EventBucket> v)
 		{
-			int count = (v != null) ? v.Count : -1;
-			this.Add(ref count);
-			if (this.IsDeserialising)
-			{
-				if (count < 0)
-				{
-					v = null;
-					return;
-				}
-				if (v == null)
-					v = new List<EventBucket>(count);
-				else
-					v.Clear();
-			}
+			int count = this.AddListCount(ref v);
 
 			for (int i = 0; i < count; ++i)
 			{
@@ -241,20 +173,7 @@ namespace ZombieApocalypse
 		/// </summary>
 		public void AddGameObjectRefList<T>(ref List<T> v) where T : GameObject
 		{
-			int count = (v != null) ? v.Count : -1;
-			this.Add(ref count);
-			if (this.IsDeserialising)
-			{
-				if (count < 0)
-				{
-					v = null;
-					return;
-				}
-				if (v == null)
-					v = new List<T>(count);
-				else
-					v.Clear();
-			}
+			int count = this.AddListCount(ref v);
 
 			for (int i = 0; i < count; ++i)
 			{
@@ -346,35 +265,34 @@ namespace ZombieApocalypse
 
 		public void Add<T>(ref List<T> v)
 		{
+			int count = this.AddListCount(ref v);
+			for (int i = 0; i < count; ++i)
+			{
+				T item = this.IsSerialising ? v[i] : default(T);
+				this.Add(ref item);
+				if (this.IsDeserialising)
+					v.Add(item);
+			}
+		}
+
+		/// <summary>
+		/// Passes a list's count (-1 for null). A reader makes the list null, or empty with room
+		/// for count items, ready for the items that follow.
+		/// </summary>
+		private int AddListCount<T>(ref List<T> v)
+		{
 			int count = (v != null) ? v.Count : -1;
 			this.Add(ref count);
 			if (this.IsDeserialising)
 			{
 				if (count < 0)
-				{
 					v = null;
-					return;
-				}
-				if (v == null)
+				else if (v == null)
 					v = new List<T>(count);
 				else
 					v.Clear();
-
-				for (int i = 0; i < count; ++i)
-				{
-					T item = default(T);
-					this.Add(ref item);
-					v.Add(item);
-				}
 			}
-			else
-			{
-				for (int i = 0; i < count; ++i)
-				{
-					T item = v[i];
-					this.Add(ref item);
-				}
-			}
+			return count;
 		}
 
 		public void AddIntList(ref List<int> v)

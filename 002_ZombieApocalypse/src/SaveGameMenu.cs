@@ -291,14 +291,13 @@ namespace ZombieApocalypse
                         return;
                     }
 
-                    // The lock matches the one in DrawImpl, so a texture is never replaced or
-                    // written while the selecting screen is drawing it.
+                    // The lock matches the one in DrawImpl and UploadLoadedThumbnails. The bytes
+                    // are only handed over here: the game thread puts them into the texture.
                     lock (this)
                     {
-                        // ThumbnailBytes is a buffer shared with Save; it is only filled and
-                        // consumed inside this lock.
-                        stream.Read(app.ThumbnailBytes, 0, app.ThumbnailBytes.Length);
-                        Thumbnails[index].SetData(app.ThumbnailBytes);
+                        LoadedThumbnails[index] = new byte[app.ThumbnailBytes.Length];
+                        stream.Read(LoadedThumbnails[index], 0, LoadedThumbnails[index].Length);
+                        LoadedThumbnailIsJpeg[index] = false;
                         return;
                     }
                 }
@@ -319,12 +318,53 @@ namespace ZombieApocalypse
                     }
                     lock (this)
                     {
-                        // The old texture is disposed before a texture of the JPEG's own size
-                        // replaces it in the shared static array.
-                        Thumbnails[index].Dispose();
-                        Thumbnails[index] = Texture2D.FromStream(app.GraphicsDevice, stream);
+                        // The game thread makes a texture of the JPEG's own size from these bytes.
+                        LoadedThumbnails[index] = new byte[stream.Length];
+                        stream.Read(LoadedThumbnails[index], 0, LoadedThumbnails[index].Length);
+                        LoadedThumbnailIsJpeg[index] = true;
                         return;
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Thumbnail files read by the loading thread, per slot, until the game thread uploads
+        /// them. MonoGame runs a texture upload asked for on another thread on the game thread and
+        /// waits for it, while the game thread may be waiting for the loading thread (the lock in
+        /// DrawImpl, the Join on cancel), so the loading thread touches no texture.
+        /// </summary>
+        byte[][] LoadedThumbnails = new byte[NumSaveGameSlots + NumAutoSaveSlots][];
+        bool[] LoadedThumbnailIsJpeg = new bool[NumSaveGameSlots + NumAutoSaveSlots];
+
+        /// <summary>
+        /// On the game thread: puts the thumbnails read so far into the textures. A JPEG
+        /// thumbnail replaces the slot's texture in the shared static array with one of its own
+        /// size, the old one disposed first.
+        /// </summary>
+        void UploadLoadedThumbnails()
+        {
+            lock (this)
+            {
+                for (int i = 0; i < LoadedThumbnails.Length; i++)
+                {
+                    if (LoadedThumbnails[i] == null)
+                    {
+                        continue;
+                    }
+                    if (LoadedThumbnailIsJpeg[i])
+                    {
+                        Thumbnails[i].Dispose();
+                        using (MemoryStream stream = new MemoryStream(LoadedThumbnails[i]))
+                        {
+                            Thumbnails[i] = Texture2D.FromStream(GameImpl.Instance.GraphicsDevice, stream);
+                        }
+                    }
+                    else
+                    {
+                        Thumbnails[i].SetData(LoadedThumbnails[i]);
+                    }
+                    LoadedThumbnails[i] = null;
                 }
             }
         }
@@ -611,6 +651,7 @@ namespace ZombieApocalypse
                 {
                     MyThread = null;
                 }
+                UploadLoadedThumbnails();
 
                 // Slides the thumbnail in over 0.25 seconds, and out again once the menu is
                 // finished.

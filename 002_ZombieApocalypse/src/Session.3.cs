@@ -23,7 +23,8 @@ namespace ZombieApocalypse
 			if (this.WantFinish != WantFinishState.None)
 				return;
 
-			if (input.IsJustPressed(InputFunction.TitleMenu) && this.CheatMenu == null && !this.Hud.InfoScreen.Active)
+			// While a building is placed, Back (the same key) cancels the placement in the cursor.
+			if (!this.Hud.Cursor.IsPlacingBuilding() && input.IsJustPressed(InputFunction.TitleMenu) && this.CheatMenu == null && !this.Hud.InfoScreen.Active)
 			{
 				this.WantFinish = WantFinishState.PauseMenu;
 				return;

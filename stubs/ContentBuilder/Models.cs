@@ -332,6 +332,19 @@ namespace ContentBuilder
 			+ "ZombieBiteFail2 ZombieBiteFinish ZombieBiteLoop ZombieBitePrepare ZombieBiteStart ZombieEatCorpse ZombieFrustration ZombieJump ZombieJumpBiteFail ZombieJumpBiteFinish ZombieJumpBiteLoop ZombieJumpBitePrepare ZombieJumpBiteStart"
 			).Split(' ');
 
+		/// <summary>
+		/// Clips that the game's AnimationManager gives events later than one second into the clip
+		/// (the building hammer's Build event at 2 s, the watering can's end at 1.75 s...): they
+		/// last a little longer than their last event, or the event would never fire. Every other
+		/// clip lasts one second.
+		/// </summary>
+		private static readonly Dictionary<string, double> LongClipSeconds = new Dictionary<string, double> {
+			{ "Bandage", 1.6 }, { "Drink", 1.6 }, { "HeartAttack", 2.1 }, { "InjectSelf", 1.45 },
+			{ "Reload_AssaultRifle", 1.3 }, { "Reload_Pistol", 1.3 }, { "Reload_SniperRifle", 1.3 },
+			{ "Repair", 4.6 }, { "Smoke", 1.95 }, { "Use_Hammer", 2.1 }, { "Use_WateringCan", 1.85 },
+			{ "ZombieEatCorpse", 1.35 }, { "ZombieFrustration", 2.35 },
+		};
+
 		/// <summary>Anims\Animations-Base: a model with one bone and no meshes whose Tag is the SkinningData.</summary>
 		private static byte[] WriteRig()
 		{
@@ -355,7 +368,10 @@ namespace ContentBuilder
 			foreach (string clip in ClipNames)
 			{
 				var frames = new List<AnimationFrame> { new AnimationFrame(bindPose.ToArray(), TimeSpan.Zero) };
-				clips[clip] = new AnimationClip(TimeSpan.FromSeconds(1), frames);
+				double seconds;
+				if (!LongClipSeconds.TryGetValue(clip, out seconds))
+					seconds = 1.0;
+				clips[clip] = new AnimationClip(TimeSpan.FromSeconds(seconds), frames);
 			}
 			var skinning = new SkinningData(clips, bindPose, absolute, inverse, parents, names);
 

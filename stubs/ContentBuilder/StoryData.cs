@@ -10,9 +10,10 @@ namespace ContentBuilder
 	public static class StoryData
 	{
 		/// <summary>
-		/// Story\Story: no start events, 85 empty speech lists, one Quest per QUEST_ text key (the
-		/// code looks quests up by the hash of these keys; GroupHash is the quest's own key so that
-		/// it has a text), no quest with start conditions, no triggers, no event buckets.
+		/// Story\Story: no start events, 85 speech lists that are empty but for one greeting (see
+		/// Speeches), one Quest per QUEST_ text key (the code looks quests up by the hash of these
+		/// keys; GroupHash is the quest's own key so that it has a text), no quest with start
+		/// conditions, no triggers, no event buckets.
 		/// </summary>
 		public static byte[] WriteStory()
 		{
@@ -23,9 +24,49 @@ namespace ContentBuilder
 				int hash = StringUtil.JenkinsHash(key);
 				story.QuestsByDescriptionHash[hash] = new Quest { Hash = hash, GroupHash = hash };
 			}
+			AddSpeeches(story);
 			var x = new XnbWriter();
 			x.WriteObject(story, typeof(Story));
 			return x.ToArray();
+		}
+
+		/// <summary>
+		/// The text keys of the speeches below; the English translation maps them like the others.
+		/// </summary>
+		private static readonly string[] SpeechKeys = { "SPEECH_Hello", "SPEECH_HelloReply", "SPEECH_Goodbye" };
+
+		/// <summary>
+		/// The smallest conversation a player can hold: an opener anyone may say to anyone
+		/// outside their community (SPEECH_Hello), which is answered (SPEECH_HelloReply), and one
+		/// reply for the player to choose (SPEECH_Goodbye). No conditions, events or priorities.
+		/// </summary>
+		private static void AddSpeeches(Story story)
+		{
+			Speech hello = NewSpeech(SpeechSituation.Opener, "SPEECH_Hello");
+			Speech helloReply = NewSpeech(SpeechSituation.None, "SPEECH_HelloReply");
+			Speech goodbye = NewSpeech(SpeechSituation.None, "SPEECH_Goodbye");
+			hello.Replies = new SharedResourceList<Speech> { helloReply };
+			helloReply.Replies = new SharedResourceList<Speech> { goodbye };
+			story.SpeechesBySituation[(int)SpeechSituation.Opener].Add(hello);
+			foreach (Speech speech in new[] { hello, helloReply, goodbye })
+			{
+				story.SpeechesByHash[speech.Hash] = speech;
+			}
+		}
+
+		/// <summary>
+		/// A speech with its text key's hash and empty condition lists (a reply's conditions are
+		/// read without a null check, Cursor.cs).
+		/// </summary>
+		private static Speech NewSpeech(SpeechSituation situation, string key)
+		{
+			return new Speech
+			{
+				Hash = StringUtil.JenkinsHash(key),
+				Situation = situation,
+				Conditions = new System.Collections.Generic.List<Condition>(),
+				CancelConditions = new System.Collections.Generic.List<Condition>(),
+			};
 		}
 
 		private static string[] QuestKeys()
@@ -43,7 +84,7 @@ namespace ContentBuilder
 			if (assetName.EndsWith("English", StringComparison.OrdinalIgnoreCase))
 			{
 				t.Keys[0] = "";
-				foreach (string key in Program.DataLines("translation_keys.txt"))
+				foreach (string key in Program.DataLines("translation_keys.txt").Concat(SpeechKeys))
 				{
 					t.Keys[StringUtil.JenkinsHash(key)] = key;
 				}
