@@ -51,6 +51,9 @@ namespace ZombieApocalypse
 
 				case AnimationEventType.Build:
 					AddResource(character);
+					// The hammering loops; the round ends with the resource put in, so the build
+					// goal can go on to the next one or finish the building.
+					this.Finished = true;
 					return true;
 			}
 			return base.OnAnimationEvent(character, parent, animEvent);

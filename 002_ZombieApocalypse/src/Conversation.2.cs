@@ -203,6 +203,13 @@ namespace ZombieApocalypse
 					this.SubGoal.Finished = true;
 				}
 			}
+			// The partner started (or finished) replying before our wait began, so the wait would
+			// never hear it start.
+			else if (this.SubGoal is WaitForTargetToReply && !this.SubGoal.Finished && this.SubGoal.GetTargetCharacter() != null
+				&& (_listeningTo == this.SubGoal.GetTargetCharacter() || _playerReplyToSpeaker == this.SubGoal.GetTargetCharacter()))
+			{
+				this.SubGoal.Finished = true;
+			}
 			// Listening, and now have something to say ourselves.
 			else if (this.SubGoal is WaitAndFaceTarget && !(this.SubGoal is WaitForTargetToReply) && !this.SubGoal.Finished)
 			{

@@ -664,10 +664,16 @@ namespace ZombieApocalypse
 		private static void LoadSongs(GraphicsDevice graphicsDevice, ContentManager content)
 		{
 			// The menu song is the first entry, and it is also added again to the in-game list.
-			Instance.MenuSong = Instance.MusicContent.Load<Song>(SongNames[0]);
+			// MonoGame opens the sound device when a song loads: with no device the songs stay
+			// unloaded and the music error screen is shown, as for other media player errors.
+			try {
+				Instance.MenuSong = Instance.MusicContent.Load<Song>(SongNames[0]);
 
-			for (int i = 0 ; i < SongNames.Length; ++i) {
-				Instance.Songs.Add(Instance.MusicContent.Load<Song>(SongNames[i]));
+				for (int i = 0 ; i < SongNames.Length; ++i) {
+					Instance.Songs.Add(Instance.MusicContent.Load<Song>(SongNames[i]));
+				}
+			} catch (NoAudioHardwareException) {
+				Instance.MediaPlayerError = true;
 			}
 		}
 
@@ -703,7 +709,7 @@ namespace ZombieApocalypse
 				// Music only plays while the game controls the media player. An
 				// InvalidOperationException sets MediaPlayerError, and the title and pause menus
 				// then switch to the error screen once.
-				if (MediaPlayer.GameHasControl) {
+				if (MediaPlayer.GameHasControl && this.Songs.Count > 0) {
 					this.CurSongIndex = MathUtil.Rand.Next(SongNames.Length);
 					MediaPlayer.Play(Songs[this.CurSongIndex]);
 
@@ -718,7 +724,7 @@ namespace ZombieApocalypse
 		public void StartMenuMusic()
 		{
 			try {
-				if (MediaPlayer.GameHasControl) {
+				if (MediaPlayer.GameHasControl && this.MenuSong != null) {
 					this.CurSongIndex = -1;
 					MediaPlayer.Play(this.MenuSong);
 

@@ -205,8 +205,8 @@ namespace ZombieApocalypse
 		#region Generic fields, lists and reflectable objects
 		/// <summary>
 		/// Any field type: game objects by reference, IReflectable structs and classes through
-		/// their own Reflect, keyed things as above, and plain values (enums, numbers, structs
-		/// without references) as their bytes.
+		/// their own Reflect, keyed things as above, and plain values (bool, numbers, enums,
+		/// TimeSpan, vectors, matrices, TerrainCoord: structs without references) as their bytes.
 		/// </summary>
 		public void Add<T>(ref T v)
 		{
