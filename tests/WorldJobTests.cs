@@ -203,9 +203,19 @@ namespace ZombieApocalypse.Tests
 			this.Click(1);
 			Assert.True(this.Cursor.IsPlacingBuilding());
 			Assert.True(this._game.Get(() => Session.Instance.GameCamera.FlyCam));
-			TerrainCoord site = this._game.Get(() => leader.Tile + new TerrainCoord(0, 5));
-			this.PointAt(this._game.Get(() => Terrain.Instance.GetTileCentrePos(site)));
-			site = this._game.Get(() => Session.Instance.Hud.CursorRayCastResult.Tile);
+			// The first free tile a few steps from the leader (the world's people and things may
+			// stand on some).
+			TerrainCoord site = TerrainCoord.Invalid;
+			foreach (TerrainCoord offset in new[] { new TerrainCoord(0, 5), new TerrainCoord(5, 0), new TerrainCoord(0, -5), new TerrainCoord(-5, 0), new TerrainCoord(4, 4), new TerrainCoord(-4, -4) })
+			{
+				TerrainCoord candidate = this._game.Get(() => leader.Tile + offset);
+				this.PointAt(this._game.Get(() => Terrain.Instance.GetTileCentrePos(candidate)));
+				if (this.Cursor.GetMainAction() == CursorAction.BuildHere && !this.Cursor.IsMainActionDisabled())
+				{
+					site = this._game.Get(() => Session.Instance.Hud.CursorRayCastResult.Tile);
+					break;
+				}
+			}
 			Assert.Equal(CursorAction.BuildHere, this.Cursor.GetMainAction());
 			Assert.False(this.Cursor.IsMainActionDisabled());
 

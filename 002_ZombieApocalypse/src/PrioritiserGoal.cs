@@ -74,12 +74,14 @@ namespace ZombieApocalypse
 
 		public override void Update(Character character, Goal parent)
 		{
-			Goal best = SelectBestSubGoal(character);
-			// A different winner replaces the running goal; a finished winner is started again.
-			if (best != null && (best != this.SubGoal || best.Finished))
-				SetSubGoal(character, parent, best);
-			else if (best == null && this.SubGoal != null && this.SubGoal.Finished)
+			// A finished goal ends first: it must then be possible afresh to start again (a goal
+			// that stays possible while active would otherwise restart forever).
+			if (this.SubGoal != null && this.SubGoal.Finished)
 				SetSubGoal(character, parent, null);
+			Goal best = SelectBestSubGoal(character);
+			// A different winner replaces the running goal.
+			if (best != null && best != this.SubGoal)
+				SetSubGoal(character, parent, best);
 
 			if (this.SubGoal != null && !this.SubGoal.Finished)
 				this.SubGoal.Update(character, this);
