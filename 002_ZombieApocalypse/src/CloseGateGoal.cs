@@ -1,13 +1,10 @@
 namespace ZombieApocalypse
 {
 	/// <summary>
-	/// Walks up to the gate that is the goal's target and closes it: the CloseGate animation
-	/// works the gate at its CloseGate event.
+	/// Walks up to the gate that is the goal's target and closes it (see GateGoal).
 	/// </summary>
-	public class CloseGateGoal : StateMachineGoal
+	public class CloseGateGoal : GateGoal
 	{
-		public bool Success;
-
 		public CloseGateGoal()
 		{
 		}
@@ -17,50 +14,20 @@ namespace ZombieApocalypse
 			return GoalType.CloseGateGoal;
 		}
 
-		public override void Reflect(Reflector reflector, Character character)
+		protected override Animation GetGateAnimation()
 		{
-			base.Reflect(reflector, character);
-			reflector.Add(ref this.Success);
+			return Animation.CloseGate;
 		}
 
-		public override bool IsPossible(Character character, Goal parent)
+		protected override AnimationEventType GetGateEvent()
 		{
-			Gate gate = this.Target != null ? this.Target.Object as Gate : null;
-			if (gate == null || gate.Deleted || !gate.CanOpenMe(character, false))
-				return false;
-			return base.IsPossible(character, parent);
+			return AnimationEventType.CloseGate;
 		}
 
-		public override void OnActivate(Character character, Goal parent)
+		protected override bool WorkGate(Gate gate, Character character)
 		{
-			base.OnActivate(character, parent);
-			this.Success = false;
-			SetSubGoal(character, parent, new MoveAdjacentToTarget(MovementType.Walk));
-		}
-
-		protected override Goal GetNextSubGoal(Character character, Goal parent)
-		{
-			MoveAdjacentToTarget move = this.SubGoal as MoveAdjacentToTarget;
-			if (move != null)
-				return move.Success ? new TurnToTarget(0.1f) : null;
-			if (this.SubGoal is TurnToTarget)
-				return new AnimationGoal(Animation.CloseGate, Animation.None);
-			return null;
-		}
-
-		public override bool OnAnimationEvent(Character character, Goal parent, AnimationEvent animEvent)
-		{
-			if (animEvent.EventType == AnimationEventType.CloseGate && this.SubGoal is AnimationGoal)
-			{
-				Gate gate = this.Target != null ? this.Target.Object as Gate : null;
-				if (gate != null)
-				{
-					gate.Close(character);
-					this.Success = true;
-				}
-				return true;
-			}
-			return base.OnAnimationEvent(character, parent, animEvent);
+			gate.Close(character);
+			return true;
 		}
 	}
 }

@@ -1,13 +1,10 @@
 namespace ZombieApocalypse
 {
 	/// <summary>
-	/// Walks up to the gate that is the goal's target and locks it: the LockGate animation
-	/// works the gate at its LockGate event.
+	/// Walks up to the gate that is the goal's target and locks it (see GateGoal).
 	/// </summary>
-	public class LockGateGoal : StateMachineGoal
+	public class LockGateGoal : GateGoal
 	{
-		public bool Success;
-
 		public LockGateGoal()
 		{
 		}
@@ -17,49 +14,19 @@ namespace ZombieApocalypse
 			return GoalType.LockGateGoal;
 		}
 
-		public override void Reflect(Reflector reflector, Character character)
+		protected override Animation GetGateAnimation()
 		{
-			base.Reflect(reflector, character);
-			reflector.Add(ref this.Success);
+			return Animation.LockGate;
 		}
 
-		public override bool IsPossible(Character character, Goal parent)
+		protected override AnimationEventType GetGateEvent()
 		{
-			Gate gate = this.Target != null ? this.Target.Object as Gate : null;
-			if (gate == null || gate.Deleted || !gate.CanOpenMe(character, false))
-				return false;
-			return base.IsPossible(character, parent);
+			return AnimationEventType.LockGate;
 		}
 
-		public override void OnActivate(Character character, Goal parent)
+		protected override bool WorkGate(Gate gate, Character character)
 		{
-			base.OnActivate(character, parent);
-			this.Success = false;
-			SetSubGoal(character, parent, new MoveAdjacentToTarget(MovementType.Walk));
-		}
-
-		protected override Goal GetNextSubGoal(Character character, Goal parent)
-		{
-			MoveAdjacentToTarget move = this.SubGoal as MoveAdjacentToTarget;
-			if (move != null)
-				return move.Success ? new TurnToTarget(0.1f) : null;
-			if (this.SubGoal is TurnToTarget)
-				return new AnimationGoal(Animation.LockGate, Animation.None);
-			return null;
-		}
-
-		public override bool OnAnimationEvent(Character character, Goal parent, AnimationEvent animEvent)
-		{
-			if (animEvent.EventType == AnimationEventType.LockGate && this.SubGoal is AnimationGoal)
-			{
-				Gate gate = this.Target != null ? this.Target.Object as Gate : null;
-				if (gate != null)
-				{
-					this.Success = gate.Lock(character);
-				}
-				return true;
-			}
-			return base.OnAnimationEvent(character, parent, animEvent);
+			return gate.Lock(character);
 		}
 	}
 }
