@@ -119,8 +119,11 @@ namespace ZombieApocalypse.Tests
 				typeof(Game).GetMethod("DoInitialize", Any).Invoke(_program, null);
 				typeof(Game).GetField("_gameTimer", Any).SetValue(_program, Stopwatch.StartNew());
 				typeof(Game).GetField("_initialized", Any).SetValue(_program, true);
-				// Frames follow each other without waiting out the frame time: the program steps
-				// its own clock by FrameTime each update, so only wall time is saved.
+				// Frames follow each other without waiting out the frame time, one update each.
+				// Movement, fades and menus step by FrameTime per update, but the session's clock
+				// (Session.Update) moves on by the wall time the frame took (at most
+				// MaxElapsedTime), so a slow frame here is a long one in the world; tests that need
+				// the two in step set IsFixedTimeStep themselves (CombatAndTalkJobTests).
 				_program.IsFixedTimeStep = false;
 				Type sdlWindow = MonoGame.GetType("Sdl+Window");
 				((Delegate)sdlWindow.GetField("Show", Any).GetValue(null)).DynamicInvoke(_program.Window.Handle);
@@ -199,8 +202,13 @@ namespace ZombieApocalypse.Tests
 		/// <summary>Holds the key the program binds to the function for one frame, then lets it go for one.</summary>
 		public void Press(InputFunction function)
 		{
+			this.PressKey(this.Get(() => _program.Input.InputMappings[(int)function].Key));
+		}
+
+		/// <summary>Holds the key for one frame, then lets it go for one.</summary>
+		public void PressKey(Keys key)
+		{
 			this.Run(() => {
-				Keys key = _program.Input.InputMappings[(int)function].Key;
 				_keys.Add(key);
 				this.Step();
 				_keys.Remove(key);
@@ -277,6 +285,22 @@ namespace ZombieApocalypse.Tests
 		{
 			this.Select(textKey);
 			this.Press(InputFunction.Menu_MainAction);
+		}
+
+		/// <summary>
+		/// Chooses the title menu item that starts a game (new, latest save, cheats), skips the
+		/// intro with the main action and waits for the running game.
+		/// </summary>
+		public void Play(string textKey)
+		{
+			this.Choose(textKey);
+			Assert.True(this.RunUntil(() => _program.GetState() == GameState.Intro || _program.GetState() == GameState.RunningSession || _program.ExceptionToHandle != null, 3000));
+			for (int i = 0; i < 4 && this.Get(() => _program.GetState()) == GameState.Intro; i++) {
+				this.Press(InputFunction.Menu_MainAction);
+				this.Frames(30);
+			}
+			Assert.True(this.RunUntil(() => _program.GetState() == GameState.RunningSession || _program.ExceptionToHandle != null, 600));
+			Assert.True(_program.ExceptionToHandle == null, "the program shows its error screen: " + _program.ExceptionToHandle);
 		}
 
 		/// <summary>

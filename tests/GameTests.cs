@@ -2,6 +2,11 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
+using CoreLib;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Steamworks;
 using Xunit;
 
 namespace ZombieApocalypse.Tests
@@ -23,6 +28,8 @@ namespace ZombieApocalypse.Tests
 			this._game = game;
 		}
 
+		const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
 		void ReachTitleMenu()
 		{
 			this._game.ToTitleMenu();
@@ -35,14 +42,66 @@ namespace ZombieApocalypse.Tests
 			Assert.True(e == null, e == null ? "" : e.ToString());
 		}
 
+		/// <summary>From the title menu: Settings, then the settings page chosen with the item.</summary>
+		void OpenSettingsPage(string item, string page)
+		{
+			this._game.Choose("MENU_Settings");
+			this._game.WaitForMenu("SettingsMenu");
+			this._game.Choose(item);
+			this._game.WaitForMenu(page);
+		}
+
+		/// <summary>Presses Back once for each menu named, waiting for it each time.</summary>
+		void BackTo(params string[] menus)
+		{
+			foreach (string menu in menus) {
+				this._game.Press(InputFunction.Menu_Back);
+				this._game.WaitForMenu(menu);
+			}
+		}
+
+		void ChooseLanguage(string language)
+		{
+			this.OpenSettingsPage("MENU_Language", "LanguageSettings");
+			this._game.Choose(language);
+			// Leaving the settings after a change writes settings.xml before the title menu returns.
+			this.BackTo("SettingsMenu", "TitleMenu");
+		}
+
+		string SettingsFile
+		{
+			get { return Path.Combine(this._game.StorageRoot, GameImpl.StorageDisplayName, "settings.xml"); }
+		}
+
+		SettingsData SavedSettings()
+		{
+			using (Stream s = File.OpenRead(this.SettingsFile)) {
+				return (SettingsData)new XmlSerializer(typeof(SettingsData)).Deserialize(s);
+			}
+		}
+
+		/// <summary>
+		/// Sets the L33T awardment's progress (full progress is cheat mode) and rebuilds the title
+		/// menu shown, as its items depend on cheat mode (the rebuild a font change makes: it
+		/// also resets the count of items slid in, which a shorter list would overrun).
+		/// </summary>
+		void SetCheatProgress(int progress)
+		{
+			this._game.Run(() => {
+				Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress = progress;
+				this._game.ActiveMenu.OnFontModeChanged();
+			});
+			this._game.WaitForMenu("TitleMenu");
+		}
+
 		[Fact]
 		public void AllInitStepsRunAndTheProgramReachesItsTitleMenu()
 		{
 			this.ReachTitleMenu();
 
 			GameImpl game = this._game.Game;
-			int done = this._game.Get(() => (int)typeof(GameImpl).GetField("LoadProgress", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game));
-			int steps = this._game.Get(() => ((Array)typeof(GameImpl).GetField("InitSteps", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game)).Length);
+			int done = this._game.Get(() => (int)typeof(GameImpl).GetField("LoadProgress", Any).GetValue(game));
+			int steps = this._game.Get(() => ((Array)typeof(GameImpl).GetField("InitSteps", Any).GetValue(game)).Length);
 			Assert.Equal(steps, done);
 			Assert.True(this._game.Get(() => game.IsActive), "the window never became active, so the menus would ignore input");
 			this.AssertNoError();
@@ -52,15 +111,8 @@ namespace ZombieApocalypse.Tests
 		public void SettingsOpensTheGraphicsSettingsAndBackReturnsToTheTitleMenu()
 		{
 			this.ReachTitleMenu();
-			this._game.Choose("MENU_Settings");
-			this._game.WaitForMenu("SettingsMenu");
-			this._game.Choose("MENU_GraphicsSettings");
-			this._game.WaitForMenu("GraphicsSettings");
-
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("SettingsMenu");
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("TitleMenu");
+			this.OpenSettingsPage("MENU_GraphicsSettings", "GraphicsSettings");
+			this.BackTo("SettingsMenu", "TitleMenu");
 			this.AssertNoError();
 		}
 
@@ -68,35 +120,13 @@ namespace ZombieApocalypse.Tests
 		public void ChoosingSpanishSetsTheLanguageAndLeavingSettingsSavesIt()
 		{
 			this.ReachTitleMenu();
-			this._game.Choose("MENU_Settings");
-			this._game.WaitForMenu("SettingsMenu");
-			this._game.Choose("MENU_Language");
-			this._game.WaitForMenu("LanguageSettings");
-
-			this._game.Choose("MENU_Spanish");
+			this.ChooseLanguage("MENU_Spanish");
 			Assert.Equal(Language.Spanish, this._game.Get(() => this._game.Game.Language));
-
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("SettingsMenu");
-			// Leaving the settings after a change writes settings.xml before the title menu returns.
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("TitleMenu");
-			string file = Path.Combine(this._game.StorageRoot, GameImpl.StorageDisplayName, "settings.xml");
-			using (Stream s = File.OpenRead(file)) {
-				Assert.Equal(Language.Spanish, ((SettingsData)new XmlSerializer(typeof(SettingsData)).Deserialize(s)).Language);
-			}
+			Assert.Equal(Language.Spanish, this.SavedSettings().Language);
 
 			// Back to English for the tests after this one.
-			this._game.Choose("MENU_Settings");
-			this._game.WaitForMenu("SettingsMenu");
-			this._game.Choose("MENU_Language");
-			this._game.WaitForMenu("LanguageSettings");
-			this._game.Choose("MENU_English");
+			this.ChooseLanguage("MENU_English");
 			Assert.Equal(Language.English, this._game.Get(() => this._game.Game.Language));
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("SettingsMenu");
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("TitleMenu");
 			this.AssertNoError();
 		}
 
@@ -104,16 +134,9 @@ namespace ZombieApocalypse.Tests
 		public void CreditsRollAndAKeyReturnsToTheSettings()
 		{
 			this.ReachTitleMenu();
-			this._game.Choose("MENU_Settings");
-			this._game.WaitForMenu("SettingsMenu");
-			this._game.Choose("MENU_Credits");
-			this._game.WaitForMenu("Credits");
+			this.OpenSettingsPage("MENU_Credits", "Credits");
 			this._game.Frames(10);
-
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("SettingsMenu");
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("TitleMenu");
+			this.BackTo("SettingsMenu", "TitleMenu");
 			this.AssertNoError();
 		}
 
@@ -123,10 +146,7 @@ namespace ZombieApocalypse.Tests
 			this.ReachTitleMenu();
 			GameImpl game = this._game.Game;
 			int volume = this._game.Get(() => game.SoundFXVolume);
-			this._game.Choose("MENU_Settings");
-			this._game.WaitForMenu("SettingsMenu");
-			this._game.Choose("MENU_SoundSettings");
-			this._game.WaitForMenu("SoundSettings");
+			this.OpenSettingsPage("MENU_SoundSettings", "SoundSettings");
 			this._game.Select("MENU_SoundFXVolume");
 
 			this._game.Press(InputFunction.Menu_Left);
@@ -134,10 +154,7 @@ namespace ZombieApocalypse.Tests
 			this._game.Press(InputFunction.Menu_Right);
 			Assert.Equal(volume, this._game.Get(() => game.SoundFXVolume));
 
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("SettingsMenu");
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("TitleMenu");
+			this.BackTo("SettingsMenu", "TitleMenu");
 			this.AssertNoError();
 		}
 
@@ -151,11 +168,98 @@ namespace ZombieApocalypse.Tests
 				this._game.Choose("MENU_" + page);
 				this._game.WaitForMenu(page);
 				this._game.Frames(10);
-				this._game.Press(InputFunction.Menu_Back);
-				this._game.WaitForMenu("SettingsMenu");
+				this.BackTo("SettingsMenu");
 			}
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("TitleMenu");
+			this.BackTo("TitleMenu");
+			this.AssertNoError();
+		}
+
+		[Fact]
+		public void AKeyPressedOnAControlsRowBecomesItsBindingAndIsSaved()
+		{
+			this.ReachTitleMenu();
+			Input input = this._game.Get(() => this._game.Game.Input);
+			Keys kick = this._game.Get(() => input.InputMappings[(int)InputFunction.Kick].Key);
+			this.OpenSettingsPage("MENU_ControlsSettings", "ControlsSettings");
+			BaseMenu menu = this._game.ActiveMenu;
+			Func<InputFunction?> row = () => this._game.Get(() => (menu.Selected as ControlBindingWidget)?.InputFunction);
+			// The rows stand above the menu items, where the selection starts.
+			for (int i = 0; i < 20 && row() != InputFunction.Kick; i++) {
+				this._game.Press(InputFunction.Menu_Up);
+			}
+			Assert.Equal(InputFunction.Kick, row());
+
+			// Chosen, the row waits for a key; the next key pressed is its binding.
+			this._game.Press(InputFunction.Menu_MainAction);
+			this._game.PressKey(Keys.K);
+			Assert.Equal(Keys.K, this._game.Get(() => input.InputMappings[(int)InputFunction.Kick].Key));
+			this.BackTo("SettingsMenu", "TitleMenu");
+			Assert.Contains(this.SavedSettings().OverriddenControls, c => c.InputFunction == InputFunction.Kick && c.Key == Keys.K);
+
+			// The default key back for the tests after this one.
+			this._game.Run(() => input.SetInputMappingKey(InputFunction.Kick, kick));
+			this.AssertNoError();
+		}
+
+		[Fact]
+		public void TheGamepadHelpTurnsItsPageWithCommandModeAndBackCloses()
+		{
+			this.ReachTitleMenu();
+			this.OpenSettingsPage("MENU_ControlsSettings", "ControlsSettings");
+			this._game.Choose("MENU_GamepadControls");
+			BaseMenu help = this._game.WaitForMenu("ControlsHelp");
+			Func<string> page = () => this._game.Get(() => help.GetType().GetField("CurrentPage", Any).GetValue(help).ToString());
+			Assert.Equal("DirectControl", page());
+
+			this._game.Press(InputFunction.CommandMode);
+			Assert.Equal("Fly", page());
+			this.BackTo("ControlsSettings", "SettingsMenu", "TitleMenu");
+			this.AssertNoError();
+		}
+
+		[Fact]
+		public void AChosenScreenResolutionIsAppliedAndSaved()
+		{
+			this.ReachTitleMenu();
+			GraphicsDeviceManager graphics = this._game.Game.GraphicsDeviceManager;
+			this._game.Run(() => File.Delete(this.SettingsFile));
+			this.OpenSettingsPage("MENU_GraphicsSettings", "GraphicsSettings");
+			this._game.Choose("MENU_ScreenResolution");
+			BaseMenu menu = this._game.WaitForMenu("ScreenResolutionMenu");
+			// The list opens on the display mode in use.
+			DisplayMode mode = this._game.Get(() => ((DisplayModeWidget)menu.Selected).DisplayMode);
+
+			this._game.Press(InputFunction.Menu_MainAction);
+			Assert.Equal(mode.Width, this._game.Get(() => graphics.PreferredBackBufferWidth));
+			Assert.Equal(mode.Height, this._game.Get(() => graphics.PreferredBackBufferHeight));
+			// The choice makes the settings save on the way out.
+			this.BackTo("GraphicsSettings", "SettingsMenu", "TitleMenu");
+			SettingsData saved = this.SavedSettings();
+			Assert.Equal(mode.Width, saved.DisplaySizeX);
+			Assert.Equal(mode.Height, saved.DisplaySizeY);
+			this.AssertNoError();
+		}
+
+		[Fact]
+		public void TheScreenSizeShrinksWithDownAndIsSavedOnContinue()
+		{
+			this.ReachTitleMenu();
+			GameImpl game = this._game.Game;
+			this.OpenSettingsPage("MENU_GraphicsSettings", "GraphicsSettings");
+			this._game.Choose("MENU_SetScreenSize");
+			this._game.WaitForMenu("ScreenSizer");
+
+			// Each frame Down is held takes 0.002 off, down to 0.9.
+			for (int i = 0; i < 5; i++) {
+				this._game.Press(InputFunction.Menu_Down);
+			}
+			Assert.Equal(0.99f, this._game.Get(() => game.ScreenSize), 3);
+			this._game.Press(InputFunction.Menu_MainAction);
+			this._game.WaitForMenu("GraphicsSettings");
+			Assert.Equal(0.99f, this.SavedSettings().ScreenSize, 3);
+
+			this._game.Run(() => game.ScreenSize = 1.0f);
+			this.BackTo("SettingsMenu", "TitleMenu");
 			this.AssertNoError();
 		}
 
@@ -167,9 +271,126 @@ namespace ZombieApocalypse.Tests
 			this._game.WaitForMenu("AwardmentsMenu");
 			this._game.Frames(10);
 
-			this._game.Press(InputFunction.Menu_Back);
-			this._game.WaitForMenu("TitleMenu");
+			this.BackTo("TitleMenu");
 			this.AssertNoError();
+		}
+
+		[Fact]
+		public void TheCheatCodeTypedOnTheAwardmentsScreenUnlocksCheatMode()
+		{
+			this.ReachTitleMenu();
+			int progress = this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress);
+			// The code is the hash of the Steam persona name (the stand-in's is the user name).
+			string code = this._game.Get(() => StringUtil.JenkinsHash(SteamFriends.GetPersonaName() + " is l33t").ToString("x"));
+			TextReader stdin = Console.In;
+			try {
+				// The dialog stand-in reads the typed code from standard input.
+				Console.SetIn(new StringReader(code + "\n"));
+				this._game.Choose("MENU_Awardments");
+				this._game.WaitForMenu("AwardmentsMenu");
+				this._game.Press(InputFunction.Inventory);
+				Assert.True(this._game.RunUntil(() => this._game.Game.IsCheatModeEnabled(), 300));
+
+				// Back on the title menu, the cheats item is there.
+				this.BackTo("TitleMenu");
+				this._game.Select("MENU_Cheats");
+				this.AssertNoError();
+			} finally {
+				Console.SetIn(stdin);
+				this.SetCheatProgress(progress);
+			}
+		}
+
+		[Fact]
+		public void CheatsStartAGameWhoseCheatMenuMakesTheLeaderInvincible()
+		{
+			this.ReachTitleMenu();
+			int progress = this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress);
+			this.SetCheatProgress(this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Required));
+			try {
+				this._game.Play("MENU_Cheats");
+				Session session = this._game.Get(() => Session.Instance);
+				Character leader = this._game.Get(() => session.ControlledCharacter);
+				this._game.Press(InputFunction.CheatMenu);
+				CheatMenu menu = this._game.Get(() => session.CheatMenu);
+				Assert.NotNull(menu);
+
+				string invincible = this._game.Get(() => GameImpl.Translate("CHEAT_Invincible"));
+				Func<string> selected = () => this._game.Get(() => (menu.Selected as CheatButton)?._caption);
+				for (int i = 0; i < 10 && selected() != invincible; i++) {
+					this._game.Press(InputFunction.Menu_Down);
+				}
+				Assert.Equal(invincible, selected());
+				this._game.Press(InputFunction.Menu_MainAction);
+				Assert.True(this._game.Get(() => leader.God));
+				Assert.True(this._game.Get(() => session.Cheated));
+
+				// The same key closes the menu.
+				this._game.Press(InputFunction.CheatMenu);
+				Assert.Null(this._game.Get(() => session.CheatMenu));
+				this.AssertNoError();
+			} finally {
+				this._game.ToTitleMenu();
+				this.SetCheatProgress(progress);
+			}
+		}
+
+		[Fact]
+		public void TheErrorScreenSendsItsReportAndReturnsToTheTitleMenu()
+		{
+			this.ReachTitleMenu();
+			GameImpl game = this._game.Game;
+			// An error caught as the program catches them, with its stack trace.
+			this._game.Run(() => {
+				try {
+					throw new InvalidOperationException("a test's error");
+				} catch (InvalidOperationException e) {
+					game.SetExceptionToHandle(e);
+				}
+				Mouse.SetPosition(0, 0);
+			});
+			this._game.Frames(5);
+			Assert.NotNull(this._game.Get(() => game.ExceptionToHandle));
+
+			// Sending starts the mail client (none here) and goes back to the title menu.
+			this._game.Press(InputFunction.Menu_MainAction);
+			Assert.Null(this._game.Get(() => game.ExceptionToHandle));
+			this._game.WaitForMenu("TitleMenu");
+		}
+
+		[Fact]
+		public void SoundAndMusicErrorsAreShownOnceAndOKReturnsToTheTitleMenu()
+		{
+			this.ReachTitleMenu();
+			GameImpl game = this._game.Game;
+			bool[] flags = this._game.Get(() => new[] { game.MediaPlayerError, game.MediaPlayerErrorMessageShown, game.SoundError, game.SoundErrorMessageShown });
+			try {
+				this._game.Run(() => {
+					game.MediaPlayerError = true;
+					game.MediaPlayerErrorMessageShown = false;
+				});
+				this._game.WaitForMenu("MediaPlayerErrorMenu");
+				this._game.Press(InputFunction.Menu_MainAction);
+				this._game.WaitForMenu("TitleMenu");
+				Assert.True(this._game.Get(() => game.MediaPlayerErrorMessageShown));
+
+				this._game.Run(() => {
+					game.SoundError = true;
+					game.SoundErrorMessageShown = false;
+				});
+				this._game.WaitForMenu("SoundErrorMenu");
+				this._game.Press(InputFunction.Menu_MainAction);
+				this._game.WaitForMenu("TitleMenu");
+				Assert.True(this._game.Get(() => game.SoundErrorMessageShown));
+				this.AssertNoError();
+			} finally {
+				this._game.Run(() => {
+					game.MediaPlayerError = flags[0];
+					game.MediaPlayerErrorMessageShown = flags[1];
+					game.SoundError = flags[2];
+					game.SoundErrorMessageShown = flags[3];
+				});
+			}
 		}
 	}
 

@@ -33,11 +33,15 @@ namespace ZombieApocalypse.Tests
 			Assert.True(e == null, e == null ? "" : e.ToString());
 		}
 
-		/// <summary>A new game, from the title menu past its intro, unless one is running.</summary>
-		void InGame()
+		/// <summary>
+		/// A new game, from the title menu past its intro, unless one is running (and fresh is
+		/// not asked for); at normal speed.
+		/// </summary>
+		void InGame(bool fresh = false)
 		{
 			GameImpl game = this._game.Game;
-			if (this._game.Get(() => game.GetState() == GameState.RunningSession && !Session.Instance.Editor)) {
+			if (!fresh && this._game.Get(() => game.GetState() == GameState.RunningSession && !Session.Instance.Editor)) {
+				this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
 				return;
 			}
 			this._game.ToTitleMenu();
@@ -129,6 +133,9 @@ namespace ZombieApocalypse.Tests
 		{
 			this.SetCommandMode(false);
 			this._game.Run(() => {
+				if (c.InsideBuilding != null) {
+					c.InsideBuilding.OnCharacterLeave(c, false, false);
+				}
 				c.SetPosition(Terrain.Instance.GetTileCentrePos(tile));
 				c.SetFacingAngle(MathUtil.GetAngleFromNormalizedDir(Vector2.Normalize(MathUtil.ToXZ(obj.GetBoundingBoxCentre()) - c.PosXZ)));
 			});
@@ -187,13 +194,37 @@ namespace ZombieApocalypse.Tests
 			});
 		}
 
+		/// <summary>
+		/// The other members leave their roles: the farmer's new crops could spring up on a route
+		/// already being walked (which then walks on the spot).
+		/// </summary>
+		void OthersIdle(Character c)
+		{
+			this._game.Run(() => c.Community.Members.FindAll(m => m != c).ForEach(m => m.SetRole(Role.None)));
+		}
+
+		/// <summary>Room for a plank (it weighs 25, more than the leader has free).</summary>
+		void GiveBackpack(Character c)
+		{
+			this._game.Run(() => {
+				if (c.Inventory.FindItemOfType(GameObjectType.BackpackBunny) == null) {
+					c.Inventory.Add(c, Item<BackpackBunny>(1));
+				}
+			});
+		}
+
 		[Fact]
 		public void BuildThenDismantleAFenceWithTheToolbox()
 		{
 			this.InGame();
 			Character leader = this.Controlled;
-			// The planks a fence takes, fetched from the house beforehand.
-			this._game.Run(() => leader.Inventory.Add(leader, Item<WoodPlanks>(2)));
+			// The leader carries no planks, but a backpack with room for one (a plank weighs 25):
+			// the builder fetches the fence's from the house.
+			this._game.Run(() => leader.Inventory.UseItemOfType(leader, GameObjectType.WoodPlanks, leader.Inventory.CountItemsOfType(GameObjectType.WoodPlanks)));
+			this.GiveBackpack(leader);
+			this.OthersIdle(leader);
+			House1 house = this.Find<House1>();
+			int planks = this._game.Get(() => house.Inventory.CountItemsOfType(GameObjectType.WoodPlanks));
 			this.SetCommandMode(false);
 			this.Equip(leader, InputFunction.Weapon_Toolbox, typeof(Toolbox));
 			this._game.RunUntil(() => Session.Instance.Hud.Cursor.GetMainAction() == CursorAction.Build, 30);
@@ -228,8 +259,8 @@ namespace ZombieApocalypse.Tests
 			Assert.Equal(Role.Builder, this._game.Get(() => leader.Role));
 			this._game.Press(InputFunction.Menu_Back);
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
-			Assert.True(this._game.RunUntil(() => fence.GetUnderConstructionInfo() == null, 400), "the fence is not built: " + this._game.Get(() => GoalChain(leader) + " at " + leader.Tile.X + "," + leader.Tile.Y + " site " + site.X + "," + site.Y + " role " + leader.Role + " state " + GameImpl.Instance.GetState() + " fly " + Session.Instance.GameCamera.FlyCam + " placing " + Session.Instance.Hud.Cursor.IsPlacingBuilding() + " reaction " + leader.Reaction + " anim " + leader.Animation + " " + AnimInfo(leader)));
-			Assert.Equal(1, this._game.Get(() => leader.Inventory.GetResourceOfType(ResourceType.Wood).Amount));
+			Assert.True(this._game.RunUntil(() => fence.GetUnderConstructionInfo() == null, 1500), "the fence is not built: " + this._game.Get(() => GoalChain(leader) + " at " + leader.Tile.X + "," + leader.Tile.Y + " site " + site.X + "," + site.Y + " role " + leader.Role + " state " + GameImpl.Instance.GetState() + " fly " + Session.Instance.GameCamera.FlyCam + " placing " + Session.Instance.Hud.Cursor.IsPlacingBuilding() + " reaction " + leader.Reaction + " anim " + leader.Animation + " " + AnimInfo(leader)));
+			Assert.Equal(planks - 1, this._game.Get(() => house.Inventory.CountItemsOfType(GameObjectType.WoodPlanks)));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
 
 			// Holding AlternateAction at one's own structure takes it down: a buildable is
@@ -249,26 +280,31 @@ namespace ZombieApocalypse.Tests
 		{
 			this.InGame();
 			Character leader = this.Controlled;
-			this._game.Run(() => leader.Inventory.Add(leader, Item<WoodPlanks>(4)));
 			this._game.Run(() => leader.SetRole(Role.None));
+			this.GiveBackpack(leader);
+			this.OthersIdle(leader);
 			this.SetCommandMode(false);
 			this.Equip(leader, InputFunction.Weapon_Toolbox, typeof(Toolbox));
 			House1 house = this.Find<House1>();
 			Community player = this._game.Get(() => leader.Community);
+			int planks = this._game.Get(() => house.Inventory.CountItemsOfType(GameObjectType.WoodPlanks) + leader.Inventory.CountItemsOfType(GameObjectType.WoodPlanks));
 			this._game.Run(() => house.TakeDamage(house.GetMaxDamage() * 0.3f, house.GetBoundingBoxCentre(), Vector3.Zero, false));
 			float damage = this._game.Get(() => house.GetDamageFraction());
 			Assert.True(damage > 0f);
 
-			// Repair: the leader takes on the role for the house and hammers at it.
+			// Repair: the leader takes on the role for the house, fetches planks from it and
+			// hammers at it until the damage is gone.
 			TerrainCoord front = this._game.Get(() => new TerrainCoord(house.GetMinTile().X - 1, (house.GetMinTile().Y + house.GetMaxTile().Y) / 2));
 			this.StandFacing(leader, front, house);
 			Assert.Equal(CursorAction.Repair, this.Cursor.GetAlternateAction());
 			this.Alternate(false);
 			Assert.Equal(Role.Repairing, this._game.Get(() => leader.Role));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
-			Assert.True(this._game.RunUntil(() => GoalChain(leader).Contains("RepairGoal"), 200), GoalChain(leader));
+			Assert.True(this._game.RunUntil(() => house.GetDamageFraction() <= 0f, 600), this._game.Get(() => "damage " + house.GetDamageFraction() + " " + GoalChain(leader) + " at " + leader.Tile.X + "," + leader.Tile.Y + " role " + leader.Role + " wood " + leader.Inventory.GetResourceOfType(ResourceType.Wood) + " anim " + leader.Animation + " " + AnimInfo(leader)));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
-			this._game.Run(() => leader.SetRole(Role.None));
+			// Done, the leader gives up the role; planks were spent.
+			Assert.Equal(Role.None, this._game.Get(() => leader.Role));
+			Assert.True(this._game.Get(() => house.Inventory.CountItemsOfType(GameObjectType.WoodPlanks) + leader.Inventory.CountItemsOfType(GameObjectType.WoodPlanks)) < planks);
 
 			// Abandon: held AlternateAction gives the house up.
 			this.StandFacing(leader, front, house);
@@ -276,13 +312,14 @@ namespace ZombieApocalypse.Tests
 			this.Alternate(true);
 			Assert.Null(this._game.Get(() => house.GetCommunity()));
 
-			// Take over: an abandoned building is captured back.
+			// Take over: an abandoned building is captured back, with more planks hammered in.
 			this._game.Frames(2);
 			Assert.Equal(CursorAction.TakeOver, this.Cursor.GetAlternateAction());
 			this.Alternate(false);
 			Assert.Equal(Role.Capturing, this._game.Get(() => leader.Role));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
-			Assert.True(this._game.RunUntil(() => GoalChain(leader).Contains("RepairGoal"), 200), GoalChain(leader));
+			Assert.True(this._game.RunUntil(() => house.GetCommunity() == player, 600), this._game.Get(() => "capture " + house.GetCaptureFraction() + " " + GoalChain(leader) + " at " + leader.Tile.X + "," + leader.Tile.Y + " role " + leader.Role + " wood " + leader.Inventory.GetResourceOfType(ResourceType.Wood) + " anim " + leader.Animation + " " + AnimInfo(leader)));
+			Assert.Equal(Role.None, this._game.Get(() => leader.Role));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
 			this.AssertNoError();
 		}
@@ -317,10 +354,17 @@ namespace ZombieApocalypse.Tests
 			this.AssertNoError();
 		}
 
-		[Fact]
-		public void TheFarmerFillsTheWateringCanAtTheWell()
+		/// <summary>The player community's maize on the tile, if any.</summary>
+		Maize Crop(TerrainCoord tile)
 		{
-			this.InGame();
+			return this._game.Get(() => Terrain.Instance.GetPlant(tile.X, tile.Y));
+		}
+
+		[Fact]
+		public void TheFarmerFillsTheCanWatersHarvestsAndPlants()
+		{
+			// The world's crops as they were made (the farmer's role tends them as time goes by).
+			this.InGame(true);
 			Community player = this._game.Get(() => Session.Instance.CommunityManager.PlayerCommunity);
 			Character farmer = this._game.Get(() => player.Members.Find(m => m.Inventory.FindItemOfType(GameObjectType.WateringCan) != null));
 			this._game.Run(() => farmer.SetRole(Role.None));
@@ -331,13 +375,52 @@ namespace ZombieApocalypse.Tests
 			WateringCan can = (WateringCan)this._game.Get(() => farmer.EquipedItem);
 			this._game.Run(() => can.Water = 0f);
 
+			// Fill the can at the well.
 			Well well = this.Find<Well>();
 			this.StandFacing(farmer, this._game.Get(() => new TerrainCoord(well.Tile.X, well.GetMaxTile().Y + 1)), well);
 			Assert.Equal(CursorAction.FillWateringCan, this.Cursor.GetMainAction());
 			this.Click(1);
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
-			Assert.True(this._game.RunUntil(() => can.Water > 0f, 200), "can not filled: " + this._game.Get(() => GoalChain(farmer)));
+			Assert.True(this._game.RunUntil(() => can.Water > 0f && farmer.IsLeaderCommandFinished(), 300), "can not filled: " + this._game.Get(() => GoalChain(farmer)));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
+
+			// Water the young maize (the world's row: stages 0, 2, 4 and ripe from west to east);
+			// watered, it grows as the clock runs.
+			TerrainCoord row = new TerrainCoord(Terrain.DefaultSize / 2 - 14, Terrain.DefaultSize / 2 + 6);
+			Maize young = this.Crop(row + new TerrainCoord(1, 0));
+			float water = this._game.Get(() => can.Water);
+			float moisture = this._game.Get(() => young.Moisture);
+			float stage = this._game.Get(() => young.GrowthStage);
+			this.StandFacing(farmer, young.Tile + new TerrainCoord(0, -1), young);
+			Assert.Equal(CursorAction.WaterCrops, this.Cursor.GetMainAction());
+			this.Click(1);
+			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
+			Assert.True(this._game.RunUntil(() => young.Moisture > moisture && farmer.IsLeaderCommandFinished(), 300), "not watered: " + this._game.Get(() => GoalChain(farmer)));
+			Assert.True(this._game.Get(() => can.Water) < water);
+			Assert.True(this._game.RunUntil(() => young.GrowthStage > stage, 300), "not grown: " + this._game.Get(() => young.GrowthStage + " moisture " + young.Moisture));
+			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
+
+			// Harvest the ripe one: its ears go into the farmer's inventory.
+			Maize ripe = this.Crop(row + new TerrainCoord(3, 0));
+			this.StandFacing(farmer, ripe.Tile + new TerrainCoord(0, -1), ripe);
+			Assert.Equal(CursorAction.Harvest, this.Cursor.GetMainAction());
+			this.Click(1);
+			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
+			Assert.True(this._game.RunUntil(() => farmer.Inventory.CountItemsOfType(GameObjectType.EarOfCorn) > 0 && farmer.IsLeaderCommandFinished(), 300), "no corn: " + this._game.Get(() => GoalChain(farmer)));
+			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
+
+			// Farm (AlternateAction at the field): as a farmer, the character tends the field on
+			// its own and plants the corn on free sand.
+			int crops = this._game.Get(() => Session.Instance.MaizeManager.AllMaize.Count);
+			Maize first = this.Crop(row);
+			this.StandFacing(farmer, first.Tile + new TerrainCoord(0, -1), first);
+			Assert.Equal(CursorAction.Farm, this.Cursor.GetAlternateAction());
+			this.Alternate(false);
+			Assert.Equal(Role.Farmer, this._game.Get(() => farmer.Role));
+			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
+			Assert.True(this._game.RunUntil(() => Session.Instance.MaizeManager.AllMaize.Count > crops, 1500), "nothing planted: " + this._game.Get(() => GoalChain(farmer) + " at " + farmer.Tile.X + "," + farmer.Tile.Y + " corn " + farmer.Inventory.CountItemsOfType(GameObjectType.EarOfCorn) + " can " + can.Water));
+			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
+			this._game.Run(() => farmer.SetRole(Role.None));
 			this.AssertNoError();
 		}
 
@@ -352,6 +435,8 @@ namespace ZombieApocalypse.Tests
 			this.SetCommandMode(false);
 			this.Equip(leader, InputFunction.Weapon_BrainScanner, typeof(BrainScanner));
 			Character other = this._game.Get(() => player.Members.Find(m => m != leader));
+			// Kept from its role's work (the farmer would walk off to the field).
+			this._game.Run(() => other.SetRole(Role.None));
 			TerrainCoord spot = this._game.Get(() => new TerrainCoord(Terrain.DefaultSize / 2 + 4, Terrain.DefaultSize / 2 - 6));
 			this._game.Run(() => other.SetPosition(Terrain.Instance.GetTileCentrePos(spot + new TerrainCoord(0, 2))));
 			this.StandFacing(leader, spot, other);

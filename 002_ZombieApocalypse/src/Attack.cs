@@ -80,7 +80,7 @@ namespace ZombieApocalypse
 				return new UnequipAnim();
 			if (!character.CanMeleeAttack(target))
 			{
-				if (!character.Tile.IsAdjacent(target.Tile) && character.Tile != target.Tile)
+				if (!MoveAdjacentToTarget.IsNextTo(character, target))
 					return new MoveAdjacentToTarget(MovementType.Run);
 				return new TurnToTarget(0.2f);
 			}

@@ -23,6 +23,18 @@ namespace ZombieApocalypse
 			return GoalType.BoredGoal;
 		}
 
+		/// <summary>
+		/// Minor AI, as the other role goals: not while the player steers the character, whose
+		/// idle Wait (an AnimationGoal) would take direct control away and cut short an attack,
+		/// a reload or a swap of weapons.
+		/// </summary>
+		public override bool IsPossible(Character character, Goal parent)
+		{
+			if (!character.CanBreakOutOfDirectControlForMinorAI())
+				return false;
+			return base.IsPossible(character, parent);
+		}
+
 		public override void OnActivate(Character character, Goal parent)
 		{
 			base.OnActivate(character, parent);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using CoreLib;
 using Microsoft.Xna.Framework;
 
@@ -25,55 +24,23 @@ namespace ZombieApocalypse
 		public EquipmentContainerWidget InventoryWidget;
 
 		public BuildingPage(Prop prop)
+			: base(prop, false)
 		{
 			this.CurrentProp = prop;
 		}
 
-		public override void BuildDisplayName(StringBuilder sb)
-		{
-			this.CurrentProp.BuildDisplayName(sb, true);
-		}
-
-		public override bool HasInventory()
-		{
-			return true;
-		}
-
-		public override void Activate()
-		{
-			base.Activate();
-			this.Populate();
-		}
-
 		public override void Populate()
 		{
-			Widget[] oldChildren = new Widget[this.Children.Count];
-			this.Children.CopyTo(oldChildren);
-			this.DeleteAllChildren();
-			this.CalcSize();
-
-			float x = Widget.DefaultBorderWidth * 2f;
-			float y = Widget.DefaultBorderWidth * 2f;
-			EquipmentContainer inventory = this.CurrentProp.GetInventory();
-
-			InventoryTitleWidget title = InventoryTitleWidget.CreateOrRefresh(oldChildren, GameImpl.Translate(HUD_Inventory),
-				inventory.GetWeight(), this.CurrentProp.GetMaxInventoryWeight());
-			title.LocalOffset = new Vector2(x, y);
-			this.AddChild(title);
-			y += title.Size.Y + Widget.DefaultSpacing;
-
-			this.InventoryWidget = EquipmentContainerWidget.CreateOrRefresh(oldChildren, inventory, this.CurrentProp,
-				this.Size.Y - y - Widget.DefaultBorderWidth * 2f, null);
-			this.InventoryWidget.LocalOffset = new Vector2(x, y);
-			this.AddChild(this.InventoryWidget);
+			Widget[] oldChildren = this.ClearForPopulate();
+			this.InventoryWidget = this.AddInventoryColumn(oldChildren, this.CurrentProp, GameImpl.Translate(HUD_Inventory), Widget.DefaultBorderWidth * 2f);
 
 			// The inhabitants, one under another, right of the inventory.
 			Building building = this.CurrentProp as Building;
 			if (building == null || building.GetInhabitantCount() == 0) {
 				return;
 			}
-			x = this.InventoryWidget.Right() + Widget.DefaultBorderWidth;
-			y = Widget.DefaultBorderWidth * 2f;
+			float x = this.InventoryWidget.Right() + Widget.DefaultBorderWidth;
+			float y = Widget.DefaultBorderWidth * 2f;
 			WidgetText membersTitle = WidgetText.CreateOrRefresh(oldChildren, GameImpl.Translate(HUD_Members), StyleType.Default);
 			membersTitle.LocalOffset = new Vector2(x, y);
 			this.AddChild(membersTitle);

@@ -292,7 +292,7 @@ namespace ZombieApocalypse
                     int ownerId = terrain.GetOwnerCommunityIdForLookupSquare(lookupX, lookupY);
                     if (ownerId != 0)
                     {
-                        Community owner = GameObjectManager.Instance.GetObjectByUniqueID(ownerId) as Community;
+                        Community owner = GameObjectManager.Instance.FindGameObjectByID(ownerId) as Community;
                         // Land of the initial player community, or of a community with no living
                         // non-zombie members, does not block building.
                         if (owner != null && owner.CommunityType != CommunityType.Player && owner.GetLivingNonZombieMemberCount() > 0)
@@ -342,7 +342,7 @@ namespace ZombieApocalypse
             int ownerId = terrain.GetOwnerCommunityIdForTile(tile.X, tile.Y);
             if (ownerId != 0)
             {
-                Community owner = GameObjectManager.Instance.GetObjectByUniqueID(ownerId) as Community;
+                Community owner = GameObjectManager.Instance.FindGameObjectByID(ownerId) as Community;
                 if (owner != null && owner.CommunityType != CommunityType.Player && owner.GetLivingNonZombieMemberCount() > 0)
                 {
                     return false;

@@ -87,7 +87,7 @@ namespace ZombieApocalypse
 			Character prey = GetTargetCharacter();
 			if (prey == null || !prey.AliveAndNotZombie)
 				return null;
-			if (!character.Tile.IsAdjacent(prey.Tile) && character.Tile != prey.Tile)
+			if (!MoveAdjacentToTarget.IsNextTo(character, prey))
 				return new MoveAdjacentToTarget(MovementType.Walk);
 			if (prey.InteractionCharacter != null && prey.InteractionCharacter != character)
 				return new ZombieFrustrationGoal();

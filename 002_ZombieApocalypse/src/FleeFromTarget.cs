@@ -39,25 +39,28 @@ namespace ZombieApocalypse
 		public override void OnActivate(Character character, Goal parent)
 		{
 			base.OnActivate(character, parent);
-			if (IsFarEnough(character))
+			if (IsFarEnough(character, this.Target, _dist))
 				this.Finished = true;
 			else
 				SetSubGoal(character, parent, new FleeMove(_movementType, _dist));
 		}
 
-		bool IsFarEnough(Character character)
+		/// <summary>
+		/// The end of the flight (also of each run): dist tiles or more from where target was last seen.
+		/// </summary>
+		static bool IsFarEnough(Character character, Target target, int dist)
 		{
-			TerrainCoord from = Terrain.Instance.GetTileCoordForPos(this.Target.LastKnownPosition);
-			return character.Tile.GetDistSquared(from) >= _dist * _dist;
+			TerrainCoord from = Terrain.Instance.GetTileCoordForPos(target.LastKnownPosition);
+			return character.Tile.GetDistSquared(from) >= dist * dist;
 		}
 
 		protected override Goal GetNextSubGoal(Character character, Goal parent)
 		{
 			FleeMove move = this.SubGoal as FleeMove;
 			// Nowhere to run: give up.
-			if (move != null && !move.Success && !IsFarEnough(character))
+			if (move != null && !move.Success && !IsFarEnough(character, this.Target, _dist))
 				return null;
-			if (this.Target == null || IsFarEnough(character))
+			if (this.Target == null || IsFarEnough(character, this.Target, _dist))
 				return null;
 			// The target came after us: run on.
 			return new FleeMove(_movementType, _dist);
@@ -96,14 +99,9 @@ namespace ZombieApocalypse
 				reflector.Add(ref _dist);
 			}
 
-			TerrainCoord GetFleeFromTile()
-			{
-				return Terrain.Instance.GetTileCoordForPos(this.Target.LastKnownPosition);
-			}
-
 			public override void StartAStarRequest(Character character, Goal parent)
 			{
-				TerrainCoord from = GetFleeFromTile();
+				TerrainCoord from = Terrain.Instance.GetTileCoordForPos(this.Target.LastKnownPosition);
 				this.DestTile = from;
 				character.AStarRequester.StartRequest(character.Tile, from, from, AStarReachedGoalCondition.Flee, _dist,
 					character, this.Target.Object, this.AStarPriority, _dontOpenOurGates);
@@ -113,7 +111,7 @@ namespace ZombieApocalypse
 			{
 				if (this.Target == null)
 					return MoveToResult.Success;
-				return character.Tile.GetDistSquared(GetFleeFromTile()) >= _dist * _dist ? MoveToResult.Success : MoveToResult.Fail;
+				return IsFarEnough(character, this.Target, _dist) ? MoveToResult.Success : MoveToResult.Fail;
 			}
 		}
 	}

@@ -1,7 +1,3 @@
-using System;
-using System.Text;
-using Microsoft.Xna.Framework;
-
 namespace ZombieApocalypse
 {
 	/// <summary>
@@ -16,47 +12,17 @@ namespace ZombieApocalypse
 		EquipmentContainerWidget _inventoryWidget;
 
 		public GatherPage(Prop from, Character gatherer)
+			: base(from, true)
 		{
 			this._from = from;
 			this._gatherer = gatherer;
-			this.SinglePage = true;
-		}
-
-		public override void BuildDisplayName(StringBuilder sb)
-		{
-			this._from.BuildDisplayName(sb, true);
-		}
-
-		public override bool HasInventory()
-		{
-			return true;
-		}
-
-		public override void Activate()
-		{
-			base.Activate();
-			this.Populate();
 		}
 
 		public override void Populate()
 		{
-			Widget[] oldChildren = new Widget[this.Children.Count];
-			this.Children.CopyTo(oldChildren);
-			this.DeleteAllChildren();
-			this.CalcSize();
-
+			Widget[] oldChildren = this.ClearForPopulate();
 			float x = this.Size.X * 0.5f - EquipmentContainerWidget.Width * 0.5f;
-			float y = Widget.DefaultBorderWidth * 2f;
-			InventoryTitleWidget title = InventoryTitleWidget.CreateOrRefresh(oldChildren, this._from.GetDisplayNameString(),
-				this._from.Inventory.GetWeight(), this._from.GetMaxInventoryWeight());
-			title.LocalOffset = new Vector2(x, y);
-			this.AddChild(title);
-			y += title.Size.Y + Widget.DefaultSpacing;
-
-			this._inventoryWidget = EquipmentContainerWidget.CreateOrRefresh(oldChildren, this._from.Inventory, this._from,
-				this.Size.Y - y - Widget.DefaultBorderWidth * 2f, null);
-			this._inventoryWidget.LocalOffset = new Vector2(x, y);
-			this.AddChild(this._inventoryWidget);
+			this._inventoryWidget = this.AddInventoryColumn(oldChildren, this._from, this._from.GetDisplayNameString(), x);
 		}
 
 		/// <summary>

@@ -19,9 +19,28 @@ namespace ZombieApocalypse
 		/// page background joined to the tabs.
 		/// </summary>
 		protected bool SinglePage;
+		/// <summary>
+		/// On a page that lists a holder's inventory (a store, or what is taken, traded or gathered
+		/// from): the holder. Such a page is named after it, offers the inventory sort and lays
+		/// itself out when shown. Null on the other pages, which say these things themselves.
+		/// </summary>
+		readonly BasicModelObject _holder;
+
+		public InfoPage()
+		{
+		}
+
+		protected InfoPage(BasicModelObject holder, bool singlePage)
+		{
+			this._holder = holder;
+			this.SinglePage = singlePage;
+		}
 
 		public virtual void BuildDisplayName(StringBuilder sb)
 		{
+			if (this._holder != null) {
+				this._holder.BuildDisplayName(sb, true);
+			}
 		}
 
 		/// <summary>
@@ -44,9 +63,73 @@ namespace ZombieApocalypse
 			this.Size = new Vector2(fileSize.X, fileSize.Y - top - bottom);
 		}
 
+		#region Layout shared by the inventory pages
+
+		/// <summary>
+		/// Empties the page for Populate and sizes it; the old widgets are returned so that
+		/// CreateOrRefresh can reuse the ones that match.
+		/// </summary>
+		protected Widget[] ClearForPopulate()
+		{
+			Widget[] oldChildren = new Widget[this.Children.Count];
+			this.Children.CopyTo(oldChildren);
+			this.DeleteAllChildren();
+			this.CalcSize();
+			return oldChildren;
+		}
+
+		/// <summary>
+		/// The x of the left or right one of two columns set side by side about the page's middle.
+		/// </summary>
+		protected float PairedColumnX(bool right)
+		{
+			return right ? this.Size.X * 0.5f + Widget.DefaultBorderWidth : this.Size.X * 0.5f - EquipmentContainerWidget.Width - Widget.DefaultBorderWidth;
+		}
+
+		/// <summary>
+		/// A column at x with holder's inventory: the title (name and load), then the list.
+		/// </summary>
+		protected EquipmentContainerWidget AddInventoryColumn(Widget[] oldChildren, BasicModelObject holder, string name, float x)
+		{
+			return this.AddInventoryList(oldChildren, holder, null, x, this.AddInventoryTitle(oldChildren, holder, name, x));
+		}
+
+		/// <summary>
+		/// A column's title at the top of the page: name and the holder's load. Returns the y
+		/// below it.
+		/// </summary>
+		protected float AddInventoryTitle(Widget[] oldChildren, BasicModelObject holder, string name, float x)
+		{
+			float y = Widget.DefaultBorderWidth * 2f;
+			InventoryTitleWidget title = InventoryTitleWidget.CreateOrRefresh(oldChildren, name,
+				holder.GetInventory().GetWeight(), holder.GetMaxInventoryWeight());
+			title.LocalOffset = new Vector2(x, y);
+			this.AddChild(title);
+			y += title.Size.Y + Widget.DefaultSpacing;
+			return y;
+		}
+
+		/// <summary>
+		/// A column's list at (x, y), down to the page's bottom border; on a trade page it is
+		/// priced for tradingWith.
+		/// </summary>
+		protected EquipmentContainerWidget AddInventoryList(Widget[] oldChildren, BasicModelObject holder, Character tradingWith, float x, float y)
+		{
+			EquipmentContainerWidget list = EquipmentContainerWidget.CreateOrRefresh(oldChildren, holder.GetInventory(), holder,
+				this.Size.Y - y - Widget.DefaultBorderWidth * 2f, tradingWith);
+			list.LocalOffset = new Vector2(x, y);
+			this.AddChild(list);
+			return list;
+		}
+
+		#endregion
+
 		public virtual void Activate()
 		{
 			this.CalcSize();
+			if (this._holder != null) {
+				this.Populate();
+			}
 		}
 
 		/// <summary>
@@ -75,7 +158,7 @@ namespace ZombieApocalypse
 
 		public virtual bool HasInventory()
 		{
-			return false;
+			return this._holder != null;
 		}
 
 		/// <summary>

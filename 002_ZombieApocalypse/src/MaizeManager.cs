@@ -22,7 +22,7 @@ namespace ZombieApocalypse
             }
             else
             {
-                return GameObjectManager.Instance.GetObjectByUniqueID(CommunityId) as Community;
+                return GameObjectManager.Instance.FindGameObjectByID(CommunityId) as Community;
             }
         }
     }

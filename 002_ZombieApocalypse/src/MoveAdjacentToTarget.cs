@@ -51,11 +51,19 @@ namespace ZombieApocalypse
 			if (IsTargetDeleted())
 				return MoveToResult.Fail;
 			TileObject obj = this.Target.Object;
-			TerrainCoord one = new TerrainCoord(1, 1);
-			TerrainCoord tile = character.Tile;
-			if (tile.IsWithinBounds(obj.GetMinTile() - one, obj.GetMaxTile() + one) && !tile.IsWithinBounds(obj.GetMinTile(), obj.GetMaxTile()))
+			if (IsNextTo(character, obj) && !character.Tile.IsWithinBounds(obj.GetMinTile(), obj.GetMaxTile()))
 				return MoveToResult.Success;
 			return MoveToResult.Fail;
+		}
+
+		/// <summary>
+		/// On or beside obj's footprint (a character's bounding box covers several tiles): there is
+		/// no walk left to make.
+		/// </summary>
+		public static bool IsNextTo(Character character, TileObject obj)
+		{
+			TerrainCoord one = new TerrainCoord(1, 1);
+			return character.Tile.IsWithinBounds(obj.GetMinTile() - one, obj.GetMaxTile() + one);
 		}
 	}
 }

@@ -131,6 +131,10 @@ namespace ZombieApocalypse
 					switch (character.AStarRequester.Result)
 					{
 						case AStarResult.Success:
+							// As an AnimationGoal does, the walk takes the character out of the
+							// player's direct control (whose idle pose would hold it in place);
+							// the next movement key takes it back.
+							character.DirectControlled = false;
 							character.MoveTo(_movementType, new List<TerrainCoord>(character.AStarRequester.Route));
 							_state = State.Moving;
 							break;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
-using Microsoft.Xna.Framework;
 
 namespace ZombieApocalypse
 {
@@ -19,58 +17,17 @@ namespace ZombieApocalypse
 		EquipmentContainerWidget _takerWidget;
 
 		public TakePage(BasicModelObject from, Character taker)
+			: base(from, true)
 		{
 			this._from = from;
 			this._taker = taker;
-			this.SinglePage = true;
-		}
-
-		public override void BuildDisplayName(StringBuilder sb)
-		{
-			this._from.BuildDisplayName(sb, true);
-		}
-
-		public override bool HasInventory()
-		{
-			return true;
-		}
-
-		public override void Activate()
-		{
-			base.Activate();
-			this.Populate();
 		}
 
 		public override void Populate()
 		{
-			Widget[] oldChildren = new Widget[this.Children.Count];
-			this.Children.CopyTo(oldChildren);
-			this.DeleteAllChildren();
-			this.CalcSize();
-
-			float columnWidth = EquipmentContainerWidget.Width;
-			float left = this.Size.X * 0.5f - columnWidth - Widget.DefaultBorderWidth;
-			float right = this.Size.X * 0.5f + Widget.DefaultBorderWidth;
-			this._fromWidget = this.PopulateColumn(oldChildren, this._from, left);
-			this._takerWidget = this.PopulateColumn(oldChildren, this._taker, right);
-		}
-
-		EquipmentContainerWidget PopulateColumn(Widget[] oldChildren, BasicModelObject holder, float x)
-		{
-			float y = Widget.DefaultBorderWidth * 2f;
-			EquipmentContainer inventory = holder.GetInventory();
-
-			InventoryTitleWidget title = InventoryTitleWidget.CreateOrRefresh(oldChildren, holder.GetDisplayNameString(),
-				inventory.GetWeight(), holder.GetMaxInventoryWeight());
-			title.LocalOffset = new Vector2(x, y);
-			this.AddChild(title);
-			y += title.Size.Y + Widget.DefaultSpacing;
-
-			EquipmentContainerWidget list = EquipmentContainerWidget.CreateOrRefresh(oldChildren, inventory, holder,
-				this.Size.Y - y - Widget.DefaultBorderWidth * 2f, null);
-			list.LocalOffset = new Vector2(x, y);
-			this.AddChild(list);
-			return list;
+			Widget[] oldChildren = this.ClearForPopulate();
+			this._fromWidget = this.AddInventoryColumn(oldChildren, this._from, this._from.GetDisplayNameString(), this.PairedColumnX(false));
+			this._takerWidget = this.AddInventoryColumn(oldChildren, this._taker, this._taker.GetDisplayNameString(), this.PairedColumnX(true));
 		}
 
 		/// <summary>

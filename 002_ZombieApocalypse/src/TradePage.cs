@@ -18,40 +18,17 @@ namespace ZombieApocalypse
 		EquipmentContainerWidget _takerWidget;
 
 		public TradePage(Character from, Character taker)
+			: base(from, true)
 		{
 			this._from = from;
 			this._taker = taker;
-			this.SinglePage = true;
-		}
-
-		public override void BuildDisplayName(StringBuilder sb)
-		{
-			this._from.BuildDisplayName(sb, true);
-		}
-
-		public override bool HasInventory()
-		{
-			return true;
-		}
-
-		public override void Activate()
-		{
-			base.Activate();
-			this.Populate();
 		}
 
 		public override void Populate()
 		{
-			Widget[] oldChildren = new Widget[this.Children.Count];
-			this.Children.CopyTo(oldChildren);
-			this.DeleteAllChildren();
-			this.CalcSize();
-
-			float columnWidth = EquipmentContainerWidget.Width;
-			float left = this.Size.X * 0.5f - columnWidth - Widget.DefaultBorderWidth;
-			float right = this.Size.X * 0.5f + Widget.DefaultBorderWidth;
-			this._fromWidget = this.PopulateColumn(oldChildren, this._from, this._taker, left);
-			this._takerWidget = this.PopulateColumn(oldChildren, this._taker, this._from, right);
+			Widget[] oldChildren = this.ClearForPopulate();
+			this._fromWidget = this.PopulateColumn(oldChildren, this._from, this._taker, this.PairedColumnX(false));
+			this._takerWidget = this.PopulateColumn(oldChildren, this._taker, this._from, this.PairedColumnX(true));
 		}
 
 		/// <summary>
@@ -59,14 +36,7 @@ namespace ZombieApocalypse
 		/// </summary>
 		EquipmentContainerWidget PopulateColumn(Widget[] oldChildren, Character trader, Character tradingWith, float x)
 		{
-			float y = Widget.DefaultBorderWidth * 2f;
-
-			InventoryTitleWidget title = InventoryTitleWidget.CreateOrRefresh(oldChildren, trader.GetDisplayNameString(),
-				trader.Inventory.GetWeight(), trader.GetMaxInventoryWeight());
-			title.LocalOffset = new Vector2(x, y);
-			this.AddChild(title);
-			y += title.Size.Y + Widget.DefaultSpacing;
-
+			float y = this.AddInventoryTitle(oldChildren, trader, trader.GetDisplayNameString(), x);
 			StringBuilder goldSb = new StringBuilder(16);
 			goldSb.AppendWithoutGarbage(GetSpendableGold(trader));
 			WidgetText goldText = new WidgetText(goldSb, StyleType.Default);
@@ -78,12 +48,7 @@ namespace ZombieApocalypse
 			this.AddChild(goldIcon);
 			this.AddChild(goldText);
 			y += goldSize + Widget.DefaultSpacing;
-
-			EquipmentContainerWidget list = EquipmentContainerWidget.CreateOrRefresh(oldChildren, trader.Inventory, trader,
-				this.Size.Y - y - Widget.DefaultBorderWidth * 2f, tradingWith);
-			list.LocalOffset = new Vector2(x, y);
-			this.AddChild(list);
-			return list;
+			return this.AddInventoryList(oldChildren, trader, tradingWith, x, y);
 		}
 
 		/// <summary>
