@@ -304,6 +304,20 @@ namespace ZombieApocalypse.Tests
 		}
 
 		/// <summary>
+		/// Sets the L33T awardment's progress (full progress is cheat mode) and rebuilds the title
+		/// menu shown, as its items depend on cheat mode (the rebuild a font change makes: it
+		/// also resets the count of items slid in, which a shorter list would overrun).
+		/// </summary>
+		public void SetCheatProgress(int progress)
+		{
+			this.Run(() => {
+				Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress = progress;
+				this.ActiveMenu.OnFontModeChanged();
+			});
+			this.WaitForMenu("TitleMenu");
+		}
+
+		/// <summary>
 		/// Brings the program back to its title menu: from a running game through the pause menu's
 		/// quit, as a player does.
 		/// </summary>

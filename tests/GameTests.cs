@@ -80,20 +80,6 @@ namespace ZombieApocalypse.Tests
 			}
 		}
 
-		/// <summary>
-		/// Sets the L33T awardment's progress (full progress is cheat mode) and rebuilds the title
-		/// menu shown, as its items depend on cheat mode (the rebuild a font change makes: it
-		/// also resets the count of items slid in, which a shorter list would overrun).
-		/// </summary>
-		void SetCheatProgress(int progress)
-		{
-			this._game.Run(() => {
-				Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress = progress;
-				this._game.ActiveMenu.OnFontModeChanged();
-			});
-			this._game.WaitForMenu("TitleMenu");
-		}
-
 		[Fact]
 		public void AllInitStepsRunAndTheProgramReachesItsTitleMenu()
 		{
@@ -297,7 +283,7 @@ namespace ZombieApocalypse.Tests
 				this.AssertNoError();
 			} finally {
 				Console.SetIn(stdin);
-				this.SetCheatProgress(progress);
+				this._game.SetCheatProgress(progress);
 			}
 		}
 
@@ -306,7 +292,7 @@ namespace ZombieApocalypse.Tests
 		{
 			this.ReachTitleMenu();
 			int progress = this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress);
-			this.SetCheatProgress(this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Required));
+			this._game.SetCheatProgress(this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Required));
 			try {
 				this._game.Play("MENU_Cheats");
 				Session session = this._game.Get(() => Session.Instance);
@@ -331,7 +317,7 @@ namespace ZombieApocalypse.Tests
 				this.AssertNoError();
 			} finally {
 				this._game.ToTitleMenu();
-				this.SetCheatProgress(progress);
+				this._game.SetCheatProgress(progress);
 			}
 		}
 

@@ -84,17 +84,7 @@ namespace ZombieApocalypse.Tests
 		public void InventoryOpensTheControlledCharactersPage()
 		{
 			this._game.ToTitleMenu();
-			GameImpl game = this._game.Game;
-			this._game.Choose("MENU_NewGame");
-			// The intro's text is skipped, then it is closed.
-			Assert.True(this._game.RunUntil(() => game.GetState() == GameState.Intro || game.GetState() == GameState.RunningSession || game.ExceptionToHandle != null, 3000));
-			for (int i = 0; i < 4 && this._game.Get(() => game.GetState()) == GameState.Intro; i++)
-			{
-				this._game.Press(InputFunction.Menu_MainAction);
-				this._game.Frames(30);
-			}
-			Assert.True(this._game.RunUntil(() => game.GetState() == GameState.RunningSession || game.ExceptionToHandle != null, 600));
-			this.AssertNoError();
+			this._game.Play("MENU_NewGame");
 			this._game.Frames(30);
 
 			this._game.Press(InputFunction.Inventory);

@@ -45,14 +45,7 @@ namespace ZombieApocalypse.Tests
 				return;
 			}
 			this._game.ToTitleMenu();
-			this._game.Choose("MENU_NewGame");
-			Assert.True(this._game.RunUntil(() => game.GetState() == GameState.Intro || game.GetState() == GameState.RunningSession || game.ExceptionToHandle != null, 3000));
-			for (int i = 0; i < 4 && this._game.Get(() => game.GetState()) == GameState.Intro; i++) {
-				this._game.Press(InputFunction.Menu_MainAction);
-				this._game.Frames(30);
-			}
-			Assert.True(this._game.RunUntil(() => game.GetState() == GameState.RunningSession || game.ExceptionToHandle != null, 600));
-			this.AssertNoError();
+			this._game.Play("MENU_NewGame");
 			this._game.Frames(5);
 		}
 
@@ -535,12 +528,7 @@ namespace ZombieApocalypse.Tests
 			// Cheat mode comes with the L33T awardment (kept in memory only here).
 			int progress = this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress);
 			try {
-				this._game.Run(() => {
-					Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress = Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Required;
-					BaseMenu title = this._game.ActiveMenu;
-					typeof(TitleMenu).GetMethod("InitMenuItems", Any).Invoke(title, null);
-					title.Populate();
-				});
+				this._game.SetCheatProgress(this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Required));
 				this._game.Choose("MENU_Editor");
 				Assert.True(this._game.RunUntil(() => game.GetState() == GameState.RunningSession || game.ExceptionToHandle != null, 3000));
 				this.AssertNoError();
@@ -550,14 +538,9 @@ namespace ZombieApocalypse.Tests
 				Assert.Contains(this.Cursor.GetMainAction(), new[] { CursorAction.None, CursorAction.Control });
 				this.AssertNoError();
 			} finally {
-				this._game.Run(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress = progress);
+				this._game.ToTitleMenu();
+				this._game.SetCheatProgress(progress);
 			}
-			this._game.ToTitleMenu();
-			this._game.Run(() => {
-				BaseMenu title = this._game.ActiveMenu;
-				typeof(TitleMenu).GetMethod("InitMenuItems", Any).Invoke(title, null);
-				title.Populate();
-			});
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CoreLib;
 
 namespace ZombieApocalypse
 {
@@ -240,12 +241,17 @@ namespace ZombieApocalypse
 						return null;
 					}
 					Equipment item = source.GetInventory().GetResourceOfType(needed);
+					// As RepairGoal does: with no room to carry one, say so and stop.
+					if (!character.HasInventorySpaceFor(item.GetWeight()))
+					{
+						character.Speak(StoryManager.Instance.GetSpeechForSituation(character, null, SpeechSituation.GatherTooHeavy));
+						StopBuilding(character);
+						return null;
+					}
 					return new MoveToAndTake(character, source, item, GetNeededAmount(building, needed), false, MovementType.Walk);
 				}
 
-				TerrainCoord tile = character.Tile;
-				TerrainCoord one = new TerrainCoord(1, 1);
-				if (!tile.IsWithinBounds(building.GetMinTile() - one, building.GetMaxTile() + one))
+				if (!MoveAdjacentToTarget.IsNextTo(character, building))
 					return new MoveAdjacentToTarget(MovementType.Walk);
 				return new BuildAnim(building);
 			}

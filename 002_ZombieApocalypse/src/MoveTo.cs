@@ -15,6 +15,11 @@ namespace ZombieApocalypse
 		/// again this many times before the goal gives up.
 		/// </summary>
 		static int MaxRetries = 2;
+		/// <summary>
+		/// How long a walk may go without reaching its next route tile before it looks for a way
+		/// again: something (a new crop or fence, a character) came to stand in the route.
+		/// </summary>
+		static readonly TimeSpan StuckTimeout = TimeSpan.FromSeconds(5);
 
 		enum State
 		{
@@ -30,6 +35,8 @@ namespace ZombieApocalypse
 		public bool Success;
 		State _state = State.Start;
 		int _retries;
+		int _routeLeft;
+		TimeSpan _progressTime;
 
 		public MoveTo()
 		{
@@ -137,6 +144,7 @@ namespace ZombieApocalypse
 							character.DirectControlled = false;
 							character.MoveTo(_movementType, new List<TerrainCoord>(character.AStarRequester.Route));
 							_state = State.Moving;
+							_routeLeft = -1;
 							break;
 						case AStarResult.Fail:
 							// No way there.
@@ -166,6 +174,18 @@ namespace ZombieApocalypse
 						{
 							this.Finished = true;
 						}
+					}
+					else if (character.GetRouteCount() != _routeLeft)
+					{
+						_routeLeft = character.GetRouteCount();
+						_progressTime = Session.Instance.Time;
+					}
+					else if (Session.Instance.Time - _progressTime > StuckTimeout)
+					{
+						if (_retries++ < MaxRetries)
+							Restart(character);
+						else
+							this.Finished = true;
 					}
 					break;
 			}
