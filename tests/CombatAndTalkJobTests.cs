@@ -331,7 +331,9 @@ namespace ZombieApocalypse.Tests
 			Assert.False(this.Get(() => hud.Cursor.IsMainActionDisabled()));
 			this.Hold(1, InputFunction.MainAction);
 			Assert.Equal(Reaction.StruggleFree, this.Get(() => leader.Reaction));
-			Assert.True(this._game.RunUntil(() => !leader.IsBeingBitten() && leader.Reaction == Reaction.None, 120), "still bitten: " + this.Describe(leader));
+			Assert.True(this._game.RunUntil(() => leader.InteractionCharacter == null, 120), "still held: " + this.Describe(leader));
+			// The struggle's pose ends with its clip (the zombie, freed as well, may bite again).
+			Assert.True(this._game.RunUntil(() => leader.Reaction != Reaction.StruggleFree, 120), "still struggling: " + this.Describe(leader));
 			this.AssertNoError();
 		}
 

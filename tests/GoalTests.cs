@@ -302,7 +302,7 @@ namespace ZombieApocalypse.Tests
 			c.SpeakingEmoticons = new List<SpeechEmoticon>();
 			// Held in a whole-body pose, so the idle animations the goals ask for are refused
 			// (there is no animation content here).
-			SetField(c, "_reaction", Reaction.GetUp);
+			SetField(c, "_reaction", Reaction.DamagedRagdoll);
 			return c;
 		}
 

@@ -663,11 +663,6 @@ namespace ZombieApocalypse
 
             AnimationPlayer.TriggerEvents(this, dt);
 
-            // Struggling free of a bite ends with its clip: nothing else outranks the whole-body
-            // reaction, so without this the freed character would hold the pose for good.
-            if (_reaction == Reaction.StruggleFree && AnimFinished)
-                StopAnimation(Reaction.StruggleFree);
-
             if (_movementType != MovementType.None)
             {
                 Terrain terrain = Terrain.Instance;

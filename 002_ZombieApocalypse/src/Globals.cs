@@ -116,10 +116,11 @@ namespace ZombieApocalypse
         Count,
 
         /// <summary>
-        /// Reactions below this one play on the upper body and may be replaced once their animation
-        /// has finished; from Hugged up they take the whole body.
+        /// Reactions below this one may be replaced by any other once their animation has finished
+        /// (a looped one, such as a hug or a bite, never finishes): a hit, a speech, getting up or
+        /// struggling free ends with its clip. From the ragdoll up they hold until the code ends them.
         /// </summary>
-        FirstWholeBodyReaction = Hugged
+        FirstWholeBodyReaction = DamagedRagdoll
     }
 
     public enum Mood
