@@ -325,6 +325,8 @@ namespace ZombieApocalypse.Tests
 			this.Up(InputFunction.Aim);
 			this._game.Frames(2);
 			Assert.Equal(Reaction.Bitten, this.Get(() => leader.Reaction));
+			// The bite's wound raises the hint to bandage it.
+			Assert.True(this._game.RunUntil(() => hud.HintManager.CurrentHint == Hint.NeedBandages, 120), "hint " + this.Get(() => hud.HintManager.CurrentHint + " injuries " + leader.Injuries.Count));
 
 			// The main action is to escape, and it frees the character.
 			Assert.Equal(CursorAction.Escape, this.Get(() => hud.Cursor.GetMainAction()));
