@@ -16,10 +16,10 @@ namespace ZombieApocalypse
 {
 	public abstract class Building : Prop
 	{
-		public static int UNIQUEID_FelipesMansion				= StringUtil.JenkinsHash("UNIQUEID_FelipesMansion");
-		public static int UNIQUEID_ElectricalStore				= StringUtil.JenkinsHash("UNIQUEID_ElectricalStore");
-		public static int UNIQUEID_GardeningStore				= StringUtil.JenkinsHash("UNIQUEID_GardeningStore");
-		public static int UNIQUEID_BuckeyeClueHouse				= StringUtil.JenkinsHash("UNIQUEID_BuckeyeClueHouse");
+		public static int UNIQUEID_FelipesMansion				= "UNIQUEID_FelipesMansion".JenkinsHash();
+		public static int UNIQUEID_ElectricalStore				= "UNIQUEID_ElectricalStore".JenkinsHash();
+		public static int UNIQUEID_GardeningStore				= "UNIQUEID_GardeningStore".JenkinsHash();
+		public static int UNIQUEID_BuckeyeClueHouse				= "UNIQUEID_BuckeyeClueHouse".JenkinsHash();
 		
 		/// <summary>
 		/// Every model is null until LoadBuildingContent runs. Buildings must not be drawn before
@@ -657,7 +657,7 @@ namespace ZombieApocalypse
 			InhabitantSlotDef.CreateInternal()
 		};
 
-		private static int TextBarracksLabel = StringUtil.JenkinsHash("BUILDING_Barracks");
+		private static int TextBarracksLabel = "BUILDING_Barracks".JenkinsHash();
 	}
 
 	public class Barn : Building
@@ -765,7 +765,7 @@ namespace ZombieApocalypse
 			InhabitantSlotDef.CreateInternal()
 		};
 
-		private static int TextBarnLabel = StringUtil.JenkinsHash("BUILDING_Barn");
+		private static int TextBarnLabel = "BUILDING_Barn".JenkinsHash();
 	}
 
 	public class Bunker : Building
@@ -903,7 +903,7 @@ namespace ZombieApocalypse
 			InhabitantSlotDef.CreateInternal()
 		};
 
-		public static int BUILDING_Bunker = StringUtil.JenkinsHash("BUILDING_Bunker");
+		public static int BUILDING_Bunker = "BUILDING_Bunker".JenkinsHash();
 	}
 
 	public class Church : Building
@@ -1011,6 +1011,6 @@ namespace ZombieApocalypse
 			InhabitantSlotDef.CreateInternal()
 		};
 
-		private static int TextChurchLabel = StringUtil.JenkinsHash("BUILDING_Church");
+		private static int TextChurchLabel = "BUILDING_Church".JenkinsHash();
 	}
 }

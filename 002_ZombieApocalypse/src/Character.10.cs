@@ -83,12 +83,12 @@ namespace ZombieApocalypse {
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_ChrisKane")) {
+				else if (_uniqueID == "UNIQUEID_ChrisKane".JenkinsHash()) {
 					Appearance.FaceMorphs[5] = new FaceMorph(FaceMorphType.MouthSmile, 0.5f);
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_WyattIngalls")) {
+				else if (_uniqueID == "UNIQUEID_WyattIngalls".JenkinsHash()) {
 					anim = Animation.Pose_ArmsFolded;
 				}
 				else if (_uniqueID == UNIQUEID_FelipeEspinosa) {
@@ -97,23 +97,23 @@ namespace ZombieApocalypse {
 					anim = Animation.Pose_SniperRifle;
 					_equipedItem = new SniperRifle();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_MikeDoolin")) {
+				else if (_uniqueID == "UNIQUEID_MikeDoolin".JenkinsHash()) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 1f);
 					Appearance.FaceMorphs[5] = new FaceMorph(FaceMorphType.MouthSneer, 0.5f);
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_RachaelScull")) {
+				else if (_uniqueID == "UNIQUEID_RachaelScull".JenkinsHash()) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 0.5f);
 					anim = Animation.Pose_AssaultRifle;
 					_equipedItem = new AssaultRifle();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_BudAnderson")) {
+				else if (_uniqueID == "UNIQUEID_BudAnderson".JenkinsHash()) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 1f);
 					anim = Animation.WalkForward;
 					// Starts the walk animation part-way in rather than at its first frame.
 					animTimeOffset = 11;
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_IdaMarchbanks")) {
+				else if (_uniqueID == "UNIQUEID_IdaMarchbanks".JenkinsHash()) {
 					anim = Animation.Pose_SniperRifle;
 					_equipedItem = new SniperRifle();
 				}
@@ -121,7 +121,7 @@ namespace ZombieApocalypse {
 					anim = Animation.Pose_Shotgun;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_TobyReed")) {
+				else if (_uniqueID == "UNIQUEID_TobyReed".JenkinsHash()) {
 					anim = Animation.Pose_Pistol;
 					_equipedItem = new Pistol();
 				}
@@ -132,79 +132,79 @@ namespace ZombieApocalypse {
 					variation = AnimationVariation.Pistol;
 					_equipedItem = new Pistol();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_JaneLeroy")) {
+				else if (_uniqueID == "UNIQUEID_JaneLeroy".JenkinsHash()) {
 					anim = Animation.Pose_Shotgun;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_DorcasLongabaugh")) {
+				else if (_uniqueID == "UNIQUEID_DorcasLongabaugh".JenkinsHash()) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 1f);
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_JosephineJackson")) {
+				else if (_uniqueID == "UNIQUEID_JosephineJackson".JenkinsHash()) {
 					anim = Animation.Pose_Pistol;
 					_equipedItem = new Pistol();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_FelipeHutchinson")) {
+				else if (_uniqueID == "UNIQUEID_FelipeHutchinson".JenkinsHash()) {
 					anim = Animation.Pose_Shotgun;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_CamilaAird")) {
+				else if (_uniqueID == "UNIQUEID_CamilaAird".JenkinsHash()) {
 					anim = Animation.Pose_AssaultRifle;
 					_equipedItem = new AssaultRifle();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_JohnnyCasey")) {
+				else if (_uniqueID == "UNIQUEID_JohnnyCasey".JenkinsHash()) {
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_AmeliaMurphy")) {
+				else if (_uniqueID == "UNIQUEID_AmeliaMurphy".JenkinsHash()) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 1f);
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_JackVermillion")) {
+				else if (_uniqueID == "UNIQUEID_JackVermillion".JenkinsHash()) {
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_MaudGilbert")) {
+				else if (_uniqueID == "UNIQUEID_MaudGilbert".JenkinsHash()) {
 					anim = Animation.Pose_SniperRifle;
 					_equipedItem = new SniperRifle();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_SarahSlaughter")) {
+				else if (_uniqueID == "UNIQUEID_SarahSlaughter".JenkinsHash()) {
 					Appearance.FaceMorphs[5] = new FaceMorph(FaceMorphType.MouthSmile, 0.75f);
 					anim = Animation.Pose_Shotgun2;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_ClayParker")) {
+				else if (_uniqueID == "UNIQUEID_ClayParker".JenkinsHash()) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, Character.MinBlinkTime);
 					Appearance.FaceMorphs[5] = new FaceMorph(FaceMorphType.MouthSmile, Character.MinBlinkTime);
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_CharlieCashman")) {
+				else if (_uniqueID == "UNIQUEID_CharlieCashman".JenkinsHash()) {
 					Appearance.FaceMorphs[6] = new FaceMorph(FaceMorphType.EyebrowsAngry, 0.5f);
 					anim = Animation.Pose_AssaultRifle;
 					_equipedItem = new AssaultRifle();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_EmArcine")) {
+				else if (_uniqueID == "UNIQUEID_EmArcine".JenkinsHash()) {
 					_equipedItem = new RPG();
 					anim = Animation.Aim;
 					variation = AnimationVariation.RPG;
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_KateBarlow")) {
+				else if (_uniqueID == "UNIQUEID_KateBarlow".JenkinsHash()) {
 					anim = Animation.Pose_ArmsFolded;
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_CorneliusChacon")) {
+				else if (_uniqueID == "UNIQUEID_CorneliusChacon".JenkinsHash()) {
 					_equipedItem = new AssaultRifle();
 					anim = Animation.Pose_AssaultRifle;
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_ElfegoArcine")) {
+				else if (_uniqueID == "UNIQUEID_ElfegoArcine".JenkinsHash()) {
 					anim = Animation.Pose_Shotgun;
 					_equipedItem = new Shotgun();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_TomCatt")) {
+				else if (_uniqueID == "UNIQUEID_TomCatt".JenkinsHash()) {
 					anim = Animation.Aim;
 					variation = AnimationVariation.Pistol;
 					_equipedItem = new Pistol();
 				}
-				else if (_uniqueID == StringUtil.JenkinsHash("UNIQUEID_ButchBillington")) {
+				else if (_uniqueID == "UNIQUEID_ButchBillington".JenkinsHash()) {
 					anim = Animation.Pose_Pistol;
 					_equipedItem = new Pistol();
 				}

@@ -13,7 +13,7 @@ namespace ZombieApocalypse
         Psycho,
         HunterZombie, // an ambient zombie that has occasionally hunted down a survivor
         HunterLooter, // an ambient looter that has occasionally hunted down a survivor
-        Count,
         Intruders,
+        Count,
     }
 }

@@ -1944,12 +1944,7 @@ namespace ZombieApocalypse
 				string saveMessage = this.ExceptionToHandle.ToString();
 				saveMessage = saveMessage.Replace("&", "");
 				saveMessage = saveMessage.Replace("\n", "%0A");
-				// With no mail client to hand the link to, the start throws: the report is not
-				// sent, and the screen closes all the same.
-				try {
-					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mailto:bugreports@studio.example?subject=Crash%20Report&body=v" + ReleaseVersion + " " + saveMessage) { UseShellExecute = true });
-				} catch (System.ComponentModel.Win32Exception) {
-				}
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mailto:bugreports@studio.example?subject=Crash%20Report&body=v" + ReleaseVersion + " " + saveMessage) { UseShellExecute = true });
 
 				// Looks like the mail client can't deal with an out of memory error, so exiting the game instead
 				if (this.ExceptionToHandle as System.OutOfMemoryException != null) {

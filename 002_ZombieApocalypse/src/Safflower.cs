@@ -9,7 +9,7 @@ namespace ZombieApocalypse
 {
 	public class Safflower : SingleTileProp
 	{
-		private static int PROP_Safflower = StringUtil.JenkinsHash("PROP_Safflower");
+		private static int PROP_Safflower = "PROP_Safflower".JenkinsHash();
 
 		private TimeSpan _plantedTime;
 		private static float MaxPushAngle = 30f;

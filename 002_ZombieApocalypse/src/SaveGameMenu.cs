@@ -37,9 +37,9 @@ namespace ZombieApocalypse
         public static int ThumbnailWidth = 320;
         public static int ThumbnailHeight = 180;
         private static int ThumbnailOffset = 64;
-        public static int HUD_SaveData_Day = StringUtil.JenkinsHash("HUD_SaveData_Day");
-        public static int HUD_SaveData_CommunitySize = StringUtil.JenkinsHash("HUD_SaveData_CommunitySize");
-        public static int HUD_SaveData_QuestsFailed = StringUtil.JenkinsHash("HUD_SaveData_QuestsFailed");
+        public static int HUD_SaveData_Day = "HUD_SaveData_Day".JenkinsHash();
+        public static int HUD_SaveData_CommunitySize = "HUD_SaveData_CommunitySize".JenkinsHash();
+        public static int HUD_SaveData_QuestsFailed = "HUD_SaveData_QuestsFailed".JenkinsHash();
         static StringBuilder _sb = new StringBuilder(50);
 
         Thread MyThread;

@@ -3,8 +3,7 @@ using CoreLib;
 namespace ZombieApocalypse
 {
 	/// <summary>
-	/// Lets a text key be hashed in place: "QUEST_RescueLou".JenkinsHash(). (The gap inventory
-	/// lists this as class StringExtensions_Unknown.)
+	/// Lets a text key be hashed in place: "QUEST_RescueLou".JenkinsHash().
 	/// </summary>
 	public static class StringExtensions
 	{

@@ -1,5 +1,5 @@
 // Stands in for the game's missing world editor output: the data files read outside the content
-// managers, in their plainest working form (content.md §5), with little-endian primitives as the
+// managers, in their plainest working form, with little-endian primitives as the
 // game's CustomBinaryReader reads them.
 using System.IO;
 
@@ -73,7 +73,7 @@ namespace ContentBuilder
 		}
 
 		// Terrain.map (the new-game world) is a Session saved through Session.Reflect with the game's
-		// CustomBinaryWriter (content.md §5.2). It needs the game's own classes, so it is written by a
+		// CustomBinaryWriter. It needs the game's own classes, so it is written by a
 		// step that links the game, after this builder has written FixedTerrain.map.
 	}
 }

@@ -1,6 +1,6 @@
 // Stands in for the XNA content pipeline and the missing shaders: each of the game's 19 effects is
 // written as a MonoGame MGFX (version 10, OpenGL profile) effect with exactly the parameters (and
-// their types), technique and passes that the code looks up (content.md §2), and a plain
+// their types), technique and passes that the code looks up, and a plain
 // flat-colour GLSL shader per pass: positions are transformed as the code's matrices say, and the
 // colour is the pass's texture, tint or a constant.
 using System;

@@ -1,6 +1,6 @@
 // Stands in for the XNA content pipeline and the missing art: every model is a few boxes, one mesh
 // per name the code looks up, with the vertex layout the code reads back and a BasicEffect whose
-// texture is a one-colour texture beside the model (content.md §3). The animation rig's Tag is a
+// texture is a one-colour texture beside the model. The animation rig's Tag is a
 // CoreLib.SkinningData with a 58-bone human skeleton and every clip the code plays, each a single
 // frame of the bind pose.
 using System;
@@ -318,7 +318,7 @@ namespace ContentBuilder
 
 		// ---------------------------------------------------------------------------------------
 
-		/// <summary>The animation clip names the game plays (content.md §3.5).</summary>
+		/// <summary>The animation clip names the game plays.</summary>
 		private static readonly string[] ClipNames = (
 			"AdjustTie HandsUp Idle1 Idle1_AssaultRifle Idle1_Hammer Idle1_Molotov Idle1_Pistol Idle1_RPG Idle1_Shotgun Idle1_SniperRifle Idle1_WateringCan Idle1_Zombie InjuryPose Panic Pose_ArmsFolded Pose_AssaultRifle Pose_Pistol Pose_Shotgun Pose_Shotgun2 Pose_SniperRifle Sleep "
 			+ "Aim_AssaultRifle Aim_AssaultRifle_Down Aim_AssaultRifle_Up Aim_Melee Aim_Molotov Aim_Pistol Aim_Pistol_Down Aim_Pistol_Up Aim_RPG Aim_RPG_Down Aim_RPG_Up Aim_Shotgun Aim_Shotgun_Down Aim_Shotgun_Up Aim_SniperRifle Aim_SniperRifle_Down Aim_SniperRifle_Up Block_Melee "

@@ -1,5 +1,5 @@
 // Stands in for the XNA content pipeline and the missing story data: the smallest Story the game
-// runs with (content.md §6) and translation tables that map each text key to its own name.
+// runs with and translation tables that map each text key to its own name.
 // Written from CoreLib's own types, the way MonoGame's ReflectiveReader reads them.
 using System;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stands in for the XNA content pipeline and the missing art: every texture is one colour, at the
-// size the code's source rectangles assume (content.md §3.8), Color format, one mip level.
+// size the code's source rectangles assume, Color format, one mip level.
 using System;
 using System.Collections.Generic;
 using CoreLib;

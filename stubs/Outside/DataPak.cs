@@ -1,3 +1,4 @@
+// Stand-in for EasyPak (see PakContentManager.cs): the shared names of the pak content.
 namespace EasyPak
 {
 	/// <summary>

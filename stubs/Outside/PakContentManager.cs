@@ -1,3 +1,5 @@
+// Stand-in for EasyPak, the pak-file content library the game loads its content through, which
+// can't be had: a ContentManager that reads each asset's .xnb from one zip archive.
 using System;
 using System.Collections.Generic;
 using System.IO;
