@@ -195,13 +195,9 @@ namespace ZombieApocalypse.Tests
 		[Fact]
 		public void J29_RolesAreAssignedByTheCursorAndCancelledOnTheCharacterPage()
 		{
-			// Guard: a finished watch tower of the community, next to the leader.
+			// Guard: the community's watch tower.
 			Character leader = this.Leader;
-			WatchTower tower = this._game.Get(() => {
-				WatchTower t = WatchTower.Spawn(leader.Tile + new TerrainCoord(4, -4), Prop.OrientationType.Deg0);
-				t.SetCommunity(this.Player);
-				return t;
-			});
+			WatchTower tower = this.Find<WatchTower>();
 			this._game.Run(() => this.Target(tower));
 			Assert.Equal(CursorAction.Guard, this._game.Get(() => this.Hud.Cursor.GetAlternateAction()));
 			this._game.Run(() => this.Hud.ExecuteCursorAction(CursorAction.Guard));

@@ -196,25 +196,14 @@ namespace ZombieApocalypse.Tests
 			this._game.Run(() => c.Community.Members.FindAll(m => m != c).ForEach(m => m.SetRole(Role.None)));
 		}
 
-		/// <summary>Room for a plank (it weighs 25, more than the leader has free).</summary>
-		void GiveBackpack(Character c)
-		{
-			this._game.Run(() => {
-				if (c.Inventory.FindItemOfType(GameObjectType.BackpackBunny) == null) {
-					c.Inventory.Add(c, Item<BackpackBunny>(1));
-				}
-			});
-		}
-
 		[Fact]
 		public void BuildThenDismantleAFenceWithTheToolbox()
 		{
 			this.InGame();
 			Character leader = this.Controlled;
-			// The leader carries no planks, but a backpack with room for one (a plank weighs 25):
-			// the builder fetches the fence's from the house.
+			// The leader carries no planks, but the world's backpack has room for one (a plank
+			// weighs 25): the builder fetches the fence's from the house.
 			this._game.Run(() => leader.Inventory.UseItemOfType(leader, GameObjectType.WoodPlanks, leader.Inventory.CountItemsOfType(GameObjectType.WoodPlanks)));
-			this.GiveBackpack(leader);
 			this.OthersIdle(leader);
 			House1 house = this.Find<House1>();
 			int planks = this._game.Get(() => house.Inventory.CountItemsOfType(GameObjectType.WoodPlanks));
@@ -274,7 +263,6 @@ namespace ZombieApocalypse.Tests
 			this.InGame();
 			Character leader = this.Controlled;
 			this._game.Run(() => leader.SetRole(Role.None));
-			this.GiveBackpack(leader);
 			this.OthersIdle(leader);
 			this.SetCommandMode(false);
 			this.Equip(leader, InputFunction.Weapon_Toolbox, typeof(Toolbox));
@@ -401,6 +389,14 @@ namespace ZombieApocalypse.Tests
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
 			Assert.True(this._game.RunUntil(() => farmer.Inventory.CountItemsOfType(GameObjectType.EarOfCorn) > 0 && farmer.IsLeaderCommandFinished(), 300), "no corn: " + this._game.Get(() => GoalChain(farmer)));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
+
+			// The neighbours' ripe maize is stolen the same way.
+			int corn = this._game.Get(() => farmer.Inventory.CountItemsOfType(GameObjectType.EarOfCorn));
+			Maize theirs = this._game.Get(() => Session.Instance.MaizeManager.AllMaize.Find(m => m.CommunityId != player.Id));
+			this.StandFacing(farmer, theirs.Tile + new TerrainCoord(0, -1), theirs);
+			Assert.Equal(CursorAction.StealCrops, this.Cursor.GetMainAction());
+			this.Click(1);
+			Assert.True(this._game.RunUntil(() => farmer.Inventory.CountItemsOfType(GameObjectType.EarOfCorn) > corn && farmer.IsLeaderCommandFinished(), 300), "nothing stolen: " + this._game.Get(() => GoalChain(farmer)));
 
 			// Farm (AlternateAction at the field): as a farmer, the character tends the field on
 			// its own and plants the corn on free sand.

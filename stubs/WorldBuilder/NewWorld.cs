@@ -25,11 +25,14 @@ namespace WorldBuilder
 		/// Around the middle of the map:
 		/// - the player community: its leader (the controlled character) with a pistol and ammo, a
 		///   toolbox, food, water and a bandage; a farmer with a watering can and seeds; a third
-		///   member with what Molotov cocktails and bandages are made of;
+		///   member with what Molotov cocktails and bandages are made of; each with a backpack,
+		///   the room to carry a plank;
 		/// - its house, holding building materials, a brain scanner, food, bandages and water; a
-		///   well; four maize crops from just planted to ripe; a wire fence with a gate;
+		///   well; four maize crops from just planted to ripe; a wire fence with a gate; a watch
+		///   tower to guard;
 		/// - an unowned crate to search, and an abandoned house with supplies to scavenge or take over;
-		/// - a neighbouring community with a shack, a trader (gold and goods) and an armed member;
+		/// - a neighbouring community with a shack, a trader (gold and goods), an armed member and
+		///   ripe maize;
 		/// - far away (outside the area FixedTerrain.map keeps free of spawns), a zombie spawn point.
 		/// </summary>
 		public static void Build(string path)
@@ -58,19 +61,20 @@ namespace WorldBuilder
 			Character leader = Survivor(player, At(0, 2), Rank.Leader, true);
 			leader.SetFirearms(2);
 			leader.SetConstruction(1);
-			// About 18 kg: under the 20 kg that even the weakest character carries unencumbered.
+			// About 18 kg: under the 20 kg that even the weakest character carries unencumbered. A
+			// plank weighs 25: each member's backpack makes the room to fetch one.
 			Give(leader, Item<Pistol>(1), Item<PistolAmmo>(24), Item<Toolbox>(1), Item<CannedFood>(2),
-				Item<WaterBottle>(1), Item<Bandages>(1));
+				Item<WaterBottle>(1), Item<Bandages>(1), Item<BackpackMedium>(1));
 			session.ControlledCharacter = leader;
 
 			Character farmer = Survivor(player, At(3, 4), Rank.None, true);
 			farmer.SetFarming(2);
 			farmer.SetRole(Role.Farmer);
-			Give(farmer, Item<WateringCan>(1), Item<SafflowerSeeds>(4), Item<Crisps>(2));
+			Give(farmer, Item<WateringCan>(1), Item<SafflowerSeeds>(4), Item<Crisps>(2), Item<BackpackMedium>(1));
 
 			Character medic = Survivor(player, At(-3, 4), Rank.None, true);
 			medic.SetMedicine(2);
-			Give(medic, Item<Vodka>(1), Item<Rag>(2), Item<Matches>(1), Item<WaterBottle>(1));
+			Give(medic, Item<Vodka>(1), Item<Rag>(2), Item<Matches>(1), Item<WaterBottle>(1), Item<BackpackMedium>(1));
 
 			House1 house = House1.Spawn(At(12, 0), Prop.OrientationType.Deg0);
 			house.SetCommunity(player);
@@ -99,6 +103,9 @@ namespace WorldBuilder
 			FenceGate gate = FenceGate.Spawn(At(-13, 12), Prop.OrientationType.Deg90);
 			gate.SetCommunity(player);
 
+			WatchTower tower = WatchTower.Spawn(At(4, -10), Prop.OrientationType.Deg0);
+			tower.SetCommunity(player);
+
 			// Things nobody owns
 			Crate crate = Place(new Crate(), At(-6, -12));
 			Store(crate, Item<Bandages>(2), Item<PistolAmmo>(12), Item<DetectiveNovel>(1));
@@ -118,6 +125,12 @@ namespace WorldBuilder
 			Character guard = Survivor(neighbours, At(33, -8), Rank.None, false);
 			guard.SetFirearms(2);
 			Give(guard, Item<Shotgun>(1), Item<ShotgunShell>(12));
+
+			// Their ripe maize, which the player's people can steal.
+			for (int i = 0; i < 3; ++i)
+			{
+				Maize.Spawn(At(24 + i, -4), Maize.MaxStage, neighbours);
+			}
 
 			// Zombies come from a spawn point, as in the rest of the game.
 			PlaceOnTile(new AmbientZombieSpawnPoint(), At(150, 150));
