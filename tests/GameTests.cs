@@ -127,20 +127,28 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void SoundVolumesStepDownAndUpWithLeftAndRight()
+		public void SoundVolumesStepDownAndUpWithLeftAndRightAndAreSaved()
 		{
 			this.ReachTitleMenu();
 			GameImpl game = this._game.Game;
 			int volume = this._game.Get(() => game.SoundFXVolume);
 			this.OpenSettingsPage("MENU_SoundSettings", "SoundSettings");
 			this._game.Select("MENU_SoundFXVolume");
-
 			this._game.Press(InputFunction.Menu_Left);
 			Assert.Equal(volume - 1, this._game.Get(() => game.SoundFXVolume));
+			// A page left unchanged after it keeps the save pending.
+			this.BackTo("SettingsMenu");
+			this._game.Choose("MENU_Language");
+			this._game.WaitForMenu("LanguageSettings");
+			this.BackTo("SettingsMenu", "TitleMenu");
+			Assert.Equal(volume - 1, this.SavedSettings().SoundFXVolume);
+
+			this.OpenSettingsPage("MENU_SoundSettings", "SoundSettings");
+			this._game.Select("MENU_SoundFXVolume");
 			this._game.Press(InputFunction.Menu_Right);
 			Assert.Equal(volume, this._game.Get(() => game.SoundFXVolume));
-
 			this.BackTo("SettingsMenu", "TitleMenu");
+			Assert.Equal(volume, this.SavedSettings().SoundFXVolume);
 			this.AssertNoError();
 		}
 
@@ -288,7 +296,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void CheatsStartAGameWhoseCheatMenuMakesTheLeaderInvincible()
+		public void CheatsStartAGameWhoseCheatMenuMakesTheLeaderInvincibleAndGivesItems()
 		{
 			this.ReachTitleMenu();
 			int progress = this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.L33T].Progress);
@@ -301,19 +309,40 @@ namespace ZombieApocalypse.Tests
 				CheatMenu menu = this._game.Get(() => session.CheatMenu);
 				Assert.NotNull(menu);
 
-				string invincible = this._game.Get(() => GameImpl.Translate("CHEAT_Invincible"));
-				Func<string> selected = () => this._game.Get(() => (menu.Selected as CheatButton)?._caption);
-				for (int i = 0; i < 10 && selected() != invincible; i++) {
-					this._game.Press(InputFunction.Menu_Down);
-				}
-				Assert.Equal(invincible, selected());
-				this._game.Press(InputFunction.Menu_MainAction);
+				// Chooses the button with the text key's caption on the menu shown (the deepest child).
+				Action<string> choose = key => {
+					string caption = this._game.Get(() => GameImpl.Translate(key));
+					Func<string> selected = () => this._game.Get(() => {
+						CheatMenu m = session.CheatMenu;
+						while (m.ChildMenu != null)
+							m = m.ChildMenu;
+						return (m.Selected as CheatButton)?._caption;
+					});
+					for (int i = 0; i < 10 && selected() != caption; i++) {
+						this._game.Press(InputFunction.Menu_Down);
+					}
+					Assert.Equal(caption, selected());
+					this._game.Press(InputFunction.Menu_MainAction);
+				};
+				choose("CHEAT_Invincible");
 				Assert.True(this._game.Get(() => leader.God));
 				Assert.True(this._game.Get(() => session.Cheated));
 
 				// The same key closes the menu.
 				this._game.Press(InputFunction.CheatMenu);
 				Assert.Null(this._game.Get(() => session.CheatMenu));
+
+				// A stack spawned onto the leader's page is given whole, at once, closing the menu.
+				int bandages = this._game.Get(() => leader.Inventory.CountItemsOfType(GameObjectType.Bandages));
+				this._game.Press(InputFunction.CheatMenu);
+				choose("CHEAT_SpawnEquipment");
+				choose("CHEAT_Medical");
+				choose("EQUIPMENT_Bandages");
+				Assert.Null(this._game.Get(() => session.CheatMenu));
+				Assert.True(this._game.Get(() => leader.Inventory.CountItemsOfType(GameObjectType.Bandages)) > bandages + 1);
+				// The page stays open on them; its key closes it.
+				this._game.Press(InputFunction.Inventory);
+				Assert.True(this._game.RunUntil(() => !session.Hud.InfoScreen.Active, 120));
 				this.AssertNoError();
 			} finally {
 				this._game.ToTitleMenu();

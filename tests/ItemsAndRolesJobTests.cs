@@ -134,7 +134,7 @@ namespace ZombieApocalypse.Tests
 			Assert.True(this.Until(() => !this.Hud.InfoScreen.Active, 120));
 		}
 
-		static IEnumerable<Widget> All(Widget w)
+		internal static IEnumerable<Widget> All(Widget w)
 		{
 			yield return w;
 			WidgetContainer c = w as WidgetContainer;

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -454,6 +455,19 @@ namespace ZombieApocalypse.Tests
 			InfoFile file = this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile());
 			Assert.IsType<CommunityPage>(this._game.Get(() => file.GetCurrentPage()));
 			this._game.RunUntil(() => hud.InfoScreen.ActiveAndFullyTransitionedIn, 60);
+			// A click on a member's name opens the member's file. The pointer is moved through the
+			// X server, as a player moves it (the screen, fully in, gives the mouse back first).
+			this._game.Frames(2);
+			CharacterWidget member = this._game.Get(() => ItemsAndRolesJobTests.All(file.GetCurrentPage()).OfType<CharacterWidget>().First());
+			this._game.Run(() => {
+				Point p = GameImpl.Instance.GetScreenRect().Location + GameImpl.Instance.Window.ClientBounds.Location + member.GlobalCentre.ToPoint();
+				Xdotool("mousemove " + p.X + " " + p.Y);
+			});
+			this._game.Frames(2);
+			this.Click(1);
+			this.AssertNoError();
+			Assert.NotSame(file, this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile()));
+			Assert.Same(member.Character, this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile().CurrentObject));
 			this._game.Press(InputFunction.Community);
 			Assert.True(this._game.RunUntil(() => !hud.InfoScreen.Active, 120));
 

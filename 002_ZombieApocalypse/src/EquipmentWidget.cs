@@ -136,9 +136,10 @@ namespace ZombieApocalypse
 		}
 
 		/// <summary>
-		/// Starts moving the item to another holder. A single item moves at once and true is
-		/// returned; for a stack the amount dialog opens (its OK moves them), and false is
-		/// returned, as it is when nothing of it fits.
+		/// Starts moving the item to another holder. A single item, or one nobody holds yet (made
+		/// by the cheat menu, its amount set), moves at once and true is returned; for a held
+		/// stack the amount dialog opens (its OK moves them), and false is returned, as it is when
+		/// nothing of it fits.
 		/// </summary>
 		public bool TransferTo(BasicModelObject to, EquipmentContainerWidget toWidget)
 		{
@@ -151,11 +152,11 @@ namespace ZombieApocalypse
 				}
 				return false;
 			}
-			if (max > 1) {
+			if (max > 1 && this.Carrier != null) {
 				Hud.Instance.InfoScreen.PushDialog(new EquipmentTransferAmountWidget(this, to, toWidget, 1, max, null));
 				return false;
 			}
-			this.OnTransferTo(to, toWidget, 1);
+			this.OnTransferTo(to, toWidget, max);
 			return true;
 		}
 

@@ -133,13 +133,13 @@ namespace ZombieApocalypse
 		}
 
 		/// <summary>
-		/// A drag or scroll in progress when the page is left is dropped.
+		/// A scroll in progress when the page is left is dropped, and a dragged widget is no
+		/// longer drawn as dragged; the release (which may click it, leaving the page) clears it.
 		/// </summary>
 		public virtual void Deactivate()
 		{
 			if (this.Dragging != null) {
 				this.Dragging.IsBeingDragged = false;
-				this.Dragging = null;
 			}
 			this.Scrolling = null;
 			this.ScrollingUsingScrollBar = false;

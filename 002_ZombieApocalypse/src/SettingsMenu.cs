@@ -177,25 +177,25 @@ namespace ZombieApocalypse {
         }
 
         /// <summary>
-        /// Only the four settings sub-menus report SaveRequired. The flag takes the value of
-        /// whichever one just closed. Credits, update notes and contact details leave it unchanged.
+        /// Only the four settings sub-menus report SaveRequired. A change on any of them keeps the
+        /// save pending. Credits, update notes and contact details leave it unchanged.
         /// </summary>
         protected override void OnChildMenuFinished() {
             var soundSettings = ChildMenu as SoundSettings;
             if (soundSettings != null) {
-                SaveRequired = soundSettings.SaveRequired;
+                SaveRequired |= soundSettings.SaveRequired;
             }
             var graphicSettings = ChildMenu as GraphicsSettings;
             if (graphicSettings != null) {
-                SaveRequired = graphicSettings.SaveRequired;
+                SaveRequired |= graphicSettings.SaveRequired;
             }
             var langSettings = ChildMenu as LanguageSettings;
             if (langSettings != null) {
-                SaveRequired = langSettings.SaveRequired;
+                SaveRequired |= langSettings.SaveRequired;
             }
             var controlsSettings = ChildMenu as ControlsSettings;
             if (controlsSettings != null) {
-                SaveRequired = controlsSettings.SaveRequired;
+                SaveRequired |= controlsSettings.SaveRequired;
             }
             base.OnChildMenuFinished();
         }
