@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -207,8 +208,14 @@ namespace ZombieApocalypse.Tests
 			Assert.True(Vector2.Dot(Flat(flown), right) > 0.9f, "flew " + flown + ", camera right " + right);
 			Assert.Equal(leaderAt, this.Get(() => leader.PosXZ));
 
-			// Z and X turn it.
+			// The mouse points, with mouse look bound: moved sideways, it does not turn the camera.
+			this._game.Run(() => this._game.Game.Input.SetInputMappingMouseButton(InputFunction.RotateCamera, MouseButtons.Move));
 			Vector2 forward = this.Get(() => Flat(camera.Camera.Forward));
+			this.MovePointer(() => new Vector2(Session.MainViewport.Width * 0.7f, Session.MainViewport.Height / 2), () => true, "the right");
+			Assert.Equal(forward, this.Get(() => Flat(camera.Camera.Forward)));
+			this._game.Run(() => this._game.Game.Input.SetInputMappingMouseButton(InputFunction.RotateCamera, MouseButtons.None));
+
+			// Z and X turn it.
 			this.Hold(10, InputFunction.CommandMode_RotateCameraRight);
 			Vector2 turned = this.Get(() => Flat(camera.Camera.Forward));
 			Assert.True(Vector2.Dot(forward, turned) < 0.99f, "the camera did not turn: " + forward + " " + turned);
@@ -344,10 +351,7 @@ namespace ZombieApocalypse.Tests
 		{
 			Character leader = this.NewGame();
 			Hud hud = this.Get(() => Hud.Instance);
-			Character trader = this.Get(() => session().CommunityManager.Communities.First(c => c != session().CommunityManager.PlayerCommunity).Members.First(m => m.Trader));
-			TerrainCoord at = this.Get(() => trader.Tile) + new TerrainCoord(0, 3);
-			this.Place(leader, at, this.Get(() => trader.PosXZ));
-			this._game.Frames(2);
+			Character trader = this.FaceTheTrader(leader);
 
 			// Facing the trader, the cursor offers to talk, with the story's opener.
 			Assert.True(trader == this.Get(() => hud.TargetObject), "not facing the trader: " + this.Get(() => hud.TargetObject));
@@ -360,9 +364,54 @@ namespace ZombieApocalypse.Tests
 
 			// The player picks the reply to that answer, and the leader says it.
 			Assert.True(this._game.RunUntil(() => hud.Cursor.GetMainAction() == CursorAction.TalkTo && !hud.Cursor.IsMainActionDisabled() && hud.Cursor.IsSelectedSpeechOptionEnabled() && GameImpl.Translate(hud.Cursor.GetSelectedSpeechOption().Speech.Hash) == "SPEECH_Goodbye", 300), "no reply to choose");
+			// The reply list is drawn beside the leader: its pointer, left of the leader's eyes.
+			this._game.Frames(15);
+			Assert.True(this.Get(() => ReplyListPointerDrawn(leader)), "the reply list is not drawn");
 			this.Hold(1, InputFunction.MainAction);
 			Assert.True(this._game.RunUntil(() => leader.Speaking != null && GameImpl.Translate(leader.Speaking.Hash) == "SPEECH_Goodbye", 300), "the reply was not said: " + this.Get(() => leader.QueuedSpeeches.Count + " goal " + leader.Goal + " sub " + (leader.FindActiveGoal(GoalType.Conversation) as Conversation)?.SubGoal + " trader " + trader.Speaking + " " + (trader.FindActiveGoal(GoalType.Conversation) as Conversation)?.SubGoal + " cursor " + hud.Cursor.GetMainAction() + " " + this.Describe(leader)));
 			this.AssertNoError();
+		}
+
+		[Fact]
+		public void ReloadReloadsNextToSomeoneNotFighting()
+		{
+			Character leader = this.NewGame();
+			this.Hold(1, InputFunction.Weapon_Pistol);
+			Assert.True(this._game.RunUntil(() => leader.EquipedItem is Pistol && ((Gun)leader.EquipedItem).CurrentAmmo > 1, 180), "no loaded pistol: " + this.Describe(leader));
+			Gun pistol = this.Get(() => (Gun)leader.EquipedItem);
+			int loaded = this.Get(() => pistol.CurrentAmmo);
+			this.WaitForHandsFree(leader);
+
+			// A round short, facing the trader (not aiming), the cursor offers no reload; R reloads.
+			this._game.Run(() => pistol.CurrentAmmo = loaded - 1);
+			this.FaceTheTrader(leader);
+			Assert.Equal(CursorAction.None, this.Get(() => Hud.Instance.Cursor.GetAlternateAction()));
+			this.Hold(1, InputFunction.Reload);
+			Assert.True(this._game.RunUntil(() => pistol.CurrentAmmo == loaded, 120), "no reload: " + this.Describe(leader));
+			this.AssertNoError();
+		}
+
+		/// <summary>Stands c three tiles from the other community's trader, facing it; returns the trader.</summary>
+		Character FaceTheTrader(Character c)
+		{
+			Character trader = this.Get(() => session().CommunityManager.Communities.First(o => o != session().CommunityManager.PlayerCommunity).Members.First(m => m.Trader));
+			this.Place(c, this.Get(() => trader.Tile) + new TerrainCoord(0, 3), this.Get(() => trader.PosXZ));
+			this._game.Frames(2);
+			return trader;
+		}
+
+		/// <summary>
+		/// Whether the scene shows the reply bubble's colour (a placeholder of one colour) on its
+		/// pointer, which ends 32 pixels left of c's eyes.
+		/// </summary>
+		static bool ReplyListPointerDrawn(Character c)
+		{
+			Texture2D bubble = (Texture2D)typeof(SpeechBubble).GetField("Speech", Any).GetValue(null);
+			Color[] want = new Color[1], seen = new Color[1];
+			bubble.GetData(0, new Rectangle(0, 0, 1, 1), want, 0, 1);
+			Vector2 at = Session.Instance.GameCamera.Camera.GetScreenPos(c.EyePosition) - new Vector2(32 + GameImpl.Instance.ConvertOldScreenInt(16), 0);
+			GameImpl.Instance.EntireSceneRenderTarget.GetData(0, new Rectangle((int)at.X, (int)at.Y, 1, 1), seen, 0, 1);
+			return want[0] == seen[0];
 		}
 
 		static object UpperBodyState(Character c)

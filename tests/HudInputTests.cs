@@ -98,6 +98,13 @@ namespace ZombieApocalypse.Tests
 			this._game.Press(InputFunction.Inventory);
 			Assert.True(this._game.RunUntil(() => !hud.InfoScreen.Active, 120));
 
+			// Esc (Back, also the pause menu's key) closes it as well, and the game runs on.
+			this._game.Press(InputFunction.Inventory);
+			Assert.True(this._game.RunUntil(() => hud.InfoScreen.ActiveAndFullyTransitionedIn, 120));
+			this._game.Press(InputFunction.Menu_Back);
+			Assert.True(this._game.RunUntil(() => !hud.InfoScreen.Active, 120));
+			Assert.Equal(GameState.RunningSession, this._game.Get(() => this._game.Game.GetState()));
+
 			// Back to the title menu through the pause menu.
 			this._game.ToTitleMenu();
 			this.AssertNoError();

@@ -80,8 +80,9 @@ namespace ZombieApocalypse
 		{
 			this.InputRotate = input.GetAnalogueState(this.FlyCam ? InputFunction.CommandMode_RotateCameraRight : InputFunction.RotateCameraRight)
 				- input.GetAnalogueState(this.FlyCam ? InputFunction.CommandMode_RotateCameraLeft : InputFunction.RotateCameraLeft);
-			if (input.IsMappedToMouseMovement(InputFunction.RotateCamera)) {
-				// Mouse look: the sideways mouse movement in pixels turns the camera.
+			if (!this.FlyCam && input.IsMappedToMouseMovement(InputFunction.RotateCamera)) {
+				// Mouse look (direct control only; in command mode the mouse points): the sideways
+				// mouse movement in pixels turns the camera.
 				float mouseDelta = input.CurrentMouseState.X - input.LastMouseState.X;
 				this.InputRotate += mouseDelta * RotationSensitivityMouse * GameImpl.FramesPerSecondf / RotationSpeed;
 			}

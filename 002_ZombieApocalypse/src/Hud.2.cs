@@ -382,6 +382,12 @@ namespace ZombieApocalypse
 					return true;
 				}
 			}
+			// Where the cursor offers something else, Reload reloads directly.
+			Character controlled = session.ControlledCharacter;
+			if (!flyCam && alternateAction != CursorAction.Reload && controlled != null && this.Cursor.CanReload(controlled) && input.IsJustPressed(InputFunction.Reload)) {
+				controlled.DirectControlledReload();
+				return true;
+			}
 			return false;
 		}
 

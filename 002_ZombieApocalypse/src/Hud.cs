@@ -235,6 +235,10 @@ namespace ZombieApocalypse
 				this.Pip.DrawToScreen(spriteBatch);
 				spriteBatch.End();
 				this.SpeechBubbleManager.DrawPipSpeechBubble(graphicsDevice);
+				// The player's reply choices, pointing at the controlled character.
+				if (this.Cursor.SpeechOptionsBubble != null) {
+					this.Cursor.SpeechOptionsBubble.Draw(graphicsDevice, null);
+				}
 				graphicsDevice.Viewport = mainViewport;
 			}
 

@@ -23,8 +23,9 @@ namespace ZombieApocalypse
 			if (this.WantFinish != WantFinishState.None)
 				return;
 
-			// While a building is placed, Back (the same key) cancels the placement in the cursor.
-			if (!this.Hud.Cursor.IsPlacingBuilding() && input.IsJustPressed(InputFunction.TitleMenu) && this.CheatMenu == null && !this.Hud.InfoScreen.Active)
+			// While a building is placed, an info screen or the cheat menu is open, Back (the same
+			// key) cancels or closes it there: the key is tested last, as testing captures it.
+			if (!this.Hud.Cursor.IsPlacingBuilding() && this.CheatMenu == null && !this.Hud.InfoScreen.Active && input.IsJustPressed(InputFunction.TitleMenu))
 			{
 				this.WantFinish = WantFinishState.PauseMenu;
 				return;
