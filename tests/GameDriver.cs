@@ -289,7 +289,7 @@ namespace ZombieApocalypse.Tests
 
 		/// <summary>
 		/// Chooses the title menu item that starts a game (new, latest save, cheats), skips the
-		/// intro with the main action and waits for the running game.
+		/// intro with the main action and waits for the running game, its quest pop-ups closed.
 		/// </summary>
 		public void Play(string textKey)
 		{
@@ -301,6 +301,35 @@ namespace ZombieApocalypse.Tests
 			}
 			Assert.True(this.RunUntil(() => _program.GetState() == GameState.RunningSession || _program.ExceptionToHandle != null, 600));
 			Assert.True(_program.ExceptionToHandle == null, "the program shows its error screen: " + _program.ExceptionToHandle);
+			// The pop-ups of the quests the story's start discovers are closed (as their close
+			// buttons do), so that they take no key or click meant for the game.
+			Assert.True(this.RunUntil(() => {
+				NotificationManager popups = Hud.Instance.NotificationManager;
+				popups.OnContinueAnyway();
+				return StoryManager.Instance.DiscoveredQuests.Count > 0 && !popups.IsDisplayingNotification() && StoryManager.Instance.DiscoveredQuests.Keys.All(q => !popups.IsNewQuestNotificationInPipeline(q));
+			}, 300), "the new quests' pop-ups stay");
+		}
+
+		/// <summary>
+		/// The controlled character says the line with the text key to listener, as a player picks
+		/// it: once the cursor on listener offers it (frames run until then), the selection is put
+		/// on it, as the speech keys move it, and the HUD carries out TalkTo.
+		/// </summary>
+		public void Say(Character listener, string textKey)
+		{
+			Cursor cursor = this.Get(() => Hud.Instance.Cursor);
+			int option = -1;
+			Assert.True(this.RunUntil(() => {
+				Hud.Instance.TargetObject = listener;
+				cursor.HandleInput(_program.Input);
+				List<SpeechWithCachedPriority> options = (List<SpeechWithCachedPriority>)Field(cursor, typeof(Cursor), "SpeechOptions");
+				option = options.FindIndex(o => o.Enabled && GameImpl.Translate(o.Speech.Hash) == textKey);
+				return option >= 0 && cursor.GetMainAction() == CursorAction.TalkTo;
+			}, 600), textKey + " is not offered: " + this.Get(() => cursor.GetMainAction()));
+			this.Run(() => {
+				typeof(Cursor).GetField("SelectedSpeechOption", Any).SetValue(cursor, option);
+				Hud.Instance.ExecuteCursorAction(CursorAction.TalkTo);
+			});
 		}
 
 		/// <summary>

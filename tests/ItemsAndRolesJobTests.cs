@@ -364,9 +364,16 @@ namespace ZombieApocalypse.Tests
 			Character leader = this.Leader;
 			Character trader = this.World.CharacterManager.Characters.First(c => c.Trader);
 			int traderGold = trader.Inventory.GetGoldAmount();
-			this._game.Run(() => this.Hud.InfoScreen.ActivateTrade(leader, trader));
+			// Talking to the trader, the leader picks the trade line: the trade screen opens.
+			this._game.Say(trader, "HUD_Buy");
+			Assert.True(this.Until(() => this.Hud.InfoScreen.Active, 900), "no trade screen; goals " + Goals(leader));
 			TradePage page = Assert.IsType<TradePage>(this._game.Get(() => this.Hud.InfoScreen.GetCurrentInfoFile().GetCurrentPage()));
 			this._game.Frames(2);
+
+			// Without gold the leader can't buy.
+			EquipmentWidget dear = this._game.Get(() => All(page).OfType<EquipmentWidget>().First(w => w.Carrier == trader));
+			Assert.Equal(CantTransferReason.CantAfford, this._game.Get(() => page.CanBuy(dear)));
+			Assert.False(this._game.Get(() => page.Buy(dear)));
 
 			// The leader's goods the trader will pay for are listed: one the trader can take is sold.
 			EquipmentWidget goods = this._game.Get(() => All(page).OfType<EquipmentWidget>().First(w => w.Carrier == leader && page.CanSell(w) == CantTransferReason.CanTransfer));
@@ -451,8 +458,9 @@ namespace ZombieApocalypse.Tests
 			Assert.False(leader.HasUnbandagedInjury());
 			this.CloseInfoScreen();
 
-			// The leader bandages the farmer, walking over to do it.
-			this._game.Run(() => { Injure(farmer, InfectionType.None); leader.SetLeaderCommand(new MoveToAndInteractGoal(leader, InteractionType.ApplyBandage, 0), farmer); });
+			// With the line that offers it, the leader bandages the farmer, walking over to do it.
+			this._game.Run(() => Injure(farmer, InfectionType.None));
+			this._game.Say(farmer, "HUD_UseAsBandage");
 			Assert.True(this.Until(() => !farmer.HasUnbandagedInjury(), 900), "not bandaged; goals " + Goals(leader));
 
 			// and cures a green infection with a green antigen.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
 using CoreLib;
@@ -270,22 +271,21 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void QuickSaveAndTheQuestAutosaveTakeTurnsOnTheTwoAutosaveSlots()
+		public void TheNewQuestsAutosaveAndQuickSaveTakeTurnsOnTheTwoAutosaveSlots()
 		{
-			Session session = this.Running();
-			int first = this.QuickSave();
+			// A new game discovers two quests: each one's pop-up, once shown, autosaves (unforced),
+			// one slot after the other.
+			DateTime before = DateTime.Now.AddSeconds(-2);
+			int first = this._game.Get(() => this.Program.NextAutosaveSlot);
+			this.StartNewGame();
+			Assert.True(this._game.RunUntil(() => this.Program.NextAutosaveSlot == first && !this.Program.IsAutosaving() && File.Exists(this.SlotFile("autosave" + (1 - first), "info.xml")) && this.SlotInfo("autosave" + (1 - first)).Timestamp >= before, 3000), "no autosaves");
+			Assert.True(this.SlotInfo("autosave" + first).Timestamp >= before);
 			Assert.True(File.Exists(this.SlotFile("autosave" + first, "savegame.sav")));
 			Assert.True(File.Exists(this.SlotFile("autosave" + first, "thumbnail.argb")));
-			Assert.True(File.Exists(this.SlotFile("autosave" + first, "info.xml")));
 
-			// A new-quest pop-up asks for the unforced autosave; it goes to the other slot.
-			DateTime before = this.SlotInfo("autosave" + first).Timestamp;
-			this._game.Run(() => session.AutoSave(false));
-			Assert.True(this._game.Get(() => this.Program.IsAutosaving()));
-			Assert.True(this._game.RunUntil(() => !this.Program.IsAutosaving(), 600));
-			Assert.True(File.Exists(this.SlotFile("autosave" + (1 - first), "info.xml")));
-			Assert.True(this.SlotInfo("autosave" + (1 - first)).Timestamp >= before);
-			Assert.Equal(first, this._game.Get(() => this.Program.NextAutosaveSlot));
+			// F9 then takes the older slot.
+			Assert.Equal(first, this.QuickSave());
+			Assert.True(this.SlotInfo("autosave" + first).Timestamp >= this.SlotInfo("autosave" + (1 - first)).Timestamp);
 			Assert.Equal(GameState.RunningSession, this.State);
 			this.AssertNoError();
 		}
@@ -417,7 +417,11 @@ namespace ZombieApocalypse.Tests
 			// The ending may earn an awardment: put it back afterwards.
 			int principles = this._game.Get(() => Awardments.Instance.AwardmentInfo[(int)Awardment.CompleteTheGame_Principles].Progress);
 			try {
-				this._game.Run(() => StoryManager.TriggerEvent(new Event { Type = EventType.GameComplete }, null, null));
+				// Next to the trader, the leader says hello and picks the reply that ends the story.
+				Character trader = this._game.Get(() => session.CharacterManager.Characters.First(c => c.Trader));
+				this._game.Run(() => session.ControlledCharacter.SetPosition(trader.PosXZ.X + 2f, trader.PosXZ.Y));
+				this._game.Say(trader, "SPEECH_Hello");
+				this._game.Say(trader, "MENU_GameComplete");
 				Assert.True(this.WaitForState(GameState.GameCompleteMenu, 300), "state " + this.State);
 				this._game.WaitForMenu("GameCompleteMenu");
 				Assert.Same(session, this._game.Get(() => Session.Instance));

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -457,13 +458,20 @@ namespace ZombieApocalypse.Tests
 			this._game.Press(InputFunction.Community);
 			Assert.True(this._game.RunUntil(() => !hud.InfoScreen.Active, 120));
 
+			// The new game's two quests are listed; the main action makes the one selected current.
 			this._game.Press(InputFunction.Quests);
-			Assert.IsType<QuestPage>(this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile().GetCurrentPage()));
+			QuestPage quests = Assert.IsType<QuestPage>(this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile().GetCurrentPage()));
+			QuestWidget[] listed = this._game.Get(() => ((WidgetContainer)typeof(QuestPage).GetField("_list", Any).GetValue(quests)).Children.OfType<QuestWidget>().ToArray());
+			Assert.Equal(2, listed.Length);
+			QuestWidget other = listed.First(w => w.Quest != this._game.Get(() => StoryManager.Instance.CurrentQuest));
+			this._game.RunUntil(() => hud.InfoScreen.ActiveAndFullyTransitionedIn, 60);
+			this._game.Run(() => quests.Selected = other);
+			this._game.Press(InputFunction.Menu_MainAction);
+			Assert.Same(other.Quest, this._game.Get(() => StoryManager.Instance.CurrentQuest));
 			this._game.Press(InputFunction.Quests);
 			Assert.True(this._game.RunUntil(() => !hud.InfoScreen.Active, 120));
 
-			// The map (once the story allows orders): a click on it flies the camera there.
-			this._game.Run(() => Session.Instance.FollowerCommandsEnabled = true);
+			// The map (the story's start allows orders): a click on it flies the camera there.
 			this._game.Press(InputFunction.Map);
 			Assert.Equal("MapPage", this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile().GetCurrentPage().GetType().Name));
 			this._game.Frames(10);
