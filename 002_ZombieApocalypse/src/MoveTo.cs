@@ -114,6 +114,22 @@ namespace ZombieApocalypse
 			_state = State.Start;
 		}
 
+		/// <summary>
+		/// Searches again, unless it has done so MaxRetries times: then the goal gives up.
+		/// </summary>
+		void Retry(Character character)
+		{
+			if (_retries < MaxRetries)
+			{
+				_retries++;
+				Restart(character);
+			}
+			else
+			{
+				this.Finished = true;
+			}
+		}
+
 		public override void Update(Character character, Goal parent)
 		{
 			base.Update(character, parent);
@@ -165,14 +181,9 @@ namespace ZombieApocalypse
 							this.Success = true;
 							this.Finished = true;
 						}
-						else if (_retries < MaxRetries)
-						{
-							_retries++;
-							_state = State.Start;
-						}
 						else
 						{
-							this.Finished = true;
+							Retry(character);
 						}
 					}
 					else if (character.GetRouteCount() != _routeLeft)
@@ -182,10 +193,7 @@ namespace ZombieApocalypse
 					}
 					else if (Session.Instance.Time - _progressTime > StuckTimeout)
 					{
-						if (_retries++ < MaxRetries)
-							Restart(character);
-						else
-							this.Finished = true;
+						Retry(character);
 					}
 					break;
 			}
