@@ -334,6 +334,8 @@ namespace ZombieApocalypse.Tests
 			Assert.Equal(Reaction.Bitten, this.Get(() => leader.Reaction));
 			// The bite's wound raises the hint to bandage it.
 			Assert.True(this._game.RunUntil(() => hud.HintManager.CurrentHint == Hint.NeedBandages, 120), "hint " + this.Get(() => hud.HintManager.CurrentHint + " injuries " + leader.Injuries.Count));
+			// and the member-bitten notification, held back until the fight is over.
+			Assert.Contains(Community.HUD_MemberBitten, this.Get(() => ((List<Notification>)typeof(NotificationManager).GetField("_notifications", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud.NotificationManager)).Select(n => n._titleHash).ToList()));
 
 			// The main action is to escape, and it frees the character.
 			Assert.Equal(CursorAction.Escape, this.Get(() => hud.Cursor.GetMainAction()));

@@ -199,6 +199,24 @@ namespace ZombieApocalypse.Tests
 			});
 		}
 
+		/// <summary>
+		/// Moves the pointer to the point of the game's screen (as the HUD reads it). The display
+		/// reads the pointer back shifted by where the window first stood, so the shift seen is
+		/// taken off.
+		/// </summary>
+		public void PointerTo(Func<Vector2> at)
+		{
+			Point offset = Point.Zero;
+			for (int i = 0; i < 2; i++) {
+				offset += this.Get(() => {
+					Point want = _program.GetScreenRect().Location + at().ToPoint();
+					Mouse.SetPosition(want.X - offset.X, want.Y - offset.Y);
+					this.Frames(2);
+					return Mouse.GetState().Position - want;
+				});
+			}
+		}
+
 		/// <summary>Holds the key the program binds to the function for one frame, then lets it go for one.</summary>
 		public void Press(InputFunction function)
 		{

@@ -308,6 +308,13 @@ namespace ZombieApocalypse.Tests
 				this._game.Press(InputFunction.CheatMenu);
 				CheatMenu menu = this._game.Get(() => session.CheatMenu);
 				Assert.NotNull(menu);
+				// The pointer, moved to the menu, leaves the camera looking where it looked.
+				Assert.False(this._game.Get(() => session.GameCamera.FlyCam));
+				FieldInfo yaw = typeof(GameCamera).GetField("_yaw", BindingFlags.NonPublic | BindingFlags.Instance);
+				float looking = this._game.Get(() => (float)yaw.GetValue(session.GameCamera));
+				this._game.Run(() => WorldJobTests.Xdotool("mousemove_relative 120 40"));
+				this._game.Frames(5);
+				Assert.Equal(looking, this._game.Get(() => (float)yaw.GetValue(session.GameCamera)));
 
 				// Chooses the button with the text key's caption on the menu shown (the deepest child).
 				Action<string> choose = key => {

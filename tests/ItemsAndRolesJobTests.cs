@@ -283,7 +283,18 @@ namespace ZombieApocalypse.Tests
 			this.ClickButton(dialog, "HUD_Take");
 			Assert.Equal(1, leader.Inventory.CountItemsOfType(GameObjectType.DetectiveNovel));
 			float weight = leader.Inventory.GetWeight();
-			this._game.Run(() => page.TakeAll());
+			// The take-all icon shows its prompt while the pointer is on it, and a click on it
+			// takes the rest; away from it, the prompt goes.
+			Assert.True(this._game.RunUntil(() => this.Hud.InfoScreen.ActiveAndFullyTransitionedIn, 60));
+			this._game.Frames(2);
+			this._game.PointerTo(() => All(this.Hud.InfoScreen.GetCurrentInfoFile()).OfType<TakeAllButton>().First().GlobalCentre);
+			Assert.Same(this._game.Get(() => this.Hud.ButtonPromptBar.BtnPromptTakeAll), this._game.Get(() => this.Hud.ButtonPromptBar.HoveringIconPrompt));
+			this._game.Run(() => WorldJobTests.Xdotool("mousedown 1"));
+			this._game.Frames(1);
+			this._game.Run(() => WorldJobTests.Xdotool("mouseup 1"));
+			this._game.Frames(2);
+			this._game.PointerTo(() => new Vector2(4f, 4f));
+			Assert.Null(this._game.Get(() => this.Hud.ButtonPromptBar.HoveringIconPrompt));
 			// Everything that fits is taken; what is left would not fit.
 			Assert.True(leader.Inventory.GetWeight() > weight);
 			for (int i = 0; i < crate.Inventory.Count; i++)
@@ -447,11 +458,20 @@ namespace ZombieApocalypse.Tests
 		{
 			Character leader = this.Leader;
 			Character farmer = this.Farmer;
-			this._game.Run(() => { Injure(leader, InfectionType.None); leader.Inventory.Add(leader, Item<Bandages>(2)); });
+			// A hit raises the member-injured notification; bandaging the wound closes it.
+			this._game.Run(() => {
+				float damage = 0.05f;
+				leader.OnDamaged(null, leader, InjuryType.Melee, SkillType.Strength, ref damage, 0f, leader.GetBoundingBoxCentre(), Vector3.Zero, Bone.elbow_L, Vector3.Zero, true, false, false);
+				leader.Inventory.Add(leader, Item<Bandages>(2));
+			});
 			Assert.True(leader.HasUnbandagedInjury());
+			FieldInfo shown = typeof(NotificationManager).GetField("_current", Any);
+			Func<int?> shownTitle = () => ((Notification)shown.GetValue(this.Hud.NotificationManager))?._titleHash;
+			Assert.True(this.Until(() => shownTitle() == Community.HUD_MemberInjured, 900));
 			this.OpenInventory();
 			this.ClickButton(this.OpenItemDialog(leader, GameObjectType.Bandages), "HUD_Use");
 			Assert.False(leader.HasUnbandagedInjury());
+			Assert.True(this.Until(() => shownTitle() != Community.HUD_MemberInjured, 60));
 			this.CloseInfoScreen();
 
 			// With the line that offers it, the leader bandages the farmer, walking over to do it.

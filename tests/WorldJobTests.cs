@@ -54,7 +54,7 @@ namespace ZombieApocalypse.Tests
 		Cursor Cursor { get { return this.Hud.Cursor; } }
 		Character Controlled { get { return this._game.Get(() => Session.Instance.ControlledCharacter); } }
 
-		static void Xdotool(string args)
+		internal static void Xdotool(string args)
 		{
 			using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false })) {
 				p.WaitForExit();
@@ -111,12 +111,7 @@ namespace ZombieApocalypse.Tests
 			this.MouseToCentre();
 			this._game.Run(() => Session.Instance.GameCamera.Teleport(pos));
 			this._game.Frames(3);
-			this._game.Run(() => {
-				Vector2 p = Session.Instance.GameCamera.Camera.GetScreenPos(pos);
-				Rectangle screen = GameImpl.Instance.GetScreenRect();
-				Microsoft.Xna.Framework.Input.Mouse.SetPosition(screen.X + (int)p.X, screen.Y + (int)p.Y);
-			});
-			this._game.Frames(2);
+			this._game.PointerTo(() => Session.Instance.GameCamera.Camera.GetScreenPos(pos));
 		}
 
 		/// <summary>
@@ -259,7 +254,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void RepairTheHouseThenAbandonAndTakeItOverAgain()
+		public void RepairTheWellThenAbandonAndTakeOverTheHouse()
 		{
 			this.InGame();
 			Character leader = this.Controlled;
@@ -268,26 +263,26 @@ namespace ZombieApocalypse.Tests
 			this.SetCommandMode(false);
 			this.Equip(leader, InputFunction.Weapon_Toolbox, typeof(Toolbox));
 			House1 house = this.Find<House1>();
+			Well well = this.Find<Well>();
 			Community player = this._game.Get(() => leader.Community);
 			int planks = this._game.Get(() => house.Inventory.CountItemsOfType(GameObjectType.WoodPlanks) + leader.Inventory.CountItemsOfType(GameObjectType.WoodPlanks));
-			this._game.Run(() => house.TakeDamage(house.GetMaxDamage() * 0.3f, house.GetBoundingBoxCentre(), Vector3.Zero, false));
-			float damage = this._game.Get(() => house.GetDamageFraction());
-			Assert.True(damage > 0f);
+			this._game.Run(() => well.TakeDamage(well.GetMaxDamage() * 0.3f, well.GetBoundingBoxCentre(), Vector3.Zero, false));
+			Assert.True(this._game.Get(() => well.GetDamageFraction()) > 0f);
 
-			// Repair: the leader takes on the role for the house, fetches planks from it and
-			// hammers at it until the damage is gone.
-			TerrainCoord front = this._game.Get(() => new TerrainCoord(house.GetMinTile().X - 1, (house.GetMinTile().Y + house.GetMaxTile().Y) / 2));
-			this.StandFacing(leader, front, house);
+			// Repair: the leader takes on the role for the well, which holds no planks; he fetches
+			// one from the house and hammers at the well until the damage is gone.
+			this.StandFacing(leader, this._game.Get(() => well.Tile + new TerrainCoord(0, -1)), well);
 			Assert.Equal(CursorAction.Repair, this.Cursor.GetAlternateAction());
 			this.Alternate(false);
 			Assert.Equal(Role.Repairing, this._game.Get(() => leader.Role));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
-			Assert.True(this._game.RunUntil(() => house.GetDamageFraction() <= 0f, 600), this._game.Get(() => "damage " + house.GetDamageFraction() + " " + GoalChain(leader) + " at " + leader.Tile.X + "," + leader.Tile.Y + " role " + leader.Role + " wood " + leader.Inventory.GetResourceOfType(ResourceType.Wood) + " anim " + leader.Animation + " " + AnimInfo(leader)));
+			Assert.True(this._game.RunUntil(() => well.GetDamageFraction() <= 0f, 600), this._game.Get(() => "damage " + well.GetDamageFraction() + " " + GoalChain(leader) + " at " + leader.Tile.X + "," + leader.Tile.Y + " role " + leader.Role + " wood " + leader.Inventory.GetResourceOfType(ResourceType.Wood) + " anim " + leader.Animation + " " + AnimInfo(leader)));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
 			// Done, the leader gives up the role; planks were spent.
 			Assert.Equal(Role.None, this._game.Get(() => leader.Role));
 			Assert.True(this._game.Get(() => house.Inventory.CountItemsOfType(GameObjectType.WoodPlanks) + leader.Inventory.CountItemsOfType(GameObjectType.WoodPlanks)) < planks);
 
+			TerrainCoord front = this._game.Get(() => new TerrainCoord(house.GetMinTile().X - 1, (house.GetMinTile().Y + house.GetMaxTile().Y) / 2));
 			// Abandon: held AlternateAction gives the house up.
 			this.StandFacing(leader, front, house);
 			Assert.Equal(CursorAction.Abandon, this.Cursor.GetHoldAlternateAction());
@@ -399,11 +394,11 @@ namespace ZombieApocalypse.Tests
 			this.Click(1);
 			Assert.True(this._game.RunUntil(() => farmer.Inventory.CountItemsOfType(GameObjectType.EarOfCorn) > corn && farmer.IsLeaderCommandFinished(), 300), "nothing stolen: " + this._game.Get(() => GoalChain(farmer)));
 
-			// Farm (AlternateAction at the field): as a farmer, the character tends the field on
-			// its own and plants the corn on free sand.
+			// Farm (AlternateAction with the pointer on a crop in command mode): as a farmer, the
+			// character tends the field on its own and plants the corn on free sand.
 			int crops = this._game.Get(() => Session.Instance.MaizeManager.AllMaize.Count);
-			Maize first = this.Crop(row);
-			this.StandFacing(farmer, first.Tile + new TerrainCoord(0, -1), first);
+			this.PointAt(this._game.Get(() => young.GetBoundingBoxCentre()));
+			Assert.True(this._game.RunUntil(() => Session.Instance.Hud.TargetObject is Maize, 30), "the target is " + this._game.Get(() => Session.Instance.Hud.TargetObject));
 			Assert.Equal(CursorAction.Farm, this.Cursor.GetAlternateAction());
 			this.Alternate(false);
 			Assert.Equal(Role.Farmer, this._game.Get(() => farmer.Role));
@@ -411,6 +406,7 @@ namespace ZombieApocalypse.Tests
 			Assert.True(this._game.RunUntil(() => Session.Instance.MaizeManager.AllMaize.Count > crops, 1500), "nothing planted: " + this._game.Get(() => GoalChain(farmer) + " at " + farmer.Tile.X + "," + farmer.Tile.Y + " corn " + farmer.Inventory.CountItemsOfType(GameObjectType.EarOfCorn) + " can " + can.Water));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
 			this._game.Run(() => farmer.SetRole(Role.None));
+			this.SetCommandMode(false);
 			this.AssertNoError();
 		}
 

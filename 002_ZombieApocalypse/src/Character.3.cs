@@ -608,7 +608,10 @@ namespace ZombieApocalypse
                 // skills.
                 damage = ApplyBloodLoss(damage, hitRadius, hitPos, hitForce);
                 if (Community == Session.Instance.CommunityManager.PlayerCommunity && AliveAndNotZombie)
+                {
                     Hud.Instance.HintManager.OnInjured(this);
+                    Community.OnMemberInjured(this, infection != InfectionType.None);
+                }
             }
             // Bullet absorbed by a vest
             else if (absorbedByVest && source != null && source.DirectControlled && Hud.Instance.LockedTargetObject == this)

@@ -333,6 +333,12 @@ namespace ZombieApocalypse
 			StoryManager.Instance.SetConditionsDirty();
 		}
 
+		/// <summary>A member of the player's community is hurt: bitten when the injury carries an infection.</summary>
+		public void OnMemberInjured(Character c, bool infected)
+		{
+			Notify(c, infected ? HUD_MemberBitten : HUD_MemberInjured);
+		}
+
 		public bool AreAllMembersDead()
 		{
 			foreach (Character c in Members)

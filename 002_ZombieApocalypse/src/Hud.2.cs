@@ -220,7 +220,7 @@ namespace ZombieApocalypse
 			Session session = Session.Instance;
 			Character controlled = session.ControlledCharacter;
 			Vector2 cursorPos = input.CursorPos - new Vector2(Session.MainViewport.X, Session.MainViewport.Y);
-			this.CursorRayCastResult = session.RayCastFromPointOnScreen(cursorPos.X, cursorPos.Y, (int)(RayCastFlags.CharacterBoundingBoxes | RayCastFlags.BuildingBoundingBoxes | RayCastFlags.FenceBoundingBoxes));
+			this.CursorRayCastResult = session.RayCastFromPointOnScreen(cursorPos.X, cursorPos.Y, (int)(RayCastFlags.CharacterBoundingBoxes | RayCastFlags.BuildingBoundingBoxes | RayCastFlags.FenceBoundingBoxes) | (int)RaycastFlags.IgoreAllScenery);
 
 			if (session.GameCamera.FlyCam || controlled == null) {
 				this.WantLockOnTarget = false;

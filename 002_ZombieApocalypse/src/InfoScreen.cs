@@ -159,6 +159,8 @@ namespace ZombieApocalypse
 			if (!this.Active) {
 				return false;
 			}
+			// A hovered icon sets its prompt again below each frame it stays hovered.
+			Hud.Instance.ButtonPromptBar.HoveringIconPrompt = null;
 			WidgetSelectionOwner dialog = this.GetCurrentDialog();
 			if (dialog != null) {
 				dialog.HandleInput(input);

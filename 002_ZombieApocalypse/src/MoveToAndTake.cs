@@ -24,7 +24,8 @@ namespace ZombieApocalypse
 		public MoveToAndTake(Character character, BasicModelObject from, Equipment item, int amount, bool ignoreWeight, MovementType movementType = MovementType.None)
 		{
 			_itemType = item.GetGameObjectType();
-			_amount = amount;
+			// At least one: a repair asks for the capture cost, 0 for a well or a fence.
+			_amount = Math.Max(1, amount);
 			_ignoreWeight = ignoreWeight;
 			if (movementType != MovementType.None)
 				_movementType = movementType;

@@ -43,7 +43,6 @@ namespace ZombieApocalypse
 			if (this.CheatMenu != null)
 			{
 				this.CheatMenu.HandleInput(input);
-				this.GameCamera.HandleMovementInput(input);
 				return;
 			}
 
