@@ -217,6 +217,24 @@ namespace ZombieApocalypse.Tests
 			}
 		}
 
+		public static void Xdotool(string args)
+		{
+			using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false })) {
+				p.WaitForExit();
+			}
+		}
+
+		/// <summary>Presses a mouse button (1 left, 2 middle) for some frames and lets it go.</summary>
+		public void Click(int button, int heldFrames = 1)
+		{
+			this.Run(() => Xdotool("mousedown " + button));
+			this.Frames(heldFrames);
+			this.Run(() => Xdotool("mouseup " + button));
+			this.Frames(1);
+			// Apart from the next click, so that the two don't make a double click.
+			this.Frames(8);
+		}
+
 		/// <summary>Holds the key the program binds to the function for one frame, then lets it go for one.</summary>
 		public void Press(InputFunction function)
 		{

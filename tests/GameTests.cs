@@ -312,7 +312,7 @@ namespace ZombieApocalypse.Tests
 				Assert.False(this._game.Get(() => session.GameCamera.FlyCam));
 				FieldInfo yaw = typeof(GameCamera).GetField("_yaw", BindingFlags.NonPublic | BindingFlags.Instance);
 				float looking = this._game.Get(() => (float)yaw.GetValue(session.GameCamera));
-				this._game.Run(() => WorldJobTests.Xdotool("mousemove_relative 120 40"));
+				this._game.Run(() => GameDriver.Xdotool("mousemove_relative 120 40"));
 				this._game.Frames(5);
 				Assert.Equal(looking, this._game.Get(() => (float)yaw.GetValue(session.GameCamera)));
 

@@ -289,10 +289,7 @@ namespace ZombieApocalypse.Tests
 			this._game.Frames(2);
 			this._game.PointerTo(() => All(this.Hud.InfoScreen.GetCurrentInfoFile()).OfType<TakeAllButton>().First().GlobalCentre);
 			Assert.Same(this._game.Get(() => this.Hud.ButtonPromptBar.BtnPromptTakeAll), this._game.Get(() => this.Hud.ButtonPromptBar.HoveringIconPrompt));
-			this._game.Run(() => WorldJobTests.Xdotool("mousedown 1"));
-			this._game.Frames(1);
-			this._game.Run(() => WorldJobTests.Xdotool("mouseup 1"));
-			this._game.Frames(2);
+			this._game.Click(1);
 			this._game.PointerTo(() => new Vector2(4f, 4f));
 			Assert.Null(this._game.Get(() => this.Hud.ButtonPromptBar.HoveringIconPrompt));
 			// Everything that fits is taken; what is left would not fit.

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
@@ -53,24 +52,6 @@ namespace ZombieApocalypse.Tests
 		Hud Hud { get { return this._game.Get(() => Session.Instance.Hud); } }
 		Cursor Cursor { get { return this.Hud.Cursor; } }
 		Character Controlled { get { return this._game.Get(() => Session.Instance.ControlledCharacter); } }
-
-		internal static void Xdotool(string args)
-		{
-			using (Process p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false })) {
-				p.WaitForExit();
-			}
-		}
-
-		/// <summary>Presses a mouse button (1 left, 2 middle) for some frames and lets it go.</summary>
-		void Click(int button, int heldFrames = 1)
-		{
-			this._game.Run(() => Xdotool("mousedown " + button));
-			this._game.Frames(heldFrames);
-			this._game.Run(() => Xdotool("mouseup " + button));
-			this._game.Frames(1);
-			// Apart from the next click, so that the two don't make a double click.
-			this._game.Frames(8);
-		}
 
 		/// <summary>
 		/// The cursor's alternate action (or, held, its hold action), carried out by the HUD's
@@ -209,7 +190,7 @@ namespace ZombieApocalypse.Tests
 			Assert.Equal(CursorAction.Build, this.Cursor.GetMainAction());
 
 			// Build starts placing a ghost in command mode.
-			this.Click(1);
+			this._game.Click(1);
 			Assert.True(this.Cursor.IsPlacingBuilding());
 			Assert.True(this._game.Get(() => Session.Instance.GameCamera.FlyCam));
 			// The first free tile a few steps from the leader (the world's people and things may
@@ -230,7 +211,7 @@ namespace ZombieApocalypse.Tests
 
 			// BuildHere lays out the site; the leader, now a builder, walks there and hammers the
 			// planks in until it stands.
-			this.Click(1);
+			this._game.Click(1);
 			BaseFence fence = this._game.Get(() => Terrain.Instance.GetFence(site.X, site.Y));
 			Assert.NotNull(fence);
 			Assert.NotNull(this._game.Get(() => fence.GetUnderConstructionInfo()));
@@ -312,12 +293,12 @@ namespace ZombieApocalypse.Tests
 			this.StandFacing(leader, before, gate);
 			Assert.Equal(GateState.Closed, this._game.Get(() => gate.GateState));
 			Assert.Equal(CursorAction.Open, this.Cursor.GetMainAction());
-			this.Click(1);
+			this._game.Click(1);
 			Assert.Equal(GateState.Open, this._game.Get(() => gate.GateState));
 
 			this.StandFacing(leader, before, gate);
 			Assert.Equal(CursorAction.Close, this.Cursor.GetMainAction());
-			this.Click(1);
+			this._game.Click(1);
 			Assert.Equal(GateState.Closed, this._game.Get(() => gate.GateState));
 
 			// The community's own shut gate can be locked (AlternateAction), and is then offered
@@ -356,7 +337,7 @@ namespace ZombieApocalypse.Tests
 			Well well = this.Find<Well>();
 			this.StandFacing(farmer, this._game.Get(() => new TerrainCoord(well.Tile.X, well.GetMaxTile().Y + 1)), well);
 			Assert.Equal(CursorAction.FillWateringCan, this.Cursor.GetMainAction());
-			this.Click(1);
+			this._game.Click(1);
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
 			Assert.True(this._game.RunUntil(() => can.Water > 0f && farmer.IsLeaderCommandFinished(), 300), "can not filled: " + this._game.Get(() => GoalChain(farmer)));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
@@ -370,7 +351,7 @@ namespace ZombieApocalypse.Tests
 			float stage = this._game.Get(() => young.GrowthStage);
 			this.StandFacing(farmer, young.Tile + new TerrainCoord(0, -1), young);
 			Assert.Equal(CursorAction.WaterCrops, this.Cursor.GetMainAction());
-			this.Click(1);
+			this._game.Click(1);
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
 			Assert.True(this._game.RunUntil(() => young.Moisture > moisture && farmer.IsLeaderCommandFinished(), 300), "not watered: " + this._game.Get(() => GoalChain(farmer)));
 			Assert.True(this._game.Get(() => can.Water) < water);
@@ -381,7 +362,7 @@ namespace ZombieApocalypse.Tests
 			Maize ripe = this.Crop(row + new TerrainCoord(3, 0));
 			this.StandFacing(farmer, ripe.Tile + new TerrainCoord(0, -1), ripe);
 			Assert.Equal(CursorAction.Harvest, this.Cursor.GetMainAction());
-			this.Click(1);
+			this._game.Click(1);
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.FastForwardx4);
 			Assert.True(this._game.RunUntil(() => farmer.Inventory.CountItemsOfType(GameObjectType.EarOfCorn) > 0 && farmer.IsLeaderCommandFinished(), 300), "no corn: " + this._game.Get(() => GoalChain(farmer)));
 			this._game.Run(() => Session.Instance.PlaySpeed = PlaySpeed.Normal);
@@ -391,7 +372,7 @@ namespace ZombieApocalypse.Tests
 			Maize theirs = this._game.Get(() => Session.Instance.MaizeManager.AllMaize.Find(m => m.CommunityId != player.Id));
 			this.StandFacing(farmer, theirs.Tile + new TerrainCoord(0, -1), theirs);
 			Assert.Equal(CursorAction.StealCrops, this.Cursor.GetMainAction());
-			this.Click(1);
+			this._game.Click(1);
 			Assert.True(this._game.RunUntil(() => farmer.Inventory.CountItemsOfType(GameObjectType.EarOfCorn) > corn && farmer.IsLeaderCommandFinished(), 300), "nothing stolen: " + this._game.Get(() => GoalChain(farmer)));
 
 			// Farm (AlternateAction with the pointer on a crop in command mode): as a farmer, the
@@ -427,7 +408,7 @@ namespace ZombieApocalypse.Tests
 			this._game.Run(() => other.SetPosition(Terrain.Instance.GetTileCentrePos(spot + new TerrainCoord(0, 2))));
 			this.StandFacing(leader, spot, other);
 			Assert.Equal(CursorAction.BrainScan, this.Cursor.GetMainAction());
-			this.Click(1);
+			this._game.Click(1);
 			Hud hud = this.Hud;
 			Assert.True(this._game.Get(() => hud.InfoScreen.Active));
 			Assert.IsType<BrainScanPage>(this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile().GetCurrentPage()));
@@ -453,10 +434,10 @@ namespace ZombieApocalypse.Tests
 			CharacterWidget member = this._game.Get(() => ItemsAndRolesJobTests.All(file.GetCurrentPage()).OfType<CharacterWidget>().First());
 			this._game.Run(() => {
 				Point p = GameImpl.Instance.GetScreenRect().Location + GameImpl.Instance.Window.ClientBounds.Location + member.GlobalCentre.ToPoint();
-				Xdotool("mousemove " + p.X + " " + p.Y);
+				GameDriver.Xdotool("mousemove " + p.X + " " + p.Y);
 			});
 			this._game.Frames(2);
-			this.Click(1);
+			this._game.Click(1);
 			this.AssertNoError();
 			Assert.NotSame(file, this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile()));
 			Assert.Same(member.Character, this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile().CurrentObject));
@@ -481,7 +462,7 @@ namespace ZombieApocalypse.Tests
 			Assert.Equal("MapPage", this._game.Get(() => hud.InfoScreen.GetCurrentInfoFile().GetCurrentPage().GetType().Name));
 			this._game.Frames(10);
 			this.MouseToCentre();
-			this.Click(1);
+			this._game.Click(1);
 			Assert.True(this._game.RunUntil(() => !hud.InfoScreen.Active, 120));
 			Assert.True(this._game.Get(() => Session.Instance.GameCamera.FlyCam));
 			this.SetCommandMode(false);
