@@ -391,6 +391,7 @@ namespace ZombieApocalypse.Tests
 			Assert.True(this.RunUntil(() => _program.ExceptionToHandle != null || _program.GetState() == GameState.TitleMenu || _program.GetState() == GameState.RunningSession || _program.GetState() == GameState.PauseMenu, 3000), "state " + this.Get(() => _program.GetState()));
 			Assert.True(_program.ExceptionToHandle == null, "the program shows its error screen: " + _program.ExceptionToHandle);
 			if (this.Get(() => _program.GetState()) == GameState.RunningSession) {
+				this.Run(() => Session.Instance.ForceCloseCheatMenu());
 				this.Press(InputFunction.TitleMenu);
 				this.WaitForMenu("TitleMenu");
 			}

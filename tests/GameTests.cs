@@ -350,6 +350,19 @@ namespace ZombieApocalypse.Tests
 				// The page stays open on them; its key closes it.
 				this._game.Press(InputFunction.Inventory);
 				Assert.True(this._game.RunUntil(() => !session.Hud.InfoScreen.Active, 120));
+
+				// A spawn mode puts the view in fly-cam, where the movement keys carry it along.
+				this._game.Press(InputFunction.CheatMenu);
+				choose("CHEAT_SpawnInfected");
+				choose("HUD_GreenStrain");
+				Assert.True(this._game.Get(() => session.GameCamera.FlyCam));
+				Vector3 focus = this._game.Get(() => session.GameCamera.Focus);
+				for (int i = 0; i < 10; i++) {
+					this._game.Press(InputFunction.MoveRight);
+				}
+				Assert.True(Vector3.Distance(focus, this._game.Get(() => session.GameCamera.Focus)) > 0.5f);
+				this._game.Press(InputFunction.CheatMenu);
+				Assert.False(this._game.Get(() => session.GameCamera.FlyCam));
 				this.AssertNoError();
 			} finally {
 				this._game.ToTitleMenu();

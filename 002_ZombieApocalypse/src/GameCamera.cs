@@ -56,11 +56,13 @@ namespace ZombieApocalypse
 		/// </summary>
 		public void SetFlyCamMode(bool fly, bool instant)
 		{
+			if (fly != this.FlyCam) {
+				this.InputMoveHoriz = 0f;
+				this.InputMoveVert = 0f;
+				this.InputRotate = 0f;
+				this.MoveSlowTimer = 0;
+			}
 			this.FlyCam = fly;
-			this.InputMoveHoriz = 0f;
-			this.InputMoveVert = 0f;
-			this.InputRotate = 0f;
-			this.MoveSlowTimer = 0;
 			this._snap = instant;
 		}
 
