@@ -39,17 +39,17 @@ namespace CoreLib
 
   /// <summary>
   /// Collects keys and values in parallel lists, and fills the dictionary only when both lists
-  /// reach mNumberOfItem. The mKeys[k], mValues[k] pairing needs callbacks to arrive in the order
+  /// reach numberOfItem. The keys[k], values[k] pairing needs callbacks to arrive in the order
   /// the items were written.
   /// </summary>
   public class SharedResourceDictionaryReader<K, T> : ContentTypeReader<SharedResourceDictionary<K, T>>
   {
-    private List<K> mKeys = new List<K>();
-    private List<T> mValues = new List<T>();
-    private int mNumberOfItem = 0;
-
     protected override SharedResourceDictionary<K, T> Read(ContentReader input, SharedResourceDictionary<K, T> existingInstance)
     {
+      // Per-call state, so callbacks of each dictionary see only their own items.
+      var keys = new List<K>();
+      var values = new List<T>();
+      int numberOfItem = 0;
       if (existingInstance == null)
       {
         existingInstance = new SharedResourceDictionary<K, T>();
@@ -62,18 +62,18 @@ namespace CoreLib
         if (default(K) is System.ValueType)
         {
           var key = input.ReadObject<K>();
-          mKeys.Add(key);
+          keys.Add(key);
         }
         else
         {
           input.ReadSharedResource<K>((K item) =>
           {
-            mKeys.Add(item);
-            if (mKeys.Count == mNumberOfItem && mValues.Count == mNumberOfItem)
+            keys.Add(item);
+            if (keys.Count == numberOfItem && values.Count == numberOfItem)
             {
-              for (int k = 0; k < mNumberOfItem; ++k)
+              for (int k = 0; k < numberOfItem; ++k)
               {
-                existingInstance.Add(mKeys[k], mValues[k]);
+                existingInstance.Add(keys[k], values[k]);
               }
             }
           });
@@ -82,25 +82,25 @@ namespace CoreLib
         if (default(T) is System.ValueType)
         {
           var value = input.ReadObject<T>();
-          mValues.Add(value);
+          values.Add(value);
         }
         else
         {
           input.ReadSharedResource<T>((T item) =>
           {
-            mValues.Add(item);
-            if (mKeys.Count == mNumberOfItem && mValues.Count == mNumberOfItem)
+            values.Add(item);
+            if (keys.Count == numberOfItem && values.Count == numberOfItem)
             {
-              for (int k = 0; k < mNumberOfItem; ++k)
+              for (int k = 0; k < numberOfItem; ++k)
               {
-                existingInstance.Add(mKeys[k], mValues[k]);
+                existingInstance.Add(keys[k], values[k]);
               }
             }
           });
         }
         // Counts items read so far. The callbacks compare against this, and they run after this
         // loop has finished.
-        ++mNumberOfItem;
+        ++numberOfItem;
       }
       return existingInstance;
     }
