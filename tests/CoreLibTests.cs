@@ -1,3 +1,4 @@
+using System.Text;
 using CoreLib;
 using Xunit;
 
@@ -14,6 +15,14 @@ namespace ZombieApocalypse.Tests
 		{
 			Assert.Equal(332075994, StringUtil.JenkinsHash("AWARDMENT_DESC_BareKnuckleChamp"));
 			Assert.Equal(1941632797, StringUtil.JenkinsHash("AWARDMENT_DESC_BlowUp10Buildings"));
+		}
+
+		[Fact]
+		public void NumbersBelowOneGetASingleLeadingZero()
+		{
+			Assert.Equal("0", new StringBuilder().AppendWithoutGarbage(0.3f, 0).ToString());
+			Assert.Equal("1", new StringBuilder().AppendWithoutGarbage(0.999, 2).ToString());
+			Assert.Equal("0.05", new StringBuilder().AppendWithoutGarbage(0.05f, 2).ToString());
 		}
 	}
 }

@@ -136,7 +136,7 @@ namespace CoreLib
 
             // A leading '0' is added for values with no integer digits. It is appended before pos
             // is taken, so the fraction digits go after it.
-            if (Math.Abs(originalNumber) < 1)
+            if (dps > 0 && num < Math.Pow(10, dps))
             {
                 stringBuilder.Append('0');
             }
@@ -196,7 +196,7 @@ namespace CoreLib
                 stringBuilder.Append('-');
             }
 
-            if(Math.Abs(originalNumber) < 1)
+            if(dps > 0 && num < Math.Pow(10, dps))
             {
                 stringBuilder.Append('0');
             }
