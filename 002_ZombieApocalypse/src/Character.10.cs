@@ -22,10 +22,13 @@ namespace ZombieApocalypse {
 			Matrix oldWorld = _world, oldModelWorld = _modelWorld;
 			float oldEyeRotVert = _animationPlayer.EyeRotVert, oldEyeRotHoriz = _animationPlayer.EyeRotHoriz;
 			Vector3 oldHeadAngles = _animationPlayer.HeadAngles;
-			// Only face morph slots 5 to 9 have their amounts saved, and only those amounts are
+			// Face morph slots 4 to 9, the slot 5 to 9 amounts and the equipped item are saved and
 			// written back at the end. Any other per-character state changed below is not restored
 			// by this method.
 			for (int i = 5; i <= 9; i++) { oldFaceMorphAmounts[i] = Appearance.FaceMorphs[i].Amount; }
+			FaceMorph[] oldFaceMorphs = new FaceMorph[10];
+			for (int i = 4; i <= 9; i++) { oldFaceMorphs[i] = Appearance.FaceMorphs[i]; }
+			var oldEquipedItem = _equipedItem;
 			
 			// modify the character
 			Fade = doingScreenshot ? 0.001f : 0f;
@@ -347,7 +350,9 @@ namespace ZombieApocalypse {
 			}
 
 			// restore character
+			for(int i = 4; i <= 9; i++) { Appearance.FaceMorphs[i] = oldFaceMorphs[i]; }
 			for(int i = 5; i <= 9; i++) { Appearance.FaceMorphs[i].Amount = oldFaceMorphAmounts[i]; }
+			_equipedItem = oldEquipedItem;
 			_animationPlayer.EyeRotVert = oldEyeRotVert;
 			_animationPlayer.EyeRotHoriz = oldEyeRotHoriz;
 			_animationPlayer.HeadAngles = oldHeadAngles;
