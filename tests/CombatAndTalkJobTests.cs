@@ -267,6 +267,16 @@ namespace ZombieApocalypse.Tests
 			Character leader = this.NewGame();
 			Hud hud = this.Get(() => Hud.Instance);
 			Character zombie = this.ZombieAhead(leader, 5, false);
+			// A vest takes what its protection covers off a bullet's damage to the torso.
+			float damage = 0.15f;
+			this._game.Run(() => {
+				BulletResistantVest vest = new BulletResistantVest();
+				vest.Init();
+				vest.Protection = 0.05f;
+				zombie.Inventory.Add(zombie, vest);
+				zombie.OnDamaged(leader, zombie, InjuryType.Bullet, SkillType.Firearms, ref damage, 0f, zombie.GetBoundingBoxCentre(), Vector3.Zero, Bone.spine2, Vector3.Zero, true, false, false);
+			});
+			Assert.Equal(0.1f, damage, 4);
 
 			// Aim is held all through, as a player keeps it down in a fight: each frame of it is
 			// direct-control input, so the character's minor AI does not take over halfway

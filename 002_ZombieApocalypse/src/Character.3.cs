@@ -351,7 +351,7 @@ namespace ZombieApocalypse
                     // damageRemainder is the damage this vest covers: all that is left if it has
                     // enough protection, otherwise only the part its protection covers.
                     float damageRemainder = protectionNeeded > vest.Protection ? 
-                        (protectionNeeded - vest.Protection) / DamageToVestFactor : damageLeft;
+                        vest.Protection / DamageToVestFactor : damageLeft;
                     vest.Protection = Math.Max(0.0f, vest.Protection - protectionNeeded);
                     if (vest.Protection == 0.0f)
                     {
