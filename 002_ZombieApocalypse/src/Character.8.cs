@@ -462,9 +462,9 @@ namespace ZombieApocalypse
 				}
 				else
 				{
-					// Adds the box's mid-height to the last known position, not to the box
+					// Adds half the box's height to the last known position, not to the box
 					// minimum.
-					return (target.LastKnownPosition + new Vector3(0.0f, (targetCharacterBounds.Max.Y + targetCharacterBounds.Min.Y) * 0.5f, 0.0f));
+					return (target.LastKnownPosition + new Vector3(0.0f, (targetCharacterBounds.Max.Y - targetCharacterBounds.Min.Y) * 0.5f, 0.0f));
 				}
 			}
 		}
