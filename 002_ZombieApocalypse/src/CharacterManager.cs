@@ -274,7 +274,7 @@ namespace ZombieApocalypse
 									BoundingBox gateBox = gate.GetBoundingBox();
 
 									// Bash the gate if it is in the way
-									Vector2 characterDir = terrain.GetTileCentreXZ(character.GetRouteNextNode());
+									Vector2 characterDir = terrain.GetTileCentreXZ(character.GetRouteNextNode()) - character.PosXZ;
 									// The gate is reported only if the line towards the next route
 									// node crosses it, so a gate merely brushed against is left
 									// alone.

@@ -341,18 +341,17 @@ namespace ZombieApocalypse
 		}
 
 		/// <summary>
-		/// Whether the line from start to end crosses the rectangle min..max.
+		/// Whether the line from origin to origin + dir crosses the rectangle min..max.
 		/// </summary>
-		public static bool DoesRayIntersectRect(Vector2 start, Vector2 end, Vector2 min, Vector2 max)
+		public static bool DoesRayIntersectRect(Vector2 origin, Vector2 dir, Vector2 min, Vector2 max)
 		{
-			Vector2 dir = end - start;
 			float tMin = 0f;
 			float tMax = 1f;
 
 			// slab test on each axis
 			for (int axis = 0; axis < 2; ++axis)
 			{
-				float s = (axis == 0) ? start.X : start.Y;
+				float s = (axis == 0) ? origin.X : origin.Y;
 				float d = (axis == 0) ? dir.X : dir.Y;
 				float lo = (axis == 0) ? min.X : min.Y;
 				float hi = (axis == 0) ? max.X : max.Y;
