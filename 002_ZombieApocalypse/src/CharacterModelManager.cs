@@ -743,7 +743,7 @@ namespace ZombieApocalypse
                         if (faceMorphVertices[j].TextureCoordinate !=
                             vertices[j].TextureCoordinate)
                         {
-                            for (int k = 0; k < vertexCount; k++)
+                            for (int k = 0; k < faceMorphVertices.Length; k++)
                             {
                                 if (faceMorphVertices[k].TextureCoordinate ==
                                     vertices[j].TextureCoordinate)
