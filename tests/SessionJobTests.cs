@@ -235,6 +235,14 @@ namespace ZombieApocalypse.Tests
 			int frame = this._game.Get(() => session.Frame);
 			this._game.Frames(20);
 			Assert.Equal(frame, this._game.Get(() => session.Frame));
+			// A sound error raised under the pause menu waits for the title menu; the game stays.
+			GameImpl game = this._game.Game;
+			bool soundError = this._game.Get(() => game.SoundError);
+			this._game.Run(() => game.SoundError = true);
+			this._game.Frames(5);
+			GameState paused = this.State;
+			this._game.Run(() => game.SoundError = soundError);
+			Assert.Equal(GameState.PauseMenu, paused);
 
 			this._game.Choose("MENU_Resume");
 			Assert.True(this.WaitForState(GameState.RunningSession, 300), "state " + this.State);

@@ -707,8 +707,8 @@ namespace ZombieApocalypse
 		{
 			try {
 				// Music only plays while the game controls the media player. An
-				// InvalidOperationException sets MediaPlayerError, and the title and pause menus
-				// then switch to the error screen once.
+				// InvalidOperationException sets MediaPlayerError, and the title menu then
+				// switches to the error screen once.
 				if (MediaPlayer.GameHasControl && this.Songs.Count > 0) {
 					this.CurSongIndex = MathUtil.Rand.Next(SongNames.Length);
 					MediaPlayer.Play(Songs[this.CurSongIndex]);
@@ -1424,9 +1424,9 @@ namespace ZombieApocalypse
 
 					case GameState.TitleMenu:
 					case GameState.PauseMenu:
-					if (this.SoundError && !this.SoundErrorMessageShown) {
+					if (this._state == GameState.TitleMenu && this.SoundError && !this.SoundErrorMessageShown) {
 						this.SetState(GameState.SoundError);
-					} else if (this.MediaPlayerError && !this.MediaPlayerErrorMessageShown) {
+					} else if (this._state == GameState.TitleMenu && this.MediaPlayerError && !this.MediaPlayerErrorMessageShown) {
 						this.SetState(GameState.MediaPlayerError);
 					}
 
