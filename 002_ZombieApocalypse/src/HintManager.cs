@@ -540,7 +540,7 @@ namespace ZombieApocalypse
 				// Because of the else-if chain, Legshot and Headshot are tried only when this
 				// SwitchTargets condition fails. Headshot is tried only when Legshot's condition
 				// also fails.
-				if( IsHintCurrentlyAllowed( Hint.SwitchTargets ) && HasBeenAWhileSinceLastHint() && UsedCount[(int)Hint.SwitchTargets] >= DesiredCount[(int)Hint.SwitchTargets] && questUID != ActiveQuest.QUEST_FindDejadoCarParkKey )
+				if( IsHintCurrentlyAllowed( Hint.SwitchTargets ) && HasBeenAWhileSinceLastHint() && UsedCount[(int)Hint.SwitchTargets] < DesiredCount[(int)Hint.SwitchTargets] && questUID != ActiveQuest.QUEST_FindDejadoCarParkKey )
 				{
 					Character lockedTarget = Hud.Instance.LockedTargetObject as Character;
 					if( lockedTarget != null && GetNumZombiesOnScreen() >= 2 )
