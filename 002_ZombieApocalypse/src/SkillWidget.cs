@@ -138,6 +138,7 @@ namespace ZombieApocalypse
                 ret = new SkillWidget(character, skillType, skillEffects, width);
             }
 
+            ret.Character = character;
             ret.Populate(skillEffects);
 
             return ret;
