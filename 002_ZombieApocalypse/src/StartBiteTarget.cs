@@ -117,6 +117,7 @@ namespace ZombieApocalypse {
         }
 
         public override void OnAnimationFinished(Character character, Goal parent) {
+            character.SetPosition(GetFinalPos(character));
             base.OnAnimationFinished(character, parent);
             character.TryStartAnimation(Animation.Idle1, Animation.CarryEquipment, Reaction.None, null, AnimationVariation.Count);
             // Idle starts without blending from the bite-end pose.
