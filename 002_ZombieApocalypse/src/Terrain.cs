@@ -2012,7 +2012,7 @@ namespace ZombieApocalypse
 			// Does nothing unless an enclose-area object was added or removed since the last run.
 			// The Add/Remove*TileObject methods move LastEnclosedAreasChangedFrame forward
 			// whenever an object that can enclose an area changes.
-			if (LastCalcEnclosedAreasFrame >= LastEnclosedAreasChangedFrame)
+			if (LastCalcEnclosedAreasFrame > LastEnclosedAreasChangedFrame)
 				return;
 			LastCalcEnclosedAreasFrame = Session.Instance.Frame;
 
