@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Xml.Serialization;
 using CoreLib;
 using Microsoft.Xna.Framework;
@@ -390,6 +391,15 @@ namespace ZombieApocalypse.Tests
 			// Sending starts the mail client (none here) and goes back to the title menu.
 			this._game.Press(InputFunction.Menu_MainAction);
 			Assert.Null(this._game.Get(() => game.ExceptionToHandle));
+			this._game.WaitForMenu("TitleMenu");
+
+			// An error in a thread pool's task reaches the screen, and the pool is not left busy.
+			MyThreadPool pool = new MyThreadPool();
+			pool.AddTask(() => throw new InvalidOperationException("a task's error"));
+			Assert.True(SpinWait.SpinUntil(() => !pool.IsBusy(), 5000));
+			pool.Dispose();
+			Assert.NotNull(this._game.Get(() => game.ExceptionToHandle));
+			this._game.Press(InputFunction.Menu_MainAction);
 			this._game.WaitForMenu("TitleMenu");
 		}
 

@@ -46,6 +46,7 @@ namespace ZombieApocalypse
 			{
 				// An exception from a task ends this worker for good. The exception is handed to
 				// the game, and the pool then has one fewer thread.
+				Working = false;
 				GameImpl.Instance.SetExceptionToHandle(e);
 			}
 		}
@@ -126,13 +127,13 @@ namespace ZombieApocalypse
 
 		public bool IsBusy()
 		{
-			for (var i = 0; i < _processors.Length; ++i)
-			{
-				if (_processors[i].Working)
-					return true;
-			}
 			lock (this)
 			{
+				for (var i = 0; i < _processors.Length; ++i)
+				{
+					if (_processors[i].Working)
+						return true;
+				}
 				return (_taskQueue.Count > 0);
 			}
 		}
