@@ -105,7 +105,7 @@ namespace ZombieApocalypse
 	        {
 	            Rectangle? rect2 = null;
                 bool onItsSide = false;
-	            if( input.InputMappings[( int )inputFunction].PadButtons != null )
+	            if( inputFunction != InputFunction.None && input.InputMappings[( int )inputFunction].PadButtons != null )
 	            {
 	                // Only the first mapped pad button picks the icon; a mapping with no buttons
 	                // would throw here, and a button not listed leaves rect2 null so nothing is
