@@ -643,6 +643,8 @@ namespace ZombieApocalypse
 				{
 					_angleConstraintsStrength[i].UpperBoundStrength *= ConstraintUpperBoundWeakenFactor;
 				}
+				_angleConstraintsStrength[i].LowerBoundUseCountThisFrame = 0;
+				_angleConstraintsStrength[i].UpperBoundUseCountThisFrame = 0;
 			}
 			for (int i = 0; i < _distanceConstraintsStrength.Length; ++i)
 			{
@@ -654,6 +656,8 @@ namespace ZombieApocalypse
 				{
 					_distanceConstraintsStrength[i].UpperBoundStrength *= ConstraintUpperBoundWeakenFactor;
 				}
+				_distanceConstraintsStrength[i].LowerBoundUseCountThisFrame = 0;
+				_distanceConstraintsStrength[i].UpperBoundUseCountThisFrame = 0;
 			}
 		}
 
