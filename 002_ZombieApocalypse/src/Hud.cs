@@ -10,7 +10,7 @@ namespace ZombieApocalypse
 	/// The in-game heads-up display. It owns the cursor, the info screen, the minimap, the
 	/// picture-in-picture view, the speech bubbles, hints, notifications and the button prompt
 	/// bar, picks the object the player targets, and draws the targeting, follower and action
-	/// markers in the world. Input is handled in Hud.2.cs.
+	/// markers in the world. Input is handled in Hud.Input.cs.
 	/// </summary>
 	public partial class Hud
 	{

@@ -14,7 +14,7 @@ namespace ZombieApocalypse
 	/// HandleInput while it runs, and Finishes and Unloads it when play ends. WantFinish asks
 	/// GameImpl to leave the running state once the fade out (Transition) has reached 0.
 	/// This file holds the life cycle, saving and loading, and the per-frame update; drawing is
-	/// in Session.2.cs and input and the small helpers in Session.3.cs.
+	/// in Session.ContentAndDraw.cs and input and the small helpers in Session.InputAndCheats.cs.
 	/// </summary>
 	public partial class Session
 	{
