@@ -7,8 +7,8 @@ cd "$(dirname "$0")"
 newest() {
 	find "$@" -type f -not -path '*/bin/*' -not -path '*/obj/*' -printf '%T@\n' | sort -n | tail -1 | cut -d. -f1
 }
-content_newest=$(newest stubs/ContentBuilder 001_CoreLib/src)
-world_newest=$(newest stubs/ContentBuilder stubs/WorldBuilder 001_CoreLib/src 002_ZombieApocalypse/src)
+content_newest=$(newest stubs/ContentBuilder CoreLib/src)
+world_newest=$(newest stubs/ContentBuilder stubs/WorldBuilder CoreLib/src ZombieApocalypse/src)
 for out in "$@"; do
 	stamp="$out/Content/.built"
 	if [ ! -f "$stamp" ] || [ "$(stat -c %Y "$stamp")" -lt "$content_newest" ]; then

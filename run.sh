@@ -3,8 +3,8 @@
 # it runs under a virtual one.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build 002_ZombieApocalypse/ZombieApocalypse.csproj -nologo -v q
-out=002_ZombieApocalypse/bin/Debug/net10.0
+dotnet build ZombieApocalypse/ZombieApocalypse.csproj -nologo -v q
+out=ZombieApocalypse/bin/Debug/net10.0
 ./build-content.sh "$out"
 if [ -z "${DISPLAY:-}" ]; then
 	export ALSOFT_DRIVERS=${ALSOFT_DRIVERS:-null}
