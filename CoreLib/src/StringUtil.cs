@@ -56,8 +56,8 @@ namespace CoreLib
         {
             for (int i = 0; i < rhs.Length; ++i)
             {
-                lolz[0] = rhs[i];
-                stringBuilder.Insert(pos + i, lolz);
+                _charBuffer[0] = rhs[i];
+                stringBuilder.Insert(pos + i, _charBuffer);
             }
             return stringBuilder;
         }
@@ -234,7 +234,7 @@ namespace CoreLib
 
         private static readonly
             char[] _digits = new char[] { '9', '8', '7', '6', '5', '4', '3', '2', '1', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '.', ',' };
-        private static char[] lolz = new char[1];
+        private static char[] _charBuffer = new char[1];
 
         /// <summary>
         /// Reflects over public static fields, which for an enum are its members. The order follows
