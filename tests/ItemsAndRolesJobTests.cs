@@ -193,7 +193,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void J29_RolesAreAssignedByTheCursorAndCancelledOnTheCharacterPage()
+		public void RolesAreAssignedByTheCursorAndCancelledOnTheCharacterPage()
 		{
 			// Guard: the community's watch tower.
 			Character leader = this.Leader;
@@ -249,7 +249,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void J30_TheLeaderEntersAndLeavesTheHouse()
+		public void TheLeaderEntersAndLeavesTheHouse()
 		{
 			Character leader = this.Leader;
 			House1 house = this.Find<House1>();
@@ -268,7 +268,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void J31_TheCrateIsSearchedAndEmptiedAndACorpseSearched()
+		public void TheCrateIsSearchedAndEmptiedAndACorpseSearched()
 		{
 			Character leader = this.Leader;
 			Crate crate = this.Find<Crate>();
@@ -315,7 +315,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void J32_ItemsAreStoredGivenAndSorted()
+		public void ItemsAreStoredGivenAndSorted()
 		{
 			Character leader = this.Leader;
 			Character farmer = this.Farmer;
@@ -363,7 +363,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void J33_TheLeaderSellsToTheTraderAndBuysBack()
+		public void TheLeaderSellsToTheTraderAndBuysBack()
 		{
 			Character leader = this.Leader;
 			Character trader = this.World.CharacterManager.Characters.First(c => c.Trader);
@@ -405,7 +405,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void J34_TheLeaderEatsDrinksAndFillsTheBottleAtTheWell()
+		public void TheLeaderEatsDrinksAndFillsTheBottleAtTheWell()
 		{
 			Character leader = this.Leader;
 			this._game.Run(() => { leader.SetHunger(Character.HungryTime * 2f); leader.SetThirst(Character.ThirstyTime * 2f); });
@@ -451,7 +451,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void J35_BandagesAndAntigensTreatTheLeaderAndOthers()
+		public void BandagesAndAntigensTreatTheLeaderAndOthers()
 		{
 			Character leader = this.Leader;
 			Character farmer = this.Farmer;
@@ -493,7 +493,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void J36_TheMedicMakesAMolotovCocktailAndABandage()
+		public void TheMedicMakesAMolotovCocktailAndABandage()
 		{
 			Character medic = this.Medic;
 			this._game.Run(() => this.Hud.TakeControl(medic));
@@ -516,7 +516,7 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
-		public void J37_AnItemIsDestroyedAfterTheQuestion()
+		public void AnItemIsDestroyedAfterTheQuestion()
 		{
 			Character leader = this.Leader;
 			this._game.Run(() => { if (leader.Inventory.FindItemOfType(GameObjectType.Toolbox) == null) leader.Inventory.Add(leader, Item<Toolbox>(1)); });
