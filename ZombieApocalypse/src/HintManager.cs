@@ -269,7 +269,7 @@ namespace ZombieApocalypse
 			{
 				// While saving, i never exceeds UsedCount.Length, so this reads the live value.
 				// While loading it only supplies a placeholder that Add overwrites.
-				int uc = i < UsedCount.Length ? UsedCount[i] : (int)0;
+				int uc = i < UsedCount.Length ? UsedCount[i] : 0;
 				reflector.Add( ref uc );
 				if( reflector.IsDeserialising )
 				{

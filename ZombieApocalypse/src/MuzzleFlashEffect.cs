@@ -28,7 +28,7 @@ namespace ZombieApocalypse
             effect.Pos = pos;
             // The box is a cube extending 0.2 (the Radius value) each way from pos. For pos
             // (1,2,3) it runs from (0.8,1.8,2.8) to (1.2,2.2,3.2).
-            effect.SetBoundingBox(new BoundingBox((Vector3) (pos - new Vector3(0.2f, 0.2f, 0.2f)), (Vector3) (pos + new Vector3(0.2f, 0.2f, 0.2f))));
+            effect.SetBoundingBox(new BoundingBox(pos - new Vector3(0.2f, 0.2f, 0.2f), pos + new Vector3(0.2f, 0.2f, 0.2f)));
             effect.Init();
             return effect;
         }

@@ -47,7 +47,7 @@ namespace ZombieApocalypse
             float lastTransition = this.Transition;
             // Each update moves Transition by FrameTime/0.25, clamped to 0..1. At FrameTime 1/60 a
             // full slide takes 15 updates.
-            this.Transition = MathHelper.Clamp((float) (this.Transition + (((this.TransitioningIn ? ((float) 1) : ((float) (-1))) * GameImpl.FrameTime) / 0.25f)), (float) 0f, (float) 1f);
+            this.Transition = MathHelper.Clamp(this.Transition + (this.TransitioningIn ? 1f : -1f) * GameImpl.FrameTime / 0.25f, 0f, 1f);
             // The thud and shake fire once, on the update the slide-in first reaches 1, and again
             // only for panel 0.
             if (((this.Transition >= 1f) && (lastTransition < 1f)) && (this == PortraitGallery.Instance.Portraits[0]))
@@ -82,14 +82,14 @@ namespace ZombieApocalypse
                 max = Vector2.Max(max, this.PanelVerts[n]);
             }
             centre = MathUtil.Lerp(min, max, 0.5f);
-            extents = (Vector2) ((max - min) * 0.5f);
+            extents = (max - min) * 0.5f;
         }
 
         public void Draw(GraphicsDevice graphicsDevice)
         {
             GameImpl GM = GameImpl.Instance;
             // Pixel projection with the origin at the top-left and y pointing down.
-            Matrix proj = Matrix.CreateOrthographicOffCenter(0f, (float) graphicsDevice.Viewport.Width, (float) graphicsDevice.Viewport.Height, 0f, 0f, 1f);
+            Matrix proj = Matrix.CreateOrthographicOffCenter(0f, graphicsDevice.Viewport.Width, graphicsDevice.Viewport.Height, 0f, 0f, 1f);
             PortraitGallery.Instance._portraitEffect.Proj.SetValue(proj);
             if (Chiaroscuro)
             {
@@ -138,7 +138,7 @@ namespace ZombieApocalypse
             }
             // At Transition 0 the offset is minus Dir times (box width, 760), and at 1 it is zero.
             // Dir (0,1) shifts the box up 760, past the 720-high reference screen.
-            Vector2 offset = (Vector2) ((-this.Dir * new Vector2(extent.X * 2f, 760f)) * (1f - this.Transition));
+            Vector2 offset = -this.Dir * new Vector2(extent.X * 2f, 760f) * (1f - this.Transition);
             Vector2 avBottom = MathUtil.Floor(GM.ConvertOldScreenPos((avg - extent) + offset));
             Vector2 bvBottom = MathUtil.Floor(GM.ConvertOldScreenPos((avg + extent) + offset));
             Vector2 atTop = MathUtil.Floor(GM.ConvertOldScreenPos(avg - extent));
