@@ -14,7 +14,6 @@ namespace ZombieApocalypse
 
         public MuzzleFlashEffect()
         {
-            return;
         }
 
         public override GameObjectType GetGameObjectType()
@@ -28,7 +27,7 @@ namespace ZombieApocalypse
             effect.Pos = pos;
             // The box is a cube extending 0.2 (the Radius value) each way from pos. For pos
             // (1,2,3) it runs from (0.8,1.8,2.8) to (1.2,2.2,3.2).
-            effect.SetBoundingBox(new BoundingBox(pos - new Vector3(0.2f, 0.2f, 0.2f), pos + new Vector3(0.2f, 0.2f, 0.2f)));
+            effect.SetBoundingBox(new BoundingBox(pos - new Vector3(Radius), pos + new Vector3(Radius)));
             effect.Init();
             return effect;
         }
@@ -56,7 +55,7 @@ namespace ZombieApocalypse
         public override void Gather(SpecialEffectRenderer renderer, Camera camera)
         {
             int particles = renderer.BeginEffect(base.Id);
-            renderer.AddParticle(particles, this.Pos, 0.2f, 1f, 0f, camera);
+            renderer.AddParticle(particles, this.Pos, Radius, 1f, 0f, camera);
         }
 
         public override SFXTex Tex()
