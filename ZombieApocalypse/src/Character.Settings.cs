@@ -493,6 +493,7 @@ namespace ZombieApocalypse
 
         #region Separate screenshot rendering
         static float[] oldFaceMorphAmounts = new float[10];
+        static FaceMorph[] oldFaceMorphs = new FaceMorph[10];
 
         /// <summary>
         /// Holds 11 bindings: one per face morph in oldFaceMorphAmounts, which has 10, plus one

@@ -26,7 +26,6 @@ namespace ZombieApocalypse {
 			// written back at the end. Any other per-character state changed below is not restored
 			// by this method.
 			for (int i = 5; i <= 9; i++) { oldFaceMorphAmounts[i] = Appearance.FaceMorphs[i].Amount; }
-			FaceMorph[] oldFaceMorphs = new FaceMorph[10];
 			for (int i = 4; i <= 9; i++) { oldFaceMorphs[i] = Appearance.FaceMorphs[i]; }
 			var oldEquipedItem = _equipedItem;
 			
