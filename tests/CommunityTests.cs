@@ -101,6 +101,16 @@ namespace ZombieApocalypse.Tests
 		}
 
 		[Fact]
+		public void ConditionsOnAScriptedCharacterWhoIsGoneDoNotThrow()
+		{
+			NewWorld();
+			// No actor and no subject: a scripted move of nobody is over, and nobody approves.
+			Assert.True(Holds(ConditionType.ScriptedMoveHasFinished, 0, 0));
+			Assert.True(Holds(ConditionType.ScriptedMoveHasSucceeded, 0, 0));
+			Assert.False(Holds(ConditionType.CharacterIsUsableAndApproves, 0, 0));
+		}
+
+		[Fact]
 		public void JoiningACommunityLeavesTheOldOne()
 		{
 			NewWorld();

@@ -2896,7 +2896,7 @@ namespace ZombieApocalypse
                     {
                         Character subjectCharacter = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         ScriptedGoal subjectGoal = subjectCharacter != null ? subjectCharacter.GetScriptedGoal() : null;
-                        if (!subjectCharacter.AliveAndNotZombie)
+                        if (subjectCharacter == null || !subjectCharacter.AliveAndNotZombie)
                             return true;
 
                         if (subjectGoal == null)
@@ -2910,7 +2910,7 @@ namespace ZombieApocalypse
                         Character subjectCharacter = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         TileObject objectMarker = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as TileObject : null;
                         ScriptedGoal subjectGoal = subjectCharacter != null ? subjectCharacter.GetScriptedGoal() : null;
-                        if (!subjectCharacter.AliveAndNotZombie)
+                        if (subjectCharacter == null || !subjectCharacter.AliveAndNotZombie)
                             return true;
 
                         if (subjectGoal != null)
@@ -3027,9 +3027,10 @@ namespace ZombieApocalypse
                         Character subject = condition.SubjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.SubjectHash) as Character : actor;
                         Character target_ = condition.ObjectHash != 0 ? GameObjectManager.Instance.GetObjectByUniqueID(condition.ObjectHash) as Character : target;
 
-                        float approvalRating;
+                        float approvalRating = 0f;
                         float respectRating;
-                        subject.CalcApprovalRating(target_, out approvalRating, out respectRating);
+                        if (subject != null)
+                            subject.CalcApprovalRating(target_, out approvalRating, out respectRating);
 
                         return subject != null && subject.AliveAndNotZombie && subject.Community != null && subject.Community.CommunityType == CommunityType.Player
                             && approvalRating >= condition.Data;
