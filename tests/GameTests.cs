@@ -233,6 +233,10 @@ namespace ZombieApocalypse.Tests
 			Assert.Equal(mode.Width, saved.DisplaySizeX);
 			Assert.Equal(mode.Height, saved.DisplaySizeY);
 			this.AssertNoError();
+			// The next tests point at the screen as they found it: under Xvfb, a full-screen change
+			// leaves an 800x480 window, which going windowed and back puts right.
+			this._game.Run(() => { graphics.IsFullScreen = false; graphics.ApplyChanges(); });
+			this._game.Run(() => { graphics.IsFullScreen = true; graphics.ApplyChanges(); });
 		}
 
 		[Fact]
